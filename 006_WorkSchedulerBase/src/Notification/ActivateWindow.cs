@@ -1,0 +1,9 @@
+namespace WorkScheduler.Base.Notification
+{
+    /// <summary>
+    /// Defines a notification request to activate a window
+    /// </summary>
+    public class ActivateWindow
+    {
+    }
+}

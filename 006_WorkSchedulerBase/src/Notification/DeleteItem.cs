@@ -1,0 +1,9 @@
+namespace WorkScheduler.Base.Notification
+{
+    /// <summary>
+    /// Defines a notification request to delete an time item
+    /// </summary>
+    public class DeleteItem
+    {
+    }
+}
