@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using WorkScheduler.Base.Common;
 using WorkScheduler.Base.Localization;
 using WorkScheduler.Base.Service;
-using WorkScheduler.Base.ViewModel;
 
 namespace WorkScheduler.Base.Model {
     /// <summary>

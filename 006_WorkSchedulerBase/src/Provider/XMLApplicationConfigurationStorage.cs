@@ -39,7 +39,7 @@ namespace WorkScheduler.Base.Provider
 		#region Constructor
 		[PreferredConstructor]
 		public XMLApplicationConfigurationStorage(ILogProvider logProvider, IAppInformation appInformation) 
-			: base(logProvider)
+			: base(new LogProviderProxy(logProvider))
 		{
 			Filename = Path.Combine(appInformation.DataLocation, "applicationconfiguration.xml");
 		}
@@ -50,7 +50,7 @@ namespace WorkScheduler.Base.Provider
 		#endregion
 
 		#region IDataStore-Interface
-		public (ConStringSettingCollection connectionStringSettings, OptionSettingCollection optionSettings) Load()
+		public (ConStringSettingCollection, OptionSettingCollection) Load()
 		{
 
 			ConStringSettingCollection conStrings = new ConStringSettingCollection();
@@ -114,7 +114,7 @@ namespace WorkScheduler.Base.Provider
 						}
 						string name = nameAttr.Value;
 						string value = elem.Attribute(c_AppConfigValue)?.Value ?? string.Empty;
-						OptionSetting configValue = new OptionSetting(name, value, null);
+						OptionSetting configValue = new OptionSetting(name, value);
 						optionSettings.Add(configValue);
 					}
 				}

@@ -144,7 +144,7 @@ namespace WorkScheduler.Base.Provider
 
                         // Tasks.Add is keyed by number, so a duplicate task number within one cost
                         // unit fails here.
-                        costUnit.Tasks.Add(num, new Task(taskDescription) { Inactive = taskInactive, Guid = taskGuid, ChildGuid = childGuid});
+                        costUnit.Tasks.Add(new Task(num, taskDescription) { Inactive = taskInactive, Guid = taskGuid, ChildGuid = childGuid});
                     }
 
                     // If the cost unit needed zero tasks added, the file is rewritten so they are
@@ -154,7 +154,7 @@ namespace WorkScheduler.Base.Provider
                     // Flags are reset after construction so that freshly loaded data does not
                     // count as user changes.
                     costUnit.IsChanged = false;
-                    foreach(var item in costUnit.Tasks) item.Value.IsChanged = false;
+                    foreach(var item in costUnit.Tasks) item.IsChanged = false;
 
                     CostUnits.Add(costUnit);
                 }
@@ -203,10 +203,10 @@ namespace WorkScheduler.Base.Provider
                 {
                     var taskElem = new XElement(c_TaskElem,
                         new XAttribute(c_TaskAttrNumber, task.Key),
-                        new XAttribute(c_TaskAttrInactive, task.Value.Inactive),
-                        new XAttribute(c_TaskAttrDescription, task.Value.Description),
-                        new XAttribute(c_TaskAttrGuid, task.Value.Guid),
-                        new XAttribute(c_TaskAttrChildGuid, task.Value.ChildGuid));
+                        new XAttribute(c_TaskAttrInactive, task.Inactive),
+                        new XAttribute(c_TaskAttrDescription, task.Description),
+                        new XAttribute(c_TaskAttrGuid, task.Guid),
+                        new XAttribute(c_TaskAttrChildGuid, task.ChildGuid));
 
                     costUnitElem.Add(taskElem);
                 }

@@ -11,7 +11,7 @@ namespace WorkScheduler.Base.Provider
     {
         [PreferredConstructor]
         public XMLInterfaceVersionProvider(ILogProvider logProvider, IAppInformation appInformation)
-            : base(logProvider)
+            : base(new LogProviderProxy(logProvider))
         {
             // Filename must be set before Load, which reads from it.
             Filename = Path.Combine(appInformation.DataLocation, "interfaceversions.xml");

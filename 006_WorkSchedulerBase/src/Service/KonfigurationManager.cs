@@ -248,7 +248,7 @@ namespace WorkScheduler.Base.Service
 												// A duplicate task number within one cost unit
 												// throws, which aborts the whole cost-unit block and
 												// keeps the old section in the file.
-												costUnit.Tasks.Add(Tnr, new WorkScheduler.Base.Model.Task(nodeTask.Attributes["description"] == null ? string.Empty : nodeTask.Attributes["description"].Value));
+												costUnit.Tasks.Add(new WorkScheduler.Base.Model.Task(Tnr, nodeTask.Attributes["description"] == null ? string.Empty : nodeTask.Attributes["description"].Value));
 											}
 										}
 									}

@@ -14,9 +14,9 @@ namespace WorkScheduler.Base.Common.InterprocessCommunication
 
         public NamedPipeServerInstance(string pipeName, int maxNumberOfServerInstances)
         {
-            // Message mode and asynchronous I/O; every instance shares the pipe name and the same
+            // Byte mode (lines carry the messages; message mode is Windows-only) and asynchronous I/O; every instance shares the pipe name and the same
             // OS-level instance cap.
-            server_ = new NamedPipeServerStream(pipeName, PipeDirection.InOut, maxNumberOfServerInstances, PipeTransmissionMode.Message, PipeOptions.Asynchronous);
+            server_ = new NamedPipeServerStream(pipeName, PipeDirection.InOut, maxNumberOfServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
             server_.BeginWaitForConnection(OnConnected, null);
         }
 
@@ -55,7 +55,7 @@ namespace WorkScheduler.Base.Common.InterprocessCommunication
 
         /// <summary>
         /// One request per line. Each line gets exactly one reply line, written in UTF-8, even when
-        /// the handler throws; in that case the reply is the exception text.
+        /// the handler throws; in that case the reply is the exception text, its line breaks written as the text \r\n.
         /// </summary>
         private void Communication()
         {
@@ -73,7 +73,7 @@ namespace WorkScheduler.Base.Common.InterprocessCommunication
                         }
                         catch (Exception exc)
                         {
-                            e.Response = exc.ToString();
+                            e.Response = exc.ToString().Replace(Environment.NewLine, "\\r\\n");
                         }
 
                         // A null Response still sends an empty line, so the client does not wait

@@ -1,0 +1,11 @@
+using WorkScheduler.Base.Interface;
+
+namespace WorkScheduler.Base.Service
+{
+    /// <summary>
+    /// Plugin proxy for the cost-type providers; behaviour comes from the base proxy.
+    /// </summary>
+    public class CostTypeProxy : BasePluginProxy<ICostTypeProvider>
+    {
+    }
+}

@@ -1,0 +1,120 @@
+using System.IO;
+using WorkScheduler.Base.Common;
+using WorkScheduler.Base.Common.InterprocessCommunication;
+using WorkScheduler.Base.Interface;
+using WorkScheduler.Base.Provider;
+using WorkScheduler.Base.Service;
+
+namespace WorkScheduler.Tests.Base
+{
+    public class InfrastructureTests
+    {
+        public interface IGreeter { string Name { get; } }
+        public class Greeter : IGreeter { public string Name => "greeter"; }
+        public class Consumer
+        {
+            public Consumer() { }
+            [PreferredConstructor]
+            public Consumer(IGreeter greeter, IMessenger messenger) { Greeter = greeter; Messenger = messenger; }
+            public IGreeter Greeter { get; }
+            public IMessenger Messenger { get; }
+        }
+
+        [Fact]
+        public void SimpleIocBuildsThroughThePreferredConstructorWithRegisteredParts()
+        {
+            var ioc = new SimpleIoc();
+            ioc.Register<IGreeter, Greeter>();
+            var messenger = new Messenger();
+            ioc.Register<IMessenger>(messenger);
+
+            var consumer = ioc.CreateInstance<Consumer>();
+
+            Assert.Same(ioc.GetInstance<IGreeter>(), consumer.Greeter);
+            Assert.Same(messenger, consumer.Messenger);
+            Assert.NotSame(consumer, ioc.CreateInstance<Consumer>());
+            Assert.Throws<InvalidOperationException>(() => new SimpleIoc().CreateInstance<Consumer>());
+        }
+
+        private sealed class Recipient
+        {
+            public List<string> Received { get; } = new();
+            public void Take(string message) => Received.Add(message);
+        }
+
+        [Fact]
+        public void MessengerDeliversByTypeAndIdentCodeAndDropsDeadRecipients()
+        {
+            var messenger = new Messenger();
+            var plain = new Recipient();
+            var coded = new Recipient();
+            messenger.Register<string>(plain, plain.Take);
+            messenger.Register<string>(coded, "dialog", coded.Take);
+
+            messenger.Send("to plain");
+            Assert.True(messenger.TrySend("to dialog", "dialog"));
+            Assert.False(messenger.TrySend(42));
+            Assert.Throws<ArgumentOutOfRangeException>(() => messenger.Send("nobody", "other"));
+            Assert.Equal(new[] { "to plain" }, plain.Received);
+            Assert.Equal(new[] { "to dialog" }, coded.Received);
+
+            messenger.Unregister<string>(coded, "dialog");
+            Assert.False(messenger.TrySend("again", "dialog"));
+
+            RegisterShortLived(messenger);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(new string[] { null }, messenger.GetIdentCodes<string>());
+        }
+
+        private static void RegisterShortLived(Messenger messenger)
+        {
+            var shortLived = new Recipient();
+            messenger.Register<string>(shortLived, "gone", shortLived.Take);
+        }
+
+        [Fact]
+        public void FileLogProviderWritesLevelsAboveTheMinimumAndRotatesLargeFiles()
+        {
+            using var env = new TestEnvironment();
+            var file = env.PathOf("app.log");
+            ILogProvider log = new FileLogProvider(file) { MinLogLevel = LogLevel.Debug };
+            log.Trace("hidden");
+            log.Warning("shown");
+            Assert.DoesNotContain("hidden", File.ReadAllText(file));
+            Assert.Contains("[W]", File.ReadAllText(file));
+
+            File.WriteAllBytes(file, new byte[4194305]);
+            log.Error(new InvalidOperationException("boom"));
+
+            Assert.Equal(4194305, new FileInfo(file + ".ba1").Length);
+            Assert.Contains("boom", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void CryptRoundTripsAndHidesThePassword()
+        {
+            var cipher = Crypt.EncryptString("secret päss");
+            Assert.DoesNotContain("secret", cipher);
+            Assert.NotEqual(cipher, Crypt.EncryptString("secret päss"));
+            Assert.Equal("secret päss", Crypt.DecryptString(cipher));
+        }
+
+        [Fact]
+        public void NamedPipeClientAndServerExchangeOneLinePerRequest()
+        {
+            var pipeName = "ws-test-" + Guid.NewGuid().ToString("N");
+            using var server = new NamedPipeServer(pipeName, 2, 1);
+            server.NewRequest += (s, e) =>
+            {
+                if (e.Request == "fail") throw new InvalidOperationException("refused");
+                e.Response = e.Request.ToUpperInvariant();
+            };
+
+            using var client = new NamedPipeClient(pipeName, 5000);
+            Assert.Equal("HELLO", client.SendRequest("hello"));
+            Assert.Contains("refused", client.SendRequest("fail"));
+            Assert.Equal("AGAIN", client.SendRequest("again"));
+        }
+    }
+}
