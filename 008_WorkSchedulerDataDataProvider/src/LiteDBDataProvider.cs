@@ -213,15 +213,9 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
     private void CreateCollectionApplicationConfiguration(LiteDatabase liteDB)
     {
         var colAppconfig = liteDB.GetCollection<AppConfigData>(c_ApplicationConfiguration);
-        if (!colAppconfig.EnsureIndex(x => x.Name, unique: true))
-        {
-            throw new Exception($"Cannot create index for {nameof(AppConfigData.Name)} on {c_ApplicationConfiguration}");
-        }
+        colAppconfig.EnsureIndex(x => x.Name, unique: true);
         var colAppconfigConn = liteDB.GetCollection<AppConnData>(c_ApplicationConfigurationConnection);
-        if (!colAppconfigConn.EnsureIndex(x => x.Name, unique: true))
-        {
-            throw new Exception($"Cannot create index for {nameof(AppConnData.Name)} on {c_ApplicationConfigurationConnection}");
-        }
+        colAppconfigConn.EnsureIndex(x => x.Name, unique: true);
     }
 
     private void UpdateCollectionApplicationConfiguration(LiteDatabase liteDB, int version)
@@ -242,7 +236,7 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
         }
     }
 
-    (ConStringSettingCollection connectionStrings, OptionSettingCollection options) IApplicationConfigurationStorage.Load()
+    (ConStringSettingCollection, OptionSettingCollection) IApplicationConfigurationStorage.Load()
     {
         var conStrings = new ConStringSettingCollection();
         var options = new OptionSettingCollection();
@@ -338,10 +332,7 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
     private void CreateCollectionCostType(LiteDatabase liteDB)
     {
         var colCostType = liteDB.GetCollection<CostTypeData>(c_CostType);
-        if (!colCostType.EnsureIndex(x => x.CostTypeId, unique: false))
-        {
-            throw new Exception($"Cannot create index for {nameof(CostTypeData.CostTypeId)} on {c_CostType}");
-        }
+        colCostType.EnsureIndex(x => x.CostTypeId, unique: false);
     }
 
     private void UpdateCollectionCostType(LiteDatabase liteDB, int version)
@@ -426,10 +417,7 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
     private void CreateCollectionCostUnit(LiteDatabase liteDB)
     {
         var colCostUnit = liteDB.GetCollection<CostUnitData>(c_CostUnit);
-        if (!colCostUnit.EnsureIndex(x => x.CostUnitId, unique: false))
-        {
-            throw new Exception($"Cannot create index for {nameof(CostUnitData.CostUnitId)} on {c_CostUnit}");
-        }
+        colCostUnit.EnsureIndex(x => x.CostUnitId, unique: false);
     }
 
     private void UpdateCollectionCostUnit(LiteDatabase liteDB, int version)
@@ -754,15 +742,9 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
     private void CreateCollectionData(LiteDatabase liteDB)
     {
         var colDataProvider = liteDB.GetCollection<DayEntry>(c_Entries);
-        if (!colDataProvider.EnsureIndex(x => x.Guid, unique: false))
-        {
-            throw new Exception($"Cannot create index for {nameof(DayEntry.Guid)} on {c_Entries}");
-        }
+        colDataProvider.EnsureIndex(x => x.Guid, unique: false);
         var colDataProviderAll = liteDB.GetCollection<YearMonth>(c_YearMonth);
-        if (!colDataProviderAll.EnsureIndex(x => x.Year, unique: false))
-        {
-            throw new Exception($"Cannot create index for {nameof(YearMonth.Year)} on {c_YearMonth}");
-        }
+        colDataProviderAll.EnsureIndex(x => x.Year, unique: false);
     }
 
     /// <summary>
@@ -986,10 +968,7 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
     private void CreateCollectionFavourite(LiteDatabase liteDB)
     {
         var col = liteDB.GetCollection<FavouriteData>(c_Favourite);
-        if (!col.EnsureIndex(x => x.FavoriteId, unique: false))
-        {
-            throw new Exception($"Cannot create index for FavouriteId on {c_Favourite}");
-        }
+        col.EnsureIndex(x => x.FavoriteId, unique: false);
     }
 
     private void UpdateCollectionFavourite(LiteDatabase liteDB, int version)

@@ -174,6 +174,7 @@ namespace WorkScheduler.Data.DataProvider
             // A separate provider reads the other file, so this instance's document and filename
             // stay untouched.
             var dp = new XMLDataProvider(LogProvider, filename);
+            dp.ReadDBFile();
             var nodes = dp.ReadINodes();
             // Capacity guess of 60 entries per month; with 12 month nodes the list starts at 720
             // slots.
@@ -199,8 +200,7 @@ namespace WorkScheduler.Data.DataProvider
             {
                 foreach (var ele in ym.Elements())
                 {
-                    // Caption is not read here, unlike in ResetElement, so returned entries carry
-                    // no caption.
+                    // Caption is optional on stored elements.
                     res.Add(new EntryRef
                     {
                         Idx = int.Parse(ele.Attribute("Idx").Value),
@@ -209,6 +209,7 @@ namespace WorkScheduler.Data.DataProvider
                         Type = int.Parse(ele.Attribute("Type").Value),
                         CostUnit = int.Parse(ele.Attribute("CostUnit").Value),
                         Task = int.Parse(ele.Attribute("Task").Value),
+                        Caption = ele.Attribute("Caption")?.Value,
                         Guid = Guid.Parse(ele.Attribute("Guid").Value)
                     });
                 }

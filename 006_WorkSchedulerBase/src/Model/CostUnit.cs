@@ -16,14 +16,15 @@ namespace WorkScheduler.Base.Model
 
         public CostUnit()
         {
+            Tasks.CollectionChanged += Tasks_CollectionChanged;
         }
 
-        public CostUnit(string description)
+        public CostUnit(string description) : this()
         {
             description_ = description;
         }
 
-        public CostUnit(int key, string description = "", string projectnumber = "")
+        public CostUnit(int key, string description = "", string projectnumber = "") : this()
         {
             Key = key;
             description_ = description;
@@ -55,6 +56,16 @@ namespace WorkScheduler.Base.Model
             Tasks.Add(new Task(c_ZeroTask, c_ZeroTaskDescription));
             IsChanged = true;
             return true;
+        }
+
+        /// <summary>
+        /// A changed, added or removed task changes its cost unit too, so that the unit is saved.
+        /// </summary>
+        private void Tasks_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            foreach (Task task in e.NewItems ?? Array.Empty<Task>())
+                task.PropertyChanged += (s, a) => { if (a.PropertyName == nameof(Task.IsChanged) && ((Task)s).IsChanged) IsChanged = true; };
+            IsChanged = true;
         }
 
         protected override void OnPropertyChanged(string propertyName = null)
