@@ -40,6 +40,25 @@ namespace WorkScheduler.Controls.Primitives.Range {
         }
 
         /// <summary>
+        /// Adds the element for [from, till). The rows it overlaps are merged into one row, in
+        /// which overlapping ranges stand side by side in columns.
+        /// </summary>
+        public void AddNode(T from, T till, UIElement data) {
+            var node = new RangeNode<T>(from, till, data);
+            _dataIndex[data] = node;
+            var row = new RangeRow<T>(from, till);
+            foreach(var old in _rows.Select(x => x.Value).Where(x => x.Intersect(node)).ToList()) {
+                _rows.Remove(old.From);
+                row.Maximise(old);
+                foreach(var col in old)
+                    foreach(var child in col)
+                        row.AddNode(child.Value);
+            }
+            row.AddNode(node);
+            _rows.Add(row.From, row);
+        }
+
+        /// <summary>
         /// Each row gets the full width and a height proportional to its span within _from.._till.
         /// </summary>
         public void Measure(Size availableSize, double minHeight) {

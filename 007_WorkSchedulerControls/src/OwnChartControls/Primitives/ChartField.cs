@@ -1,0 +1,9 @@
+namespace WorkScheduler.Controls.OwnChartControls.Primitives
+{
+    /// <summary>
+    /// A field of the chart's values.
+    /// </summary>
+    public class ChartField
+    {
+    }
+}
