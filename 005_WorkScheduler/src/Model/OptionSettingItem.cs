@@ -15,6 +15,10 @@ namespace WorkScheduler.Model
         public string ToolTip { get; set; }
         public string Name { get; private set; }
         public string Value { get; set; }
+        /// <summary>
+        /// How the option is edited (the setting's type).
+        /// </summary>
+        public OptionSettingType Type { get; private set; }
         public bool HasValues { get; set; }
         /// <summary>
         /// Setting Values also sets HasValues; null means free input with no fixed choices.
@@ -26,6 +30,7 @@ namespace WorkScheduler.Model
         public OptionSettingItem(OptionSetting sett)
         {
             Name = sett.Name;
+            Type = sett.Type;
             ToolTip = sett.ToolTip;
             Value = sett.Value;
             // FuncValues, when given, supplies the choices lazily and takes precedence over the

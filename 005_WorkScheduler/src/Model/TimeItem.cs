@@ -119,28 +119,28 @@ namespace WorkScheduler.Model
               DefaultCostUnit = cost.Key;
               // Active tasks sort before inactive ones, then by key. First throws on a unit
               // without tasks; the catch below then keeps the previous cached values.
-              DefaultTask = cost.Tasks.OrderBy(x => x.Value.Inactive).ThenBy(x => x.Key).First().Key;
+              DefaultTask = cost.Tasks.OrderBy(x => x.Inactive).ThenBy(x => x.Key).First().Key;
             }
             break;
           case nameof(Base.Model.Settings.CostUnitHoliday):
             {
               var cost = CostUnitProvider.Current.FindOverProjectnumber(value);
               HolidayCostUnit = cost.Key;
-              HolidayTask = cost.Tasks.OrderBy(x => x.Value.Inactive).ThenBy(x => x.Key).First().Key;
+              HolidayTask = cost.Tasks.OrderBy(x => x.Inactive).ThenBy(x => x.Key).First().Key;
             }
             break;
           case nameof(Base.Model.Settings.CostUnitCompensatoryTimeOff):
             {
               var cost = CostUnitProvider.Current.FindOverProjectnumber(value);
               CompensatoryTimeOffCostUnit = cost.Key;
-              CompensatoryTimeOffTask = cost.Tasks.OrderBy(x => x.Value.Inactive).ThenBy(x => x.Key).First().Key;
+              CompensatoryTimeOffTask = cost.Tasks.OrderBy(x => x.Inactive).ThenBy(x => x.Key).First().Key;
             }
             break;
           case nameof(Base.Model.Settings.CostUnitIll):
             {
               var cost = CostUnitProvider.Current.FindOverProjectnumber(value);
               IllCostUnit = cost.Key;
-              IllTask = cost.Tasks.OrderBy(x => x.Value.Inactive).ThenBy(x => x.Key).First().Key;
+              IllTask = cost.Tasks.OrderBy(x => x.Inactive).ThenBy(x => x.Key).First().Key;
             }
             break;
           case nameof(Base.Model.Settings.CompensatoryTimeOffComment):
@@ -603,9 +603,8 @@ namespace WorkScheduler.Model
             {
               CostUnit cost = CostUnitProvider.Current.CostUnits[_costUnit];
               projectNumber_ = cost.Projectnumber;
-              // Picks the active task with the lowest key; without any active task, FirstOrDefault
-              // yields the default pair and so task 0.
-              _task = (from x in cost.Tasks where x.Value.Inactive == false select x).OrderBy(x => x.Key).FirstOrDefault().Key;
+              // Picks the active task with the lowest key; without any active task, task 0.
+              _task = (from x in cost.Tasks where x.Inactive == false select x).OrderBy(x => x.Key).FirstOrDefault()?.Key ?? 0;
             }
 
             taskText_ = null;
@@ -693,7 +692,7 @@ namespace WorkScheduler.Model
         if (CostUnitProvider.Current.CostUnits.Contains(_costUnit))
         {
           CostUnit cost = CostUnitProvider.Current.CostUnits[_costUnit];
-          if (cost.Tasks.ContainsKey(_task))
+          if (cost.Tasks.Contains(_task))
             return cost.Tasks[_task].Description;
         }
         return null;

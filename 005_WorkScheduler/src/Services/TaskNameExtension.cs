@@ -30,7 +30,7 @@ namespace WorkScheduler.Services
 
             var costUnit = selector.Current.CostUnits[costUnitId];
 
-            if (!costUnit.Tasks.ContainsKey(taskId))
+            if (!costUnit.Tasks.Contains(taskId))
             {
                 return null;
             }

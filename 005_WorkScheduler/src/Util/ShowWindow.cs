@@ -103,6 +103,14 @@ namespace WorkScheduler.Util
         }
 
         /// <summary>
+        /// Closes the window or dialog shown with this ident code.
+        /// </summary>
+        public void Close(bool dialogResult, string messengerIdentCode)
+        {
+            Messenger.TrySend(new ShowViewClose(dialogResult), messengerIdentCode);
+        }
+
+        /// <summary>
         /// Builds the host window. Modal windows stay out of the taskbar and do not close on
         /// Escape.
         /// </summary>

@@ -57,8 +57,8 @@ namespace WorkScheduler.ViewModel
         private void CreateCommands()
         {
             // OK closes with true and Cancel with false. Both commands are always executable.
-            OkCommand = new RelayCommand(() => Messenger.TrySend(new ShowViewClose(value: true)), true);
-            CancelCommand = new RelayCommand(() => Messenger.TrySend(new ShowViewClose(value: false)), true);
+            OkCommand = new RelayCommand(() => Messenger.TrySend(new ShowViewClose(dialogResult: true)), true);
+            CancelCommand = new RelayCommand(() => Messenger.TrySend(new ShowViewClose(dialogResult: false)), true);
         }
 
         public Func<String> GetQuestion
@@ -214,7 +214,7 @@ namespace WorkScheduler.ViewModel
                     // The task fields are written directly, so both notifications below are raised
                     // by hand.
                     selectedTask_ = task.Key;
-                    selectedTaskText_ = task.Value.Description;
+                    selectedTaskText_ = task.Description;
                     OnPropertyChanged("SelectedTask");
                     OnPropertyChanged("SelectedTaskText");
                 }

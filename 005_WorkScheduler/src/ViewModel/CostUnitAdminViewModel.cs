@@ -14,7 +14,6 @@ using WorkScheduler.Base.Common;
 using WorkScheduler.Base.Interface;
 using WorkScheduler.Base.Localization;
 using WorkScheduler.Base.Model;
-using WorkScheduler.Base.Model.Month;
 using WorkScheduler.Base.Notification;
 using WorkScheduler.Base.Service;
 using WorkScheduler.Base.Util;
@@ -42,7 +41,7 @@ namespace WorkScheduler.ViewModel
 
         private KeyedCollection<int, CostUnit> _costUnits;
         private CostUnit _currentCostUnit;
-        private KeyValuePair<int, Task>? _currentTask;
+        private Task _currentTask;
         private bool _invisibleInactiveElements = true;
 
         private System.DateTime selectedDate_ = System.DateTime.Today;
@@ -51,7 +50,6 @@ namespace WorkScheduler.ViewModel
 
         private string _filterTextExtern;
         private string _filterTextIntern;
-
 
         /// <summary>
         /// This field is static, so every instance of this view model shares the loaded external
@@ -149,7 +147,6 @@ namespace WorkScheduler.ViewModel
             return ResManager.GetLanguageText(c_LangGroup, "CostUnitAdmin.Title");
         }
 
-
         public bool InvisibleInactiveElements
         {
             get => _invisibleInactiveElements;
@@ -194,7 +191,6 @@ namespace WorkScheduler.ViewModel
             }
         }
 
-
         /// <summary>
         /// Gets or sets the <see cref="CurrentCostUnit"/> property value.
         /// </summary>
@@ -221,7 +217,7 @@ namespace WorkScheduler.ViewModel
         /// <summary>
         /// Gets or sets the <see cref="CurrentTask"/> property value.
         /// </summary>
-        public KeyValuePair<int, Task>? CurrentTask
+        public Task CurrentTask
         {
             get => _currentTask;
             set
@@ -277,7 +273,6 @@ namespace WorkScheduler.ViewModel
             }
         }
 
-
         /// <summary>
         /// Gets or sets the <see cref="ExternProjectNumbers"/> property value.
         /// </summary>
@@ -294,7 +289,6 @@ namespace WorkScheduler.ViewModel
         }
 
         #endregion
-
 
         #region Commands
 
@@ -357,9 +351,9 @@ namespace WorkScheduler.ViewModel
                     // Task flags are reset together with the cost unit flags because SyncProjects
                     // treats every task still marked unchanged after its pass as gone from the
                     // export and deactivates it.
-                    foreach (KeyValuePair<int, Task> task in costUnit.Tasks)
+                    foreach (Task task in costUnit.Tasks)
                     {
-                        task.Value.IsChanged = false;
+                        task.IsChanged = false;
                     }
                     costUnit.IsChanged = false;
                 }
@@ -432,7 +426,6 @@ namespace WorkScheduler.ViewModel
             }
         }
 
-
         public IRelayCommand LoadCostUnitGuidFromClipboard { get; }
 
         /// <summary>
@@ -479,7 +472,6 @@ namespace WorkScheduler.ViewModel
                 ExcHandler.ShowException(exc);
             }
         }
-
 
         public IRelayCommand AddNewCostUnit { get; }
 
@@ -667,8 +659,8 @@ namespace WorkScheduler.ViewModel
                                                                    // depends on Save having reset the flags. A task
                                                                    // edited since the last save but absent from the
                                                                    // export stays active.
-                                                                   foreach(var inactTask in newCostUnit.Tasks.Where(x=>!x.Value.IsChanged))
-                                                                       inactTask.Value.Inactive = true;
+                                                                   foreach(var inactTask in newCostUnit.Tasks.Where(x=>!x.IsChanged))
+                                                                       inactTask.Inactive = true;
                                                                }
                                                                // The counter is incremented inside the UI callback,
                                                                // so progress values arrive in order on the UI
@@ -782,12 +774,9 @@ namespace WorkScheduler.ViewModel
                         return (Guid?)null;
                     return guid;
                 }).Where(x => x.HasValue).FirstOrDefault();
-                // Setting Guid through CurrentTask.Value.Value compiles only because Task is a
-                // reference type. The KeyValuePair itself is a copy, but it refers to the same
-                // Task object.
-                Guid usedGuid = newGuid.HasValue ? newGuid.Value : CurrentTask.Value.Value.Guid;
-                CurrentTask.Value.Value.Guid = usedGuid;
-                CurrentTask.Value.Value.Inactive = false;
+                Guid usedGuid = newGuid.HasValue ? newGuid.Value : CurrentTask.Guid;
+                CurrentTask.Guid = usedGuid;
+                CurrentTask.Inactive = false;
             }
             catch (Exception exc)
             {
@@ -807,9 +796,9 @@ namespace WorkScheduler.ViewModel
                         return (Guid?)null;
                     return guid;
                 }).Where(x => x.HasValue).FirstOrDefault();
-                Guid usedGuid = newGuid.HasValue ? newGuid.Value : CurrentTask.Value.Value.ChildGuid;
-                CurrentTask.Value.Value.ChildGuid = usedGuid;
-                CurrentTask.Value.Value.Inactive = false;
+                Guid usedGuid = newGuid.HasValue ? newGuid.Value : CurrentTask.ChildGuid;
+                CurrentTask.ChildGuid = usedGuid;
+                CurrentTask.Inactive = false;
             }
             catch (Exception exc)
             {
@@ -818,7 +807,6 @@ namespace WorkScheduler.ViewModel
         }
 
         public IRelayCommand WriteTaskToClipboard { get; }
-
 
         /// <summary>
         /// WriteTaskToClipboard
@@ -829,7 +817,7 @@ namespace WorkScheduler.ViewModel
             {
                 // The column order matches the four-column layout read by
                 // RaiseLoadTasksFromClipboard.
-                var line = new[] { CurrentTask.Value.Key.ToString(), CurrentTask.Value.Value.Description, CurrentTask.Value.Value.Guid.ToString(), CurrentTask.Value.Value.ChildGuid.ToString() };
+                var line = new[] { CurrentTask.Key.ToString(), CurrentTask.Description, CurrentTask.Guid.ToString(), CurrentTask.ChildGuid.ToString() };
                 ClipboardHelper.WriteClipboardData(new List<string[]> { line }, ClipboardHelper.LineSeparator.Tab);
             }
             catch (Exception exc)
@@ -847,7 +835,7 @@ namespace WorkScheduler.ViewModel
         {
             try
             {
-                ClipboardHelper.WriteClipboardData(CurrentCostUnit.Tasks.Select(x => new[] { x.Key.ToString(), x.Value.Description, x.Value.Guid.ToString(), x.Value.ChildGuid.ToString() }).ToList(), ClipboardHelper.LineSeparator.Tab);
+                ClipboardHelper.WriteClipboardData(CurrentCostUnit.Tasks.Select(x => new[] { x.Key.ToString(), x.Description, x.Guid.ToString(), x.ChildGuid.ToString() }).ToList(), ClipboardHelper.LineSeparator.Tab);
             }
             catch (Exception exc)
             {
@@ -856,7 +844,6 @@ namespace WorkScheduler.ViewModel
         }
 
         #endregion
-
 
         #region InsertTask
 
@@ -887,7 +874,6 @@ namespace WorkScheduler.ViewModel
             return CurrentCostUnit != null;
         }
         #endregion
-
 
         #region LoadCostTypes
 
@@ -1020,7 +1006,7 @@ namespace WorkScheduler.ViewModel
                     if (_invisibleInactiveElements)
                         view.Filter = delegate(object obj)
                                           {
-                                              return !((KeyValuePair<int, Task>) obj).Value.Inactive;
+                                              return !((Task) obj).Inactive;
                                           };
                     else
                         view.Filter = null;
@@ -1118,7 +1104,7 @@ namespace WorkScheduler.ViewModel
             // used as given and overwrites any task already stored there.
             if (taskKey < 0 && guid.HasValue)
             {
-                var tasks = costUnit.Tasks.Where(x => x.Value.Guid == guid.Value).ToList();
+                var tasks = costUnit.Tasks.Where(x => x.Guid == guid.Value).ToList();
                 if (tasks.Count > 0)
                 {
                     var taskWithGuid = tasks[0];
@@ -1128,7 +1114,7 @@ namespace WorkScheduler.ViewModel
 
             if (taskKey < 0 && !String.IsNullOrEmpty(text))
             {
-                var tasks = costUnit.Tasks.Where(x => x.Value.Description == text).ToList();
+                var tasks = costUnit.Tasks.Where(x => x.Description == text).ToList();
                 if (tasks.Count > 0)
                 {
                     var taskWithGuid = tasks[0];
@@ -1158,7 +1144,7 @@ namespace WorkScheduler.ViewModel
             }
             else
             {
-                costUnit.Tasks.Add(taskKey, new Task(text){Guid = guid ?? Guid.Empty, ChildGuid = childGuid ?? Guid.Empty, IsChanged = true});
+                costUnit.Tasks.Add(new Task(taskKey, text){Guid = guid ?? Guid.Empty, ChildGuid = childGuid ?? Guid.Empty, IsChanged = true});
             }
             return true;
         }

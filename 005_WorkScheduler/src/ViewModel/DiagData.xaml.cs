@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Data;
 using WorkScheduler.Base.Common;
 using WorkScheduler.Base.Interface;
-using WorkScheduler.Base.Interop;
 using WorkScheduler.Base.Localization;
 using WorkScheduler.Base.Model;
 using WorkScheduler.Base.Notification;
@@ -24,7 +23,7 @@ namespace WorkScheduler.ViewModel
 
     internal class Shape
     {
-        public Shape(int key, string text, double value, IList<ValueField> valueField)
+        public Shape(int key, string text, double value, IList<ValueField> valueField = null)
         {
             Key = key;
             Text = text;

@@ -357,7 +357,7 @@ namespace WorkScheduler.ViewModel
 					item.Value.Select(x =>
 						new ValueField
 						{
-							Text = cu == null ? "" : (cu.Tasks.FirstOrDefault(t => t.Key == x.Key).Value ?? new Task()).Description,
+							Text = cu == null ? "" : (cu.Tasks.FirstOrDefault(t => t.Key == x.Key) ?? new Task()).Description,
 							Value = x.Value
 						}).ToList());
 				_allChartData.Add(shape);

@@ -8,6 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
@@ -1157,7 +1158,7 @@ namespace WorkScheduler.ViewModel
 
                 // A change of day moves the item between groups in the view, so the view must
                 // refresh.
-                if (e.PropertyName == nameof(TimeItem.FromDay) || e.PropertyName == nameof(TimeItem.TillDay))
+                if (e.PropertyName == "FromDay" || e.PropertyName == "TillDay")
                     timeItemsView_.Refresh();
 
                 var modItem = sender as TimeItem;
@@ -2424,7 +2425,7 @@ namespace WorkScheduler.ViewModel
             DateTime realyLastDay = lastDay.AddDays(1).AddSeconds(-1);
             // Official holidays and compensatory time off are not counted as worked time. They
             // lower the target instead, through GetSubstractedDays and GetWorkingHours.
-            var range = items.Where(x => realyLastDay > x.From && firstDay < x.Till && x.Type != TimeItemTypes.Unknown
+            var range = items.Where(x => realyLastDay > x.From && firstDay < x.Till && x.Type != TimeItemTypes.Break
                                          && x.Type != TimeItemTypes.CompensatoryTimeOff && x.Type != TimeItemTypes.OfficialHoliday);
 
             var result = 0.0;

@@ -111,7 +111,7 @@ namespace WorkScheduler.ViewModel
             List<Shape> dayListCharts = new List<Shape>
             {
                 new Shape((int)TimeItemTypes.Work, $"#{TimeItemTypes.Work}", 240, null),
-                new Shape((int)TimeItemTypes.Vacation, $"#{TimeItemTypes.Vacation}", 35, null),
+                new Shape((int)TimeItemTypes.Holiday, $"#{TimeItemTypes.Holiday}", 35, null),
                 new Shape((int)TimeItemTypes.Ill, $"#{TimeItemTypes.Ill}", 15, null),
             };
             DayListCharts = new ReadOnlyCollection<Shape>(dayListCharts);
@@ -437,11 +437,11 @@ namespace WorkScheduler.ViewModel
             {
                 foreach (var item in currentDay)
                 {
-                    if (item.Type == TimeItemTypes.PublicHoliday)
+                    if ((TimeItemTypes)item.Type == TimeItemTypes.OfficialHoliday)
                     {
                         isHoliday = true;
                     }
-                    else if (item.Type != TimeItemTypes.None)
+                    else if ((TimeItemTypes)item.Type != TimeItemTypes.Break)
                     {
                         dayEntries.Add(item);
                     }
@@ -481,15 +481,15 @@ namespace WorkScheduler.ViewModel
             // both vacation and sickness is booked as vacation or sick depending on which entry
             // starts earlier. A day with any absence is never also counted as office or
             // home-office.
-            List<EntryRef> absences = dayEntries.Where(x => x.Type == TimeItemTypes.Vacation
-                                                         || x.Type == TimeItemTypes.CompensatoryTimeOff
-                                                         || x.Type == TimeItemTypes.Ill
-                                                         || x.Type == TimeItemTypes.ChildSick).Take(1).ToList();
+            List<EntryRef> absences = dayEntries.Where(x => (TimeItemTypes)x.Type == TimeItemTypes.Holiday
+                                                         || (TimeItemTypes)x.Type == TimeItemTypes.CompensatoryTimeOff
+                                                         || (TimeItemTypes)x.Type == TimeItemTypes.Ill
+                                                         || (TimeItemTypes)x.Type == TimeItemTypes.ChildSick).Take(1).ToList();
             if (absences.Count > 0)
             {
-                switch (absences[0].Type)
+                switch ((TimeItemTypes)absences[0].Type)
                 {
-                    case TimeItemTypes.Vacation:
+                    case TimeItemTypes.Holiday:
                         target[DayDataTypes.Vacation] += 1;
                         break;
                     case TimeItemTypes.CompensatoryTimeOff:
@@ -532,9 +532,9 @@ namespace WorkScheduler.ViewModel
             datas = new();
             foreach (var item in entries)
             {
-                // Only types above None contribute hours. This relies on None being the lowest
-                // value of the TimeItemTypes ordering used.
-                if (item.Type > TimeItemTypes.None)
+                // Only types above Break contribute hours: work and absences, not breaks and
+                // public holidays.
+                if ((TimeItemTypes)item.Type > TimeItemTypes.Break)
                 {
                     if (!datas.TryGetValue(item.CostUnit, out var task))
                     {

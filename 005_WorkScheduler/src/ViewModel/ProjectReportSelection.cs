@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows.Input;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using WorkScheduler.Base.Common;
 using WorkScheduler.Base.Interface;
 using WorkScheduler.Base.Localization;

@@ -1,0 +1,15 @@
+namespace WorkScheduler.Util
+{
+    /// <summary>
+    /// What the About dialog shows of the program.
+    /// </summary>
+    public interface IAboutDataProvider
+    {
+        string Title { get; }
+        string Product { get; }
+        string Version { get; }
+        string Description { get; }
+        string Company { get; }
+        string Copyright { get; }
+    }
+}

@@ -1,0 +1,76 @@
+using System.IO;
+using System.Reflection;
+using WorkScheduler.Base.Interface;
+
+namespace WorkScheduler.Util
+{
+    /// <summary>
+    /// Loads the plugins beside the program: every public IBasePlugin class of the assemblies
+    /// there is created and registered.
+    /// </summary>
+    internal class PluginManager : IPluginManager
+    {
+        private readonly IAppInformation appInformation_;
+        private readonly ILogProvider logProvider_;
+        private readonly List<IBasePlugin> plugins_ = new();
+
+        public PluginManager(IAppInformation appInformation, ILogProvider logProvider)
+        {
+            appInformation_ = appInformation ?? throw new ArgumentNullException(nameof(appInformation));
+            logProvider_ = logProvider ?? throw new ArgumentNullException(nameof(logProvider));
+        }
+
+        public IReadOnlyList<IBasePlugin> Plugins => plugins_;
+
+        /// <summary>
+        /// An assembly that cannot be loaded, or a plugin whose Register fails, is logged and left out.
+        /// </summary>
+        public void LoadPlugins(string searchExt = "*.dll", bool autoUpdate = false)
+        {
+            var folder = appInformation_.ExecutedLocation.DirectoryName;
+            foreach (var file in Directory.EnumerateFiles(folder, searchExt))
+            {
+                Type[] types;
+                try
+                {
+                    types = Assembly.LoadFrom(file).GetExportedTypes();
+                }
+                catch (Exception exc) when (exc is BadImageFormatException or FileLoadException or ReflectionTypeLoadException or FileNotFoundException or TypeLoadException)
+                {
+                    continue;
+                }
+
+                foreach (var type in types.Where(t => typeof(IBasePlugin).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract))
+                {
+                    try
+                    {
+                        var plugin = (IBasePlugin)Activator.CreateInstance(type);
+                        plugin.Register();
+                        plugins_.Add(plugin);
+                        logProvider_.Trace($"Plugin {type.FullName} loaded from {file}");
+                    }
+                    catch (Exception exc)
+                    {
+                        logProvider_.Error(exc);
+                    }
+                }
+            }
+        }
+
+        public void UnloadPlugins()
+        {
+            foreach (var plugin in plugins_)
+            {
+                try
+                {
+                    plugin.Deregister();
+                }
+                catch (Exception exc)
+                {
+                    logProvider_.Error(exc);
+                }
+            }
+            plugins_.Clear();
+        }
+    }
+}

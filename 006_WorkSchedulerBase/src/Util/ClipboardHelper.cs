@@ -1,0 +1,34 @@
+using System.Windows;
+
+namespace WorkScheduler.Base.Util
+{
+    /// <summary>
+    /// Table rows in the clipboard: one line each, the columns separated by tabs.
+    /// </summary>
+    public static class ClipboardHelper
+    {
+        public enum LineSeparator
+        {
+            Tab,
+            Semicolon
+        }
+
+        /// <summary>
+        /// The rows of the text in the clipboard; empty lines are left out.
+        /// </summary>
+        public static IEnumerable<string[]> ParseClipboardData()
+        {
+            var text = Clipboard.ContainsText() ? Clipboard.GetText() : string.Empty;
+            char separator = text.Contains('\t') ? '\t' : ';';
+            return text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
+                       .Select(line => line.Split(separator).Select(x => x.Trim()).ToArray())
+                       .ToList();
+        }
+
+        public static void WriteClipboardData(IEnumerable<string[]> rows, LineSeparator separator)
+        {
+            var column = separator == LineSeparator.Tab ? "\t" : ";";
+            Clipboard.SetText(string.Join(Environment.NewLine, rows.Select(row => string.Join(column, row))));
+        }
+    }
+}
