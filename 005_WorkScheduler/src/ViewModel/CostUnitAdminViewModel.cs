@@ -62,7 +62,7 @@ namespace WorkScheduler.ViewModel
         #region Konstruktoren
 
         public CostUnitAdminViewModel()
-            : this(null, new Messenger(), new CostUnitProxy(), new ExportSynchronizationProxy(), new CostTypeProxy(), new Util.ShowWindow(new Messenger()))
+            : this(SimpleIoc.Default.GetInstance<IApplicationConfiguration>(), new Messenger(), new CostUnitProxy(), new ExportSynchronizationProxy(), new CostTypeProxy(), new Util.ShowWindow(new Messenger()))
         {
         }
 

@@ -689,7 +689,6 @@ namespace WorkScheduler.ViewModel
             ExportSynchronize = AsyncCommands.Create(RaiseExportSynchronize);
             SaveTimeItem = new RelayCommand(RaiseSaveTimeItem, true);
             SaveAllTimeItem = new RelayCommand(RaiseSaveAllTimeItem, true);
-            PutIn = new RelayCommand(RaisePutIn, true);
 
             CreatePublicHolidays = new RelayCommand(RaiseCreatePublicHolidays, true);
             ViewModeChange = new RelayCommand<SchedulerViewMode>(RaiseViewModeChange, true);

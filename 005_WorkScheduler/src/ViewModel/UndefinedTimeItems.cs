@@ -44,12 +44,16 @@ namespace WorkScheduler.ViewModel
             logProvider_ = logProvider ?? throw new ArgumentNullException(nameof(logProvider));
             showWindow_ = showWindow ?? throw new ArgumentNullException(nameof(showWindow));
             startedAt_ = DateTime.Now;
-            if (active_ == null)
-            {
-                SystemEvents.SessionSwitch += (s, e) => active_?.OnSessionSwitch(e.Reason);
-                SystemEvents.PowerModeChanged += (s, e) => active_?.OnPowerModeChanged(e.Mode);
-            }
+            // The system's session events exist on Windows only.
+            if (active_ == null && OperatingSystem.IsWindows())
+                SubscribeSystemEvents();
             active_ = this;
+        }
+
+        private static void SubscribeSystemEvents()
+        {
+            SystemEvents.SessionSwitch += (s, e) => DispatcherHelper.CheckBeginInvokeOnUI(() => active_?.OnSessionSwitch(e.Reason));
+            SystemEvents.PowerModeChanged += (s, e) => DispatcherHelper.CheckBeginInvokeOnUI(() => active_?.OnPowerModeChanged(e.Mode));
         }
 
         public UndefinedTimeItems SetTimeOffset(TimeSpan timeOffset) { timeOffset_ = timeOffset; return this; }
@@ -177,7 +181,7 @@ namespace WorkScheduler.ViewModel
                 case SessionSwitchReason.SessionUnlock:
                 case SessionSwitchReason.ConsoleConnect:
                 case SessionSwitchReason.RemoteConnect:
-                    Unlock();
+                    _ = Unlock();
                     break;
             }
         }
@@ -185,38 +189,38 @@ namespace WorkScheduler.ViewModel
         private void OnPowerModeChanged(PowerModes mode)
         {
             if (mode == PowerModes.Suspend) Lock();
-            else if (mode == PowerModes.Resume) Unlock();
+            else if (mode == PowerModes.Resume) _ = Unlock();
         }
 
         /// <summary>
         /// Books up to the lock and stops booking.
         /// </summary>
-        private void Lock()
+        internal void Lock()
         {
             if (CurrentlyLocked) return;
-            DispatcherHelper.CheckInvokeOnUI(SetTill);
+            SetTill();
             lockedSince_ = Now;
             logProvider_.WriteTrace($"Locked at {lockedSince_:t}");
         }
 
-        private void Unlock()
+        /// <summary>
+        /// Asks what the time away was, then reports the resume.
+        /// </summary>
+        internal async System.Threading.Tasks.Task Unlock()
         {
             if (!CurrentlyLocked) return;
             var since = lockedSince_.Value;
             lockedSince_ = null;
             logProvider_.WriteTrace($"Unlocked, locked since {since:t}");
-            DispatcherHelper.CheckBeginInvokeOnUI(async () =>
+            try
             {
-                try
-                {
-                    await AskAfterLock(since);
-                }
-                catch (Exception exc)
-                {
-                    ExcHandler.ShowException(exc);
-                }
-                resume_?.Invoke();
-            });
+                await AskAfterLock(since);
+            }
+            catch (Exception exc)
+            {
+                ExcHandler.ShowException(exc);
+            }
+            resume_?.Invoke();
         }
 
         /// <summary>
