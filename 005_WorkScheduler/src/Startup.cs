@@ -57,7 +57,7 @@ public static class Startup
 			App application = new App();
 			Factory.InitializeFactory(() =>
 			{
-				if (SimpleIoc.Default.GetInstance<IApplicationConfiguration>().DefaultOptionSettings.TryGetValue(Settings.SchedulerDefaultView.ToString(), out OptionSetting optionSetting))
+				if (SimpleIoc.Default.GetInstance<IApplicationConfiguration>().DefaultOptionSettings.TryGetValue(Settings.SchedulerWeekday.ToString(), out OptionSetting optionSetting))
 				{
 					optionSetting.SetType(OptionSettingType.ListEnumSimple<SchedulerViewMode>());
 				}

@@ -11,7 +11,7 @@ namespace WorkScheduler.Util
         public AppInformation()
         {
             ExecutedLocation = new FileInfo(Environment.ProcessPath ?? typeof(AppInformation).Assembly.Location);
-            DataLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "WorkScheduler");
+            DataLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "WorkScheduler");
             LogLocation = Path.Combine(DataLocation, "Log");
             Directory.CreateDirectory(DataLocation);
             Directory.CreateDirectory(LogLocation);

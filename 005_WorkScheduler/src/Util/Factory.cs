@@ -75,7 +75,6 @@ namespace WorkScheduler.Util
             configuration_ = new ApplicationConfiguration(liteDB);
             configuration_.Load();
             ioc.Register<IApplicationConfiguration>(configuration_);
-            ioc.Register<IInterfaceVersionProvider>(new InterfaceVersionProvider(configuration_));
 
             currentOptions_.Clear();
             currentOptions_.Add((nameof(Settings.DataProvider), p => Select(data, p, x => x.ReadDBFile())));
@@ -90,7 +89,7 @@ namespace WorkScheduler.Util
             AddDefaultOptions(configuration_);
             configure?.Invoke();
 
-            pluginManager_ = new PluginManager(appInformation, logProvider_);
+            pluginManager_ = new PluginManager(logProvider_);
             pluginManager_.LoadPlugins();
 
             SelectCurrent(data, nameof(Settings.DataProvider), x => x.ReadDBFile());

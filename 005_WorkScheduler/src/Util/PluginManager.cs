@@ -5,18 +5,16 @@ using WorkScheduler.Base.Interface;
 namespace WorkScheduler.Util
 {
     /// <summary>
-    /// Loads the plugins beside the program: every public IBasePlugin class of the assemblies
+    /// Loads the plugins in the program's folder: every public IBasePlugin class of the assemblies
     /// there is created and registered.
     /// </summary>
     internal class PluginManager : IPluginManager
     {
-        private readonly IAppInformation appInformation_;
         private readonly ILogProvider logProvider_;
         private readonly List<IBasePlugin> plugins_ = new();
 
-        public PluginManager(IAppInformation appInformation, ILogProvider logProvider)
+        public PluginManager(ILogProvider logProvider)
         {
-            appInformation_ = appInformation ?? throw new ArgumentNullException(nameof(appInformation));
             logProvider_ = logProvider ?? throw new ArgumentNullException(nameof(logProvider));
         }
 
@@ -27,8 +25,7 @@ namespace WorkScheduler.Util
         /// </summary>
         public void LoadPlugins(string searchExt = "*.dll", bool autoUpdate = false)
         {
-            var folder = appInformation_.ExecutedLocation.DirectoryName;
-            foreach (var file in Directory.EnumerateFiles(folder, searchExt))
+            foreach (var file in Directory.EnumerateFiles(AppContext.BaseDirectory, searchExt))
             {
                 Type[] types;
                 try

@@ -42,7 +42,7 @@ namespace WorkScheduler.ViewModel
         public UndefinedTimeItems(LogProviderProxy logProvider, IShowWindow showWindow)
         {
             logProvider_ = logProvider ?? throw new ArgumentNullException(nameof(logProvider));
-            showWindow_ = showWindow ?? throw new ArgumentNullException(nameof(showWindow));
+            showWindow_ = showWindow;
             startedAt_ = DateTime.Now;
             // The system's session events exist on Windows only.
             if (active_ == null && OperatingSystem.IsWindows())

@@ -25,7 +25,6 @@ namespace WorkScheduler.Base.Model
         SynchronizationActivated,
         SynchronizationLastDayActivated,
         SchedulerWeekday,
-        SchedulerDefaultView,
         AutoScrollView,
         DeactivateAutoTimeset,
         MaxHourForSwitchingNewDay,
