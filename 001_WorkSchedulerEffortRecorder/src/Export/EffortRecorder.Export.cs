@@ -215,7 +215,7 @@ namespace WorkScheduler.EffortRecorder.Export
 
             // A whole holiday or sick-leave item takes precedence, so all other items of that day
             // are ignored and only the first such item's caption is used.
-            IExportItem? onSickLeaveHoliday = elems.FirstOrDefault(x => x.Type == TimeItemTypes.Holiday || x.Type == TimeItemTypes.OnSickLeave);
+            IExportItem? onSickLeaveHoliday = elems.FirstOrDefault(x => x.Type == TimeItemTypes.Holiday || x.Type == TimeItemTypes.Ill || x.Type == TimeItemTypes.ChildSick);
             if (onSickLeaveHoliday != null)
             {
                 // Holiday/sick leave → add a working time without a time range and the caption as comment
@@ -223,7 +223,7 @@ namespace WorkScheduler.EffortRecorder.Export
             }
             else
             {
-                List<IExportItem> holidayIll_Day = elems.Where(x => x.Type == TimeItemTypes.DayHoliday || x.Type == TimeItemTypes.DayOnSickLeave).ToList();
+                List<IExportItem> holidayIll_Day = elems.Where(x => x.Type == TimeItemTypes.CompensatoryTimeOff).ToList();
                 if (holidayIll_Day.Count > 0)
                 {
                     // The indexer throws KeyNotFoundException if SetWorkingTimes was given a
@@ -237,7 +237,7 @@ namespace WorkScheduler.EffortRecorder.Export
                 }
 
                 // Working items are passed on in order of their start time.
-                var workElems = elems.Where(x => x.Type == TimeItemTypes.Working).OrderBy(x => x.From).ToList();
+                var workElems = elems.Where(x => x.Type == TimeItemTypes.Work).OrderBy(x => x.From).ToList();
                 if (workElems.Count > 0)
                 {
                     ExportHelper.ExportWorking(workElems, this.makeTimesForLaw_, this.UseCommentForGroupProjectAndTask, (idx, from, till, homeOffice) =>

@@ -665,6 +665,12 @@ namespace WorkScheduler.EffortRecorder.Export
             exportingTaskHours_.Add(taskHour);
         }
 
+        /// <summary>
+        /// Shows a notice; kept apart so that the export itself runs without the WPF assemblies.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowMessage(string text) => MessageBox.Show(text);
+
         internal virtual void SendWorkingTime(DateTime exportDate, List<EffortRecorderRequestResultWorkingTime> currentWorkingTimes, List<EffortRecorderWorkingTime> workingTimes)
         {
             if (connection_ == null)
@@ -708,7 +714,7 @@ namespace WorkScheduler.EffortRecorder.Export
             // their count.
             if (!deleteNotUsedElements_ && unused > 0)
             {
-                MessageBox.Show(ResManager.GetLanguageTextFormat("WorkScheduler.EffortRecorder.General", clk_Error_NotDeletedWorkingTime, exportDate, unused));
+                ShowMessage(ResManager.GetLanguageTextFormat("WorkScheduler.EffortRecorder.General", clk_Error_NotDeletedWorkingTime, exportDate, unused));
             }
 
             var requestUrl = ApplicationConfiguration.GetOptionAsString(EffortRecorderOnline.SettingProjectNumberUrl);
@@ -777,7 +783,7 @@ namespace WorkScheduler.EffortRecorder.Export
 
             if (!deleteNotUsedElements_ && unused > 0)
             {
-                MessageBox.Show(ResManager.GetLanguageTextFormat("WorkScheduler.EffortRecorder.General", clk_Error_NotDeletedTaskHour, exportDate, unused));
+                ShowMessage(ResManager.GetLanguageTextFormat("WorkScheduler.EffortRecorder.General", clk_Error_NotDeletedTaskHour, exportDate, unused));
             }
 
             var requestUrl = ApplicationConfiguration.GetOptionAsString(EffortRecorderOnline.SettingTaskUrl);

@@ -12,7 +12,7 @@ using WorkScheduler.Util;
 namespace WorkScheduler.Model
 {
   [Serializable, DebuggerDisplay("{Index} / {From} - {Till} / {Type} - {IsLastTimeItem} / {CostUnit} - {Task}")]
-  public class TimeItem : Base.Model.ViewModelBase, ISerializable, ITimeItem, ICloneable, IComparable<TimeItem>
+  public class TimeItem : Base.Model.ViewModelBase, ISerializable, ITimeItem, ICloneable, IComparable<TimeItem>, IExportItem
   {
     /// <summary>
     /// Minuten-Granularität der Zeitwerte
@@ -314,6 +314,17 @@ namespace WorkScheduler.Model
         homeOffice_ = homeOffice_
       };
       // Display is not copied and is rebuilt from the copied fields.
+      ti.SetDisplay();
+      return ti;
+    }
+
+    /// <summary>
+    /// A copy for exports that leave out the comment.
+    /// </summary>
+    public IExportItem CloneWithoutComment()
+    {
+      var ti = (TimeItem)Clone();
+      ti._caption = string.Empty;
       ti.SetDisplay();
       return ti;
     }

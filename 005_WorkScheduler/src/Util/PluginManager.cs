@@ -30,14 +30,19 @@ namespace WorkScheduler.Util
                 Type[] types;
                 try
                 {
-                    types = Assembly.LoadFrom(file).GetExportedTypes();
+                    types = Assembly.LoadFrom(file).GetTypes();
                 }
-                catch (Exception exc) when (exc is BadImageFormatException or FileLoadException or ReflectionTypeLoadException or FileNotFoundException or TypeLoadException)
+                catch (ReflectionTypeLoadException exc)
+                {
+                    // The types that could be loaded; a plugin class among them still counts.
+                    types = exc.Types.Where(t => t != null).ToArray();
+                }
+                catch (Exception exc) when (exc is BadImageFormatException or FileLoadException or FileNotFoundException)
                 {
                     continue;
                 }
 
-                foreach (var type in types.Where(t => typeof(IBasePlugin).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract))
+                foreach (var type in types.Where(t => t.IsPublic && t.IsClass && !t.IsAbstract && typeof(IBasePlugin).IsAssignableFrom(t)))
                 {
                     try
                     {

@@ -90,7 +90,7 @@ namespace WorkScheduler.Util
             return ShowDialogOwnWindow(viewModel, messengerIdentCode, startAction, width, height);
         }
 
-        void IShowWindow.Show(object viewModel, string title, string messengerIdentCode, UIElement container, int? width, int? height, Action startAction)
+        void IShowWindow.Show(object viewModel, string title, string messengerIdentCode, object container, int? width, int? height, Action startAction)
         {
             // A window shown without a dialog needs an ident code, because only a close message
             // sent to that code can close it.
@@ -99,7 +99,7 @@ namespace WorkScheduler.Util
                 throw new ArgumentNullException(nameof(messengerIdentCode));
             }
 
-            Show(viewModel, title, messengerIdentCode, container, width, height, startAction, false);
+            Show(viewModel, title, messengerIdentCode, (UIElement)container, width, height, startAction, false);
         }
 
         /// <summary>

@@ -18,11 +18,11 @@ namespace WorkScheduler.Base.Util
 
         public event EventHandler CanExecuteChanged
         {
-            add => CommandManager.RequerySuggested += value;
-            remove => CommandManager.RequerySuggested -= value;
+            add => CommandRequery.Add(value);
+            remove => CommandRequery.Remove(value);
         }
 
-        public void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
+        public void RaiseCanExecuteChanged() => CommandRequery.Invalidate();
 
         public virtual bool CanExecute(object? parameter) => !isExecuting_;
 

@@ -26,11 +26,11 @@ namespace WorkScheduler.Base.Util
 
         public event EventHandler CanExecuteChanged
         {
-            add => CommandManager.RequerySuggested += value;
-            remove => CommandManager.RequerySuggested -= value;
+            add => CommandRequery.Add(value);
+            remove => CommandRequery.Remove(value);
         }
 
-        public void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
+        public void RaiseCanExecuteChanged() => CommandRequery.Invalidate();
 
         public bool CanExecute(object parameter) => canExecute_ == null || canExecute_(parameter);
 

@@ -6,8 +6,8 @@ using WorkScheduler.Util;
 namespace WorkScheduler.Tests.Program
 {
     /// <summary>
-    /// Starts the program's services once, as Startup does (without the dialogs), with the user's
-    /// data in a temporary folder.
+    /// Starts the program's services and plug-ins once, as Startup does, with the user's data in a
+    /// temporary folder and the dialogs answered by the tests.
     /// </summary>
     public static class ProgramFixture
     {
@@ -15,13 +15,21 @@ namespace WorkScheduler.Tests.Program
         {
             var home = Path.Combine(Path.GetTempPath(), "ws-program-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
-            // The dialogs (IShowWindow) are WPF and stay out: plugins that need them are left out.
-            Factory.InitializeFactory(() => SimpleIoc.Default.Register<WorkingTimeProvider>());
+            Factory.InitializeFactory(() =>
+            {
+                SimpleIoc.Default.Register<WorkingTimeProvider>();
+                SimpleIoc.Default.Register<IShowWindow>(ShowWindow);
+            });
             Configuration = SimpleIoc.Default.GetInstance<IApplicationConfiguration>();
             return home;
         });
 
         public static string DataFolder => dataFolder_.Value;
+
+        /// <summary>
+        /// The dialogs, answered by the tests.
+        /// </summary>
+        public static FakeShowWindow ShowWindow { get; } = new();
 
         /// <summary>
         /// The program's configuration (other tests register their own in SimpleIoc later).

@@ -19,7 +19,7 @@ namespace WorkScheduler.Tests.Program
 
             Assert.IsType<LiteDBDataProvider>(ioc.GetInstance<IPluginProxy<IDataProvider>>().Current);
             Assert.IsType<LiteDBDataProvider>(costUnits.Current);
-            Assert.Equal("000000", Assert.Single(costUnits.Current.CostUnits).Projectnumber);
+            Assert.Contains(costUnits.Current.CostUnits, x => x.Projectnumber == "000000");
             Assert.Equal("15", configuration.GetOptionAsString(nameof(Settings.GranularityTimeItem)));
 
             var changes = 0;
