@@ -100,6 +100,23 @@ namespace WorkScheduler.Excel
 				IsExtended = true
 			});
 
+			// The project numbers of the first two cost unit columns (break time, missing time).
+			applicationConfig.DefaultOptionSettings.Add(new OptionSetting(Export.Settings.CostUnitBreakTime, "000000", (IList<string>)null)
+			{
+				Description = GetSettingDescription(Export.Settings.CostUnitBreakTime),
+				SortOrder = ++sortOrder,
+				Group = group,
+				IsExtended = true
+			});
+
+			applicationConfig.DefaultOptionSettings.Add(new OptionSetting(Export.Settings.CostUnitMissing, "000000", (IList<string>)null)
+			{
+				Description = GetSettingDescription(Export.Settings.CostUnitMissing),
+				SortOrder = ++sortOrder,
+				Group = group,
+				IsExtended = true
+			});
+
 			// Unlike the other settings in this group, this one is not flagged IsExtended.
 			applicationConfig.DefaultOptionSettings.Add(new OptionSetting("ExcelTimesheetReport.TableName", "KW xxx", (IList<string>)null)
 			{

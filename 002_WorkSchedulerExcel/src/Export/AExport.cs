@@ -186,14 +186,14 @@ namespace WorkScheduler.Excel.Export
 			SetTimes(exportDate, from, breakFrom, breakTill, till);
 
 			// Minutes become hours, so 90 minutes gives 1.5.
-			foreach (var groupByCostUnit in elems.Where(x => x.Type == TimeItemTypes.Detail).GroupBy(x => x.CostUnit))
+			foreach (var groupByCostUnit in elems.Where(x => x.Type == TimeItemTypes.Work).GroupBy(x => x.CostUnit))
 			{
 				SetCostUnit(exportDate, groupByCostUnit.Key, groupByCostUnit.Sum(x => x.Duration.TotalMinutes / 60.0));
 			}
 
 			// Remainder hours are written as negatives, so 30 minutes gives -0.5. A cost unit can
 			// get both a positive and a negative call.
-			foreach (var groupByCostUnit in elems.Where(x => x.Type == TimeItemTypes.Remainder).GroupBy(x => x.CostUnit))
+			foreach (var groupByCostUnit in elems.Where(x => x.Type == TimeItemTypes.CompensatoryTimeOff).GroupBy(x => x.CostUnit))
 			{
 				SetCostUnit(exportDate, groupByCostUnit.Key, groupByCostUnit.Sum(x => x.Duration.TotalMinutes / 60.0) * (-1));
 			}

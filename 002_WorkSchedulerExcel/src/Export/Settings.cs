@@ -19,5 +19,11 @@ internal static class Settings
 	public const string ExportExcelColumnCode = "ExportExcelColumnCode";
 	public const string ExportExcelCodeIll = "ExportExcelCodeIll";
 	public const string ExportExcelCodeHoliday = "ExportExcelCodeHoliday";
+	/// <summary>
+	/// Keys for the project numbers of the first two cost unit columns: break time and missing
+	/// time.
+	/// </summary>
+	public const string CostUnitBreakTime = "CostUnitBreakTime";
+	public const string CostUnitMissing = "CostUnitMissing";
 	#endregion Custom Property
 }

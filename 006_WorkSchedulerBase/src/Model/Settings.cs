@@ -17,8 +17,6 @@ namespace WorkScheduler.Base.Model
         CostUnitHoliday,
         CostUnitIll,
         CostUnitCompensatoryTimeOff,
-        CostUnitBreakTime,
-        CostUnitMissing,
         CompensatoryTimeOffComment,
         ChildSickComment,
         GranularityTimeItem,

@@ -1,0 +1,109 @@
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using WorkScheduler.Base.Interface;
+using WorkScheduler.Base.Model;
+using WorkScheduler.Base.Service;
+using WorkScheduler.Excel.Common;
+using WorkScheduler.Excel.Export;
+using WorkScheduler.Model;
+using WorkScheduler.Tests.Program;
+
+namespace WorkScheduler.Tests.Excel
+{
+    public class ExcelTests
+    {
+        private static T Provider<T>(string name) where T : class, IPlugin
+            => SimpleIoc.Default.GetInstance<IPluginProxy<T>>().Elements.Single(x => x.PluginName == name);
+
+        private static string Cell(string file, string sheet, string reference)
+        {
+            using var doc = SpreadsheetDocument.Open(file, false);
+            var id = doc.WorkbookPart.Workbook.Descendants<Sheet>().Single(x => x.Name == sheet).Id.Value;
+            var part = (WorksheetPart)doc.WorkbookPart.GetPartById(id);
+            return part.Worksheet.Descendants<Cell>().FirstOrDefault(x => x.CellReference == reference)?.CellValue?.Text;
+        }
+
+        private static void AddCostUnit(int key, string projectnumber)
+        {
+            var costUnits = SimpleIoc.Default.GetInstance<IPluginProxy<ICostUnitProvider>>().Current.CostUnits;
+            if (!costUnits.Contains(key))
+                costUnits.Add(new CostUnit(key, projectnumber + " / Excel") { Projectnumber = projectnumber });
+        }
+
+        /// <summary>
+        /// What Connect does after its file dialog.
+        /// </summary>
+        private static void Open(object export, string file, string workbookField)
+        {
+            var field = export.GetType().GetField(workbookField, BindingFlags.Instance | BindingFlags.NonPublic)
+                ?? typeof(AExport).GetField(workbookField, BindingFlags.Instance | BindingFlags.NonPublic);
+            field.SetValue(export, workbookField == "_filePath" ? file : new OpenXmlWorkbook(file));
+        }
+
+        [Fact]
+        public void AMonthGivesTimesBreaksHoursAndAbsenceCodes()
+        {
+            _ = ProgramFixture.DataFolder;
+            AddCostUnit(77, "000077");
+            using var env = new TestEnvironment();
+            var file = env.PathOf("month.xlsx");
+            var excel = (ExcelOpenXML)Provider<IExportProvider>("ExcelOpenXML");
+            Open(excel, file, "_filePath");
+            Assert.True(excel.OnConnectionStringChanged());
+
+            var day = new DateTime(2026, 3, 4);
+            var holiday = new TimeItem(day.AddDays(1).AddHours(8), day.AddDays(1).AddHours(9), TimeItemTypes.Work) { Type = TimeItemTypes.Holiday };
+            var ill = new TimeItem(day.AddDays(2).AddHours(8), day.AddDays(2).AddHours(9), TimeItemTypes.Work) { Type = TimeItemTypes.Ill };
+            excel.ExportMonth(3, 2026, new List<TimeItem>
+            {
+                new(day.AddHours(8), day.AddHours(12), TimeItemTypes.Work) { CostUnit = 77 },
+                new(day.AddHours(12), day.AddHours(12.5), TimeItemTypes.Break),
+                new(day.AddHours(12.5), day.AddHours(17), TimeItemTypes.Work) { CostUnit = 77 },
+                holiday, ill,
+            });
+            excel.Disconnect();
+
+            var sheet = CultureInfo.CurrentCulture.DateTimeFormat.GetAbbreviatedMonthName(3);
+            Assert.Equal(("08:00", "12:00", "12:30", "17:00"), (Cell(file, sheet, "H12"), Cell(file, sheet, "I12"), Cell(file, sheet, "K12"), Cell(file, sheet, "L12")));
+            Assert.Equal(("000000", "000077", "8.5"), (Cell(file, sheet, "N3"), Cell(file, sheet, "O3"), Cell(file, sheet, "O12")));
+            Assert.Equal(("tu", "8", "k", "8"), (Cell(file, sheet, "A13"), Cell(file, sheet, "N13"), Cell(file, sheet, "A14"), Cell(file, sheet, "N14")));
+        }
+
+        [Fact]
+        public void TheTimesheetReportWritesAWeekSheetAndRefusesTooManyBlocks()
+        {
+            _ = ProgramFixture.DataFolder;
+            AddCostUnit(77, "000077");
+            ProgramFixture.Configuration.SetOption("ExcelTimesheetReport.UserCol", "0");
+            using var env = new TestEnvironment();
+            var file = env.PathOf("report.xlsx");
+            var report = (ExcelTimesheetReport)Provider<IExportReportProvider>("ExcelTimesheetReport");
+            Open(report, file, "owb_");
+
+            var monday = new DateTime(2026, 3, 2);
+            report.ExportTask(monday, new List<TimeItem>
+            {
+                new(monday.AddHours(8), monday.AddHours(10), TimeItemTypes.Work, "a") { CostUnit = 77 },
+                new(monday.AddHours(10), monday.AddHours(12), TimeItemTypes.Work, "b") { CostUnit = 77 },
+                new(monday.AddHours(13), monday.AddHours(15), TimeItemTypes.Work, "c") { CostUnit = 77 },
+                new(monday.AddDays(1).AddHours(9), monday.AddDays(1).AddHours(11), TimeItemTypes.Work, "d") { CostUnit = 77 },
+            });
+            report.Disconnect();
+
+            Assert.Equal("000077", Cell(file, "KW xxx", "Q4"));
+            Assert.StartsWith("2026-03-02T08:00", Cell(file, "KW 2026-10", "D18"));
+            Assert.StartsWith("2026-03-02T12:00", Cell(file, "KW 2026-10", "E18"));
+            Assert.StartsWith("2026-03-02T13:00", Cell(file, "KW 2026-10", "D19"));
+            Assert.Contains("c", Cell(file, "KW 2026-10", "H18"));
+            Assert.StartsWith("2026-03-03T09:00", Cell(file, "KW 2026-10", "D21"));
+
+            Open(report, env.PathOf("full.xlsx"), "owb_");
+            var blocks = Enumerable.Range(0, 4).Select(i => new TimeItem(monday.AddHours(8 + 2 * i), monday.AddHours(9 + 2 * i), TimeItemTypes.Work) { CostUnit = 77 }).ToList();
+            Assert.ThrowsAny<Exception>(() => report.ExportTask(monday, blocks));
+            report.Disconnect();
+        }
+    }
+}
