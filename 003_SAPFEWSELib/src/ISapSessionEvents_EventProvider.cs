@@ -708,12 +708,12 @@ namespace SAPFEWSELib
     }
 
     /// <summary>
-    /// Calls Finalize directly, then GC.SuppressFinalize keeps the collector from calling it a
+    /// Calls Finalize through reflection, then GC.SuppressFinalize keeps the collector from calling it a
     /// second time.
     /// </summary>
     public void Dispose()
     {
-      this.Finalize();
+      this.GetType().GetMethod("Finalize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke((object) this, (object[]) null);
       GC.SuppressFinalize((object) this);
     }
   }

@@ -117,7 +117,7 @@ internal class SAPGUI : Disposable
         // A fresh GUID per instance gives each helper process its own pipe name, so two instances
         // never share a pipe.
         pipename_ = Guid.NewGuid().ToString();
-        var workdir = appInformation_.ExecutedLocation.DirectoryName + @"\sap.cmd\";
+        var workdir = System.IO.Path.Combine(appInformation_.ExecutedLocation.DirectoryName, "sap.cmd");
         // The log folder is quoted because the path may contain spaces. The trailing backslash is
         // trimmed so it cannot escape the closing quote.
         var cmdArgs = $"\"/logfolder={appInformation_.LogLocation.TrimEnd('\\')}\" /pipename={pipename_}";
@@ -133,7 +133,7 @@ internal class SAPGUI : Disposable
         // error output is forwarded to the log.
         sapCmd_ = new Process
         {
-            StartInfo = new ProcessStartInfo($"{workdir}{nameof(WorkScheduler)}.SAP.cmd.exe")
+            StartInfo = new ProcessStartInfo(System.IO.Path.Combine(workdir, $"{nameof(WorkScheduler)}.SAP.cmd{(OperatingSystem.IsWindows() ? ".exe" : "")}"))
             {
                 CreateNoWindow = true,
                 UseShellExecute = false,
@@ -345,7 +345,7 @@ internal class SAPGUI : Disposable
     /// </summary>
     protected ProjectLine FromSAPGUI(SAPGUIProjectLine pl) => new(pl.Overtime == overtimeComment_
                 ? ProjectLineTypes.Overtime
-                : ProjectLineTypes.Standard)
+                : ProjectLineTypes.Normal)
     {
         ReceiverCostCenter = pl.ReceiverCostCenter,
         Network = pl.Network,
@@ -434,7 +434,7 @@ internal class SAPGUI : Disposable
     public void Write(DateTime date, IEnumerable<ProjectLine> data)
     {
         // Every line is converted with the current overtime comment and trim settings at the time
-        // of the call.
-        SendAndCheckResponse(new SAPGUIRequest { Cmd = SAPGUICmd.write, InputDate = date, Data = data.Select(x => ToSAPGUI(x)).ToList<SAPGUIData>() });
+        // of the call. Without SaveAfterWrite the helper fills the time sheet without saving it.
+        SendAndCheckResponse(new SAPGUIRequest { Cmd = saveAfterWrite_ ? SAPGUICmd.write : SAPGUICmd.writetesting, InputDate = date, Data = data.Select(x => ToSAPGUI(x)).ToList<SAPGUIData>() });
     }
 }

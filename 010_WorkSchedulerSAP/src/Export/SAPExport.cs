@@ -422,10 +422,10 @@ namespace WorkScheduler.SAP.Export
             RaiseProgressChanged(exportDate.Day, $"Export: {exportDate}");
 
             var overtimeAndErrorsAndVacations = elems.Where(x => x.Type == TimeItemTypes.Holiday
-                                                    || x.Type == TimeItemTypes.SickLeave
-                                                    || x.Type == TimeItemTypes.Vacation
-                                                    || x.Type == TimeItemTypes.Error).ToList();
-            // Holidays, sick leave, vacation and error items get both the calculated and the
+                                                    || x.Type == TimeItemTypes.Ill
+                                                    || x.Type == TimeItemTypes.ChildSick
+                                                    || x.Type == TimeItemTypes.CompensatoryTimeOff).ToList();
+            // Holidays, sick leave and compensatory time off get both the calculated and the
             // original planned hours of that weekday.
             if (overtimeAndErrorsAndVacations.Count > 0)
             {
@@ -436,7 +436,7 @@ namespace WorkScheduler.SAP.Export
 
             // Working times are sorted by start before they are handed over, so the index passed
             // to SetWorkingTime follows the time of day.
-            var worktime = elems.Where(x => x.Type == TimeItemTypes.WorkingTime).OrderBy(x => x.From).ToList();
+            var worktime = elems.Where(x => x.Type == TimeItemTypes.Work).OrderBy(x => x.From).ToList();
             if (worktime.Count > 0)
                 ExportHelper.ExportWorkingDirectMove(worktime, makeTimesForLaw_, useCommentForGroupProjectAndTask_, (idx, from, till, homeOffice) => SetWorkingTime(exportDate, idx, from, till, homeOffice ? "HO" : ""), (costUnit, task, duration, comment) => SetCostUnitTask(exportDate, costUnit, task, duration, comment));
             var totalWorkingTime = worktime.Sum(x => x.Duration.TotalHours);
