@@ -14,11 +14,12 @@ namespace WorkScheduler.Tests
             DataLocation = Path.Combine(Path.GetTempPath(), "ws-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataLocation);
             Log = new FileLogProvider(Path.Combine(DataLocation, "test.log"));
+            ExecutedLocation = new FileInfo(Path.Combine(DataLocation, "WorkScheduler.exe"));
         }
 
         public string DataLocation { get; }
         public string LogLocation => DataLocation;
-        public FileInfo ExecutedLocation => new(Path.Combine(DataLocation, "WorkScheduler.exe"));
+        public FileInfo ExecutedLocation { get; init; }
         public ILogProvider Log { get; }
 
         public string PathOf(string file) => Path.Combine(DataLocation, file);

@@ -438,11 +438,13 @@ namespace WorkScheduler.SAP.Export
             // to SetWorkingTime follows the time of day.
             var worktime = elems.Where(x => x.Type == TimeItemTypes.Work).OrderBy(x => x.From).ToList();
             if (worktime.Count > 0)
+            {
                 ExportHelper.ExportWorkingDirectMove(worktime, makeTimesForLaw_, useCommentForGroupProjectAndTask_, (idx, from, till, homeOffice) => SetWorkingTime(exportDate, idx, from, till, homeOffice ? "HO" : ""), (costUnit, task, duration, comment) => SetCostUnitTask(exportDate, costUnit, task, duration, comment));
-            var totalWorkingTime = worktime.Sum(x => x.Duration.TotalHours);
-            // The day's balance is measured against the planned hours used for calculation, which
-            // may be averaged. The overtime split uses the original hours instead.
-            WorkingTimeLines.Last().Saldo = TimeSpan.FromHours(totalWorkingTime - calcWorkingTimes_[exportDate.DayOfWeek]);
+                var totalWorkingTime = worktime.Sum(x => x.Duration.TotalHours);
+                // The day's balance is measured against the planned hours used for calculation, which
+                // may be averaged. The overtime split uses the original hours instead.
+                WorkingTimeLines.Last().Saldo = TimeSpan.FromHours(totalWorkingTime - calcWorkingTimes_[exportDate.DayOfWeek]);
+            }
         }
 
         protected virtual void SetWorkingTime(DateTime exportedDate, int idx, TimeSpan? from, TimeSpan? till, string comments)

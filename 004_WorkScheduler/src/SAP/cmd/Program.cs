@@ -110,10 +110,9 @@ public class Program
             if (!String.IsNullOrEmpty(pipeName))
 			{
                 log.Debug($"Start pipe with name {pipeName}");
-                var pipeServer = new NamedPipeServer(pipeName);
                 // Pipe requests and console commands share the same sapScript instance and go
-                // through the same dispatcher.
-                pipeServer.NewRequest += (s, e) => e.Response = PipeServer_NewRequest(log, sapScript, e.Request);
+                // through the same dispatcher; the handler is set before the pipe listens.
+                var pipeServer = new NamedPipeServer(pipeName, (s, e) => e.Response = PipeServer_NewRequest(log, sapScript, e.Request));
             }
 
             bool exit = false;

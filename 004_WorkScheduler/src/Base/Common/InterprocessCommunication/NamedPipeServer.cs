@@ -11,9 +11,10 @@ namespace WorkScheduler.Base.Common.InterprocessCommunication
         private readonly int maxNumberOfServerInstances_;
 
         /// <summary>
-        /// Defaults: up to 20 instances, with 4 listening from the start.
+        /// Defaults: up to 20 instances, with 4 listening from the start. A handler given here gets
+        /// the requests that arrive as soon as the instances listen.
         /// </summary>
-        public NamedPipeServer(string pipeName) : this(pipeName, 20, 4)
+        public NamedPipeServer(string pipeName, EventHandler<PipeMessageEventArgs> newRequest = null) : this(pipeName, 20, 4, newRequest)
         {
         }
 
@@ -21,8 +22,9 @@ namespace WorkScheduler.Base.Common.InterprocessCommunication
         /// The initial count may be zero or negative; then no instance listens until one is
         /// created.
         /// </summary>
-        public NamedPipeServer(string pipeName, int maxNumberOfServerInstances, int initialNumberOfServerInstances)
+        public NamedPipeServer(string pipeName, int maxNumberOfServerInstances, int initialNumberOfServerInstances, EventHandler<PipeMessageEventArgs> newRequest = null)
         {
+            NewRequest = newRequest;
             pipeName_ = pipeName ?? throw new ArgumentNullException(nameof(pipeName));
             if (maxNumberOfServerInstances <= 0)
                 throw new ArgumentOutOfRangeException(nameof(maxNumberOfServerInstances));
@@ -58,6 +60,7 @@ namespace WorkScheduler.Base.Common.InterprocessCommunication
                 // Requests from all instances are forwarded through this one event, with the
                 // instance as sender.
                 serverinstance.NewRequest += (s, e) => NewRequest?.Invoke(s, e);
+                serverinstance.Start();
 
                 servers_.Add(serverinstance);
             }

@@ -17,6 +17,13 @@ namespace WorkScheduler.Base.Common.InterprocessCommunication
             // Byte mode (lines carry the messages; message mode is Windows-only) and asynchronous I/O; every instance shares the pipe name and the same
             // OS-level instance cap.
             server_ = new NamedPipeServerStream(pipeName, PipeDirection.InOut, maxNumberOfServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+        }
+
+        /// <summary>
+        /// Listens for a client; called once the events are subscribed, so no request is missed.
+        /// </summary>
+        public void Start()
+        {
             server_.BeginWaitForConnection(OnConnected, null);
         }
 
