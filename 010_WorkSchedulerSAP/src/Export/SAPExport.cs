@@ -154,13 +154,13 @@ namespace WorkScheduler.SAP.Export
 
         #region Events
         /// <summary>
-        /// Returns null for a null pattern or one with a syntax error, which turns the comment
+        /// Returns null for an empty pattern or one with a syntax error, which turns the comment
         /// filter off. The first instance, built with a timeout, only checks the syntax. The
         /// returned instance has no match timeout.
         /// </summary>
         private Regex RegexTryParse(string pattern)
         {
-            if (pattern == null)
+            if (string.IsNullOrEmpty(pattern))
                 return null;
 
             try

@@ -119,6 +119,7 @@ namespace WorkScheduler.Tests.SAP
             }, export.ProjectLines.Select(x => (x.Type, x.Network, x.Activity, x.AttendanceAbsence, x.Total, x.Monday, x.Tuesday)));
             Assert.Equal(new[] { (new TimeSpan(8, 0, 0), new TimeSpan(12, 0, 0)), (new TimeSpan(12, 30, 0), new TimeSpan(19, 0, 0)) }, export.WorkingTimeLines.Select(x => (x.From.Value, x.Till.Value)));
             Assert.Equal(TimeSpan.FromHours(2.5), export.WorkingTimeLines.Last().Saldo);
+            Assert.Equal(("away", "a,b"), (export.ProjectLines[1].MondayComment, export.ProjectLines[2].TuesdayComment));
         }
 
         [Fact]
