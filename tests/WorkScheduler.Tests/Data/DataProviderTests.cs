@@ -8,8 +8,29 @@ using WorkScheduler.Data.DataProvider;
 
 namespace WorkScheduler.Tests.Data
 {
-    public class DataProviderTests
+    /// <summary>
+    /// Registers its own services in SimpleIoc.Default for each test and puts the program's back
+    /// afterwards, so the tests of the program find its services whatever the order.
+    /// </summary>
+    public class DataProviderTests : IDisposable
     {
+        private readonly (IAppInformation, ILogProvider, IApplicationConfiguration, IPluginProxy<ILogProvider>) program_;
+
+        public DataProviderTests()
+        {
+            _ = Program.ProgramFixture.DataFolder;
+            var ioc = SimpleIoc.Default;
+            program_ = (ioc.GetInstance<IAppInformation>(), ioc.GetInstance<ILogProvider>(), ioc.GetInstance<IApplicationConfiguration>(), ioc.GetInstance<IPluginProxy<ILogProvider>>());
+        }
+
+        public void Dispose()
+        {
+            SimpleIoc.Default.Register(program_.Item1);
+            SimpleIoc.Default.Register(program_.Item2);
+            SimpleIoc.Default.Register(program_.Item3);
+            SimpleIoc.Default.Register(program_.Item4);
+        }
+
         private static IDataProvider Create(string kind, TestEnvironment env)
         {
             SimpleIoc.Default.Register<IAppInformation>(env);
