@@ -20,7 +20,7 @@ namespace WorkScheduler.Tests.Program
                 SimpleIoc.Default.Register<WorkingTimeProvider>();
                 SimpleIoc.Default.Register<IShowWindow>(ShowWindow);
             });
-            Configuration = SimpleIoc.Default.GetInstance<IApplicationConfiguration>();
+            configuration_ = SimpleIoc.Default.GetInstance<IApplicationConfiguration>();
             return home;
         });
 
@@ -34,6 +34,8 @@ namespace WorkScheduler.Tests.Program
         /// <summary>
         /// The program's configuration (other tests register their own in SimpleIoc later).
         /// </summary>
-        public static IApplicationConfiguration Configuration { get; private set; }
+        public static IApplicationConfiguration Configuration => dataFolder_.Value != null ? configuration_ : null;
+
+        private static IApplicationConfiguration configuration_;
     }
 }
