@@ -33,15 +33,10 @@ namespace SAPFEWSELib.Engine
 
     internal class Component : GuiComponent
     {
-        public Component(string id, string type)
-        {
-            Id = id;
-            Type = type;
-        }
+        public Component(string id) => Id = id;
 
         public string Id { get; }
         public string Name => Id[(Id.LastIndexOf('/') + 1)..];
-        public string Type { get; }
     }
 
     internal sealed class Collection : GuiComponentCollection
@@ -60,16 +55,16 @@ namespace SAPFEWSELib.Engine
         private readonly List<GuiComponent> connections_ = new();
         private readonly Dictionary<(string, DateTime), List<string[]>> sheets_ = new();
 
-        public Application() : base("/app", "GuiApplication")
+        public Application() : base("/app")
         {
-            connections_.Add(new Connection(this, 0, "Stand-in system"));
+            connections_.Add(new Connection(this, 0));
         }
 
         public GuiComponentCollection Children => new Collection(connections_);
 
         public GuiConnection OpenConnection(string description, bool sync)
         {
-            var connection = new Connection(this, connections_.Count, description);
+            var connection = new Connection(this, connections_.Count);
             connections_.Add(connection);
             return connection;
         }
@@ -89,27 +84,24 @@ namespace SAPFEWSELib.Engine
     {
         private readonly List<GuiComponent> sessions_ = new();
 
-        public Connection(Application application, int index, string description) : base($"/app/con[{index}]", "GuiConnection")
+        public Connection(Application application, int index) : base($"/app/con[{index}]")
         {
-            Description = description;
             sessions_.Add(new Session(application, Id + "/ses[0]"));
         }
-
-        public string Description { get; }
 
         public GuiComponentCollection Children => new Collection(sessions_);
     }
 
     internal sealed class Field : Component, GuiVComponent
     {
-        public Field(string id, string type) : base(id, type) { }
+        public Field(string id) : base(id) { }
 
         public string Text { get; set; } = "";
     }
 
     internal sealed class Statusbar : Component, GuiStatusbar
     {
-        public Statusbar(string id) : base(id, "GuiStatusbar") { }
+        public Statusbar(string id) : base(id) { }
 
         public string Text { get; set; } = "";
         public string MessageType { get; private set; } = "";
@@ -125,7 +117,7 @@ namespace SAPFEWSELib.Engine
     {
         private readonly Session session_;
 
-        public Window(Session session, string id) : base(id, "GuiMainWindow") => session_ = session;
+        public Window(Session session, string id) : base(id) => session_ = session;
 
         public string Text { get; set; } = "SAP";
 
@@ -142,7 +134,7 @@ namespace SAPFEWSELib.Engine
 
         private const int c_EmptyRows = 10;
 
-        public Table(string id) : base(id, "GuiTableControl") { }
+        public Table(string id) : base(id) { }
 
         public string Text { get; set; } = "";
 
@@ -153,7 +145,7 @@ namespace SAPFEWSELib.Engine
 
         public int RowCount => Rows.Count;
 
-        public GuiComponentCollection Columns => new Collection(ColumnNames.Select(x => (GuiComponent)new Component($"{Id}/{x}", "GuiTableColumn")).ToList());
+        public GuiComponentCollection Columns => new Collection(ColumnNames.Select(x => (GuiComponent)new Component($"{Id}/{x}")).ToList());
 
         public GuiVComponent GetCell(int row, int column)
         {
@@ -176,7 +168,7 @@ namespace SAPFEWSELib.Engine
             private readonly int row_;
             private readonly int column_;
 
-            public Cell(Table table, int row, int column) : base($"{table.Id}/{ColumnNames[column]}[{column},{row}]", "GuiTextField")
+            public Cell(Table table, int row, int column) : base($"{table.Id}/{ColumnNames[column]}[{column},{row}]")
             {
                 table_ = table;
                 row_ = row;
@@ -214,13 +206,13 @@ namespace SAPFEWSELib.Engine
         private Screen screen_;
         private DateTime monday_;
 
-        public Session(Application application, string id) : base(id, "GuiSession")
+        public Session(Application application, string id) : base(id)
         {
             application_ = application;
             window_ = new Window(this, id + "/wnd[0]");
             statusbar_ = new Statusbar(id + "/wnd[0]/sbar");
-            personalNumber_ = new Field(id + "/wnd[0]/usr/ctxtCATSFIELDS-PERNR", "GuiCTextField");
-            inputDate_ = new Field(id + "/wnd[0]/usr/ctxtCATSFIELDS-INPUTDATE", "GuiCTextField");
+            personalNumber_ = new Field(id + "/wnd[0]/usr/ctxtCATSFIELDS-PERNR");
+            inputDate_ = new Field(id + "/wnd[0]/usr/ctxtCATSFIELDS-INPUTDATE");
             table_ = new Table(id + "/wnd[0]/usr/tblSAPLCATSTC_CATSD");
         }
 

@@ -7,7 +7,6 @@ namespace SAPFEWSELib
     {
         string Id { get; }
         string Name { get; }
-        string Type { get; }
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.Json;
@@ -117,7 +118,7 @@ internal class SAPGUI : Disposable
         // A fresh GUID per instance gives each helper process its own pipe name, so two instances
         // never share a pipe.
         pipename_ = Guid.NewGuid().ToString();
-        var workdir = System.IO.Path.Combine(appInformation_.ExecutedLocation.DirectoryName, "sap.cmd");
+        var workdir = Path.Combine(appInformation_.ExecutedLocation.DirectoryName, "sap.cmd");
         // The log folder is quoted because the path may contain spaces. The trailing backslash is
         // trimmed so it cannot escape the closing quote.
         var cmdArgs = $"\"/logfolder={appInformation_.LogLocation.TrimEnd('\\')}\" /pipename={pipename_}";
@@ -133,7 +134,7 @@ internal class SAPGUI : Disposable
         // error output is forwarded to the log.
         sapCmd_ = new Process
         {
-            StartInfo = new ProcessStartInfo(System.IO.Path.Combine(workdir, $"{nameof(WorkScheduler)}.SAP.cmd{(OperatingSystem.IsWindows() ? ".exe" : "")}"))
+            StartInfo = new ProcessStartInfo(Path.Combine(workdir, $"{nameof(WorkScheduler)}.SAP.cmd{(OperatingSystem.IsWindows() ? ".exe" : "")}"))
             {
                 CreateNoWindow = true,
                 UseShellExecute = false,

@@ -34,7 +34,14 @@ namespace WorkScheduler.Tests.Program
         /// <summary>
         /// The program's configuration (other tests register their own in SimpleIoc later).
         /// </summary>
-        public static IApplicationConfiguration Configuration => dataFolder_.Value != null ? configuration_ : null;
+        public static IApplicationConfiguration Configuration
+        {
+            get
+            {
+                _ = DataFolder;
+                return configuration_;
+            }
+        }
 
         private static IApplicationConfiguration configuration_;
     }
