@@ -904,9 +904,9 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
                 entryCol.Insert(idx, entry);
             }
 
-            // The month is compared against the date still stored, before Update. A newly created
+            // The month is compared against the local date still stored, before Update. A newly created
             // entry has a default From value, so it is always linked into the target month here.
-            var fromDate = entry.From;
+            var fromDate = entry.From.LocalDateTime;
             if (fromDate.Year != year || fromDate.Month != month)
             {
                 // The entry is moved from the month of its old date to the requested month, so it

@@ -343,14 +343,17 @@ namespace WorkScheduler.Data.DataProvider
                 Task = element.Task,
                 Guid = element.Guid
             };
-            var els = from e in y.Elements() where e.Attribute("Idx").Value == idx.ToString() select e;
-
-            XElement el;
-            // A negative idx always creates a new entry, even if some element carried that
-            // negative index.
-            if (els.Count() > 0 && idx >= 0)
+            // The entry is found by its Guid, as the index is unique only within a month: an entry of
+            // another month is taken out there and saved as new in this month.
+            var el = _xDoc.Root.Elements().Elements().FirstOrDefault(e => e.Attribute("Guid").Value == item.Guid.ToString());
+            if (el != null && el.Parent != y)
             {
-                el = els.First();
+                el.Remove();
+                el = null;
+            }
+            // A negative idx always creates a new entry.
+            if (el != null && idx >= 0)
+            {
                 // Changed and added events are raised before the attributes are set and before the
                 // file is written.
                 OnElementChanged(item);

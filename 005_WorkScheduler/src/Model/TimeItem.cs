@@ -634,6 +634,10 @@ namespace WorkScheduler.Model
     }
     private int _costUnit;
 
+    /// <summary>
+    /// Project number of the cost unit; derived from it, so the XML import leaves it out.
+    /// </summary>
+    [System.Xml.Serialization.XmlIgnore]
     public string ProjectNumber
     {
       get => projectNumber_;

@@ -99,6 +99,41 @@ namespace WorkScheduler.Tests.Data
             Assert.Single(provider.ReadElements(2026, 4));
         }
 
+        [Theory]
+        [InlineData("LiteDB")]
+        [InlineData("XML")]
+        public void AnEntryMovedToThePreviousMonthLeavesNoCopyAndKeepsTheOtherEntriesAheadOfUtc(string kind)
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Berlin");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                using var env = new TestEnvironment();
+                var provider = Create(kind, env);
+                provider.ReadDBFile();
+                provider.SaveElement(2026, 12, -1, Entry(new DateTime(2026, 12, 3, 9, 0, 0), 1, "Keep"));
+                var moved = Entry(new DateTime(2026, 12, 1, 0, 30, 0), 1, "Moved");
+                int idx = provider.SaveElement(2026, 12, -1, moved);
+                provider.SaveElement(2026, 11, -1, Entry(new DateTime(2026, 11, 2, 9, 0, 0), 1, "Nov0"));
+                provider.SaveElement(2026, 11, -1, Entry(new DateTime(2026, 11, 3, 9, 0, 0), 1, "Nov1"));
+
+                moved.From = new DateTime(2026, 11, 29, 0, 30, 0);
+                moved.Till = moved.From.AddHours(1);
+                idx = provider.SaveElement(2026, 11, idx, moved);
+
+                Assert.Equal(new[] { "Moved", "Nov0", "Nov1" }, provider.ReadElements(2026, 11).Select(x => x.Caption).Order());
+                Assert.Equal("Keep", Assert.Single(provider.ReadElements(2026, 12)).Caption);
+                provider.ResetElement(2026, 11, idx);
+                Assert.Equal(new[] { "Nov0", "Nov1" }, provider.ReadElements(2026, 11).Select(x => x.Caption).Order());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
         [Fact]
         public void LiteDBKeepsCostUnitsCostTypesFavouritesAndConfigurationWithSeeds()
         {

@@ -1,3 +1,6 @@
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Xml.Serialization;
 using WorkScheduler.Base.Common.Holidays;
 using WorkScheduler.Base.Interface;
 using WorkScheduler.Base.Model;
@@ -86,6 +89,19 @@ namespace WorkScheduler.Tests.Program
             holiday.Type = TimeItemTypes.Holiday;
             Assert.Equal(day.AddHours(8), holiday.From);
             Assert.Equal(TimeSpan.FromHours(8), holiday.Duration);
+        }
+
+        [Fact]
+        public void AnXmlFileOfTimeItemsImports()
+        {
+            _ = ProgramFixture.DataFolder;
+            var day = new DateTime(2026, 3, 4);
+            var serializer = new XmlSerializer(typeof(ObservableCollection<TimeItem>));
+            var file = new StringWriter();
+            serializer.Serialize(file, new ObservableCollection<TimeItem> { new(day.AddHours(8), day.AddHours(10), TimeItemTypes.Work, "Imported") });
+
+            var read = Assert.Single((ObservableCollection<TimeItem>)serializer.Deserialize(new StringReader(file.ToString())));
+            Assert.Equal((day.AddHours(8), day.AddHours(10), "Imported"), (read.From, read.Till, read.Caption));
         }
 
         [Fact]
