@@ -92,6 +92,7 @@ namespace WorkScheduler.Model
       AppConfig_SettingChanged(appConf, new SettingEventArgs(Base.Model.Settings.CostUnitIll.ToString(), null, false));
       AppConfig_SettingChanged(appConf, new SettingEventArgs(Base.Model.Settings.CompensatoryTimeOffComment.ToString(), null, false));
       AppConfig_SettingChanged(appConf, new SettingEventArgs(Base.Model.Settings.ChildSickComment.ToString(), null, false));
+      AppConfig_SettingChanged(appConf, new SettingEventArgs(Base.Model.Settings.GranularityTimeItem.ToString(), null, false));
 
       // Static subscription for the application's lifetime; every later change updates the cache
       // shared by all items.
@@ -514,6 +515,7 @@ namespace WorkScheduler.Model
               break;
             case TimeItemTypes.Work:
               _costUnit = oldWorkCostUnit_;
+              projectNumber_ = CostUnitProvider.Current.CostUnits.Contains(_costUnit) ? CostUnitProvider.Current.CostUnits[_costUnit].Projectnumber : string.Empty;
               _task = oldWorkTask_;
               homeOffice_ = oldHomeOffice_;
               break;

@@ -6,6 +6,7 @@ using WorkScheduler.Base.Model;
 using WorkScheduler.Base.Provider;
 using WorkScheduler.Base.Service;
 using WorkScheduler.Base.Util;
+using WorkScheduler.Controls;
 using WorkScheduler.Data.DataProvider;
 
 namespace WorkScheduler.Util
@@ -233,7 +234,7 @@ namespace WorkScheduler.Util
                 new(nameof(Settings.CompensatoryTimeOffComment), "Zeitausgleich"),
                 new(nameof(Settings.ChildSickComment), "Kind krank"),
                 new(nameof(Settings.GranularityTimeItem), "15", OptionSettingType.Number(1, 60)),
-                new(nameof(Settings.SchedulerWeekday), "WorkWeek"),
+                new(nameof(Settings.SchedulerWeekday), "WorkWeek", OptionSettingType.ListEnumSimple<SchedulerViewMode>()),
                 new(nameof(Settings.SynchronizationActivated), "False", boolean),
                 new(nameof(Settings.SynchronizationLastDayActivated), "False", boolean),
                 new(nameof(Settings.AutoScrollView), "True", boolean),

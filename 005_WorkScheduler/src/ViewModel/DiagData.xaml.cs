@@ -139,16 +139,7 @@ namespace WorkScheduler.ViewModel
         {
             foreach (var entry in entries)
             {
-                items.Add(new TimeItem()
-                {
-                    Index = entry.Idx,
-                    From = entry.From.LocalDateTime,
-                    Till = entry.Till.LocalDateTime,
-                    Caption = entry.Caption,
-                    Type = (TimeItemTypes)entry.Type,
-                    CostUnit = entry.CostUnit,
-                    Guid = entry.Guid
-                });
+                items.Add(new TimeItem(entry));
             }
         }
 

@@ -546,6 +546,7 @@ namespace WorkScheduler.ViewModel
             LogProvider.WriteTrace("Write Configuration");
 
             ApplicationConfiguration.SetOption(Settings.SynchronizationActivated, SynchronizationActivated.ToString());
+            ApplicationConfiguration.SetOption(Settings.SynchronizationLastDayActivated, SyncronizationLastDayActivated.ToString());
             ApplicationConfiguration.SetOption(Settings.SchedulerWeekday, ViewMode.ToString());
             ApplicationConfiguration.SetOption(Settings.AutoScrollView, AutoScrollActivated.ToString());
 
@@ -2960,7 +2961,7 @@ namespace WorkScheduler.ViewModel
             if (messageResult == MessageBoxResult.Yes)
             {
                 // The installer starts and the application quits so the update can replace it.
-                Process.Start(new ProcessStartInfo(AutoUpdater.NewVersion.FilePath));
+                Process.Start(new ProcessStartInfo(AutoUpdater.NewVersion.FilePath) { UseShellExecute = true });
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
                     WorkScheduler.Services.WorkSchedulerCommands.QuitWindow.Execute(this, null);

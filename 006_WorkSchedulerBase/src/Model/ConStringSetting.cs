@@ -31,7 +31,8 @@ namespace WorkScheduler.Base.Model
         public ConStringSetting(string name, string servername, string catalogname, string username, string password, bool passwordEncrypted, int connectionTimeout)
         {
             Name = name;
-            ProviderName = string.Empty;
+            // The server, catalog, user and password form is the SqlClient one.
+            ProviderName = "System.Data.SqlClient";
             Servername = servername ?? string.Empty;
             Catalogname = catalogname ?? string.Empty;
             Username = username ?? string.Empty;

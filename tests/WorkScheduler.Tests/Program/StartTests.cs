@@ -21,6 +21,7 @@ namespace WorkScheduler.Tests.Program
             Assert.IsType<LiteDBDataProvider>(costUnits.Current);
             Assert.Contains(costUnits.Current.CostUnits, x => x.Projectnumber == "000000");
             Assert.Equal("15", configuration.GetOptionAsString(nameof(Settings.GranularityTimeItem)));
+            Assert.Equal("List", configuration.OptionSettings[nameof(Settings.SchedulerWeekday)].Type.TypeName);
 
             var changes = 0;
             costUnits.CurrentChanged += (s, e) => changes++;
@@ -62,7 +63,7 @@ namespace WorkScheduler.Tests.Program
             var reread = new ApplicationConfiguration(storage);
             reread.Load();
             Assert.Equal("2", reread.GetOptionAsString("Stored"));
-            Assert.Equal("srv", reread.ConnectionStrings["Db"].Servername);
+            Assert.Equal(("srv", "System.Data.SqlClient"), (reread.ConnectionStrings["Db"].Servername, reread.ConnectionStrings["Db"].ProviderName));
         }
     }
 }

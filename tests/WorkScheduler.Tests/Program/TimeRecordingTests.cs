@@ -1,11 +1,14 @@
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Runtime.Loader;
 using System.Xml.Serialization;
 using WorkScheduler.Base.Common.Holidays;
 using WorkScheduler.Base.Interface;
 using WorkScheduler.Base.Model;
 using WorkScheduler.Base.Service;
+using WorkScheduler.Data.DataProvider;
 using WorkScheduler.Model;
+using WorkScheduler.Util;
 using WorkScheduler.ViewModel;
 
 namespace WorkScheduler.Tests.Program
@@ -89,6 +92,50 @@ namespace WorkScheduler.Tests.Program
             holiday.Type = TimeItemTypes.Holiday;
             Assert.Equal(day.AddHours(8), holiday.From);
             Assert.Equal(TimeSpan.FromHours(8), holiday.Duration);
+        }
+
+        [Fact]
+        public void TheStoredTimeStepIsTakenAtStart()
+        {
+            var configuration = ProgramFixture.Configuration;
+            var name = nameof(Settings.GranularityTimeItem);
+            configuration.SetOption(name, "30");
+            try
+            {
+                // The program's assembly loaded anew stands for a restart: its TimeItem reads the stored options once.
+                var program = new AssemblyLoadContext("restart", true).LoadFromAssemblyPath(typeof(TimeItem).Assembly.Location);
+                typeof(SimpleIoc).GetMethods().Single(m => m.Name == nameof(SimpleIoc.Register) && m.GetParameters().Length == 0 && m.GetGenericArguments().Length == 1)
+                    .MakeGenericMethod(program.GetType(typeof(WorkingTimeProvider).FullName)).Invoke(SimpleIoc.Default, null);
+                Assert.Equal(30, program.GetType(typeof(TimeItem).FullName).GetProperty(nameof(TimeItem.GranularityMin)).GetValue(null));
+            }
+            finally
+            {
+                configuration.SetOption(name, "15");
+            }
+        }
+
+        [Fact]
+        public void ANewWorkItemCarriesTheProjectNumberOfItsCostUnit()
+        {
+            _ = ProgramFixture.DataFolder;
+            var day = new DateTime(2026, 3, 4);
+            Assert.Equal("000000", new TimeItem(day.AddHours(8), day.AddHours(9), TimeItemTypes.Work).ProjectNumber);
+        }
+
+        [Fact]
+        public void DiagnosticsShowTheStoredTasksAndTimes()
+        {
+            _ = ProgramFixture.DataFolder;
+            using var env = new TestEnvironment();
+            var store = new XMLDataProvider(env.Log, env.PathOf("diag"));
+            store.ReadDBFile();
+            var day = new DateTime(2026, 3, 4);
+            store.SaveElement(2026, 3, -1, day.AddHours(8), day.AddHours(12), (int)TimeItemTypes.Holiday, 0, 0, null, Guid.NewGuid());
+            store.SaveElement(2026, 3, -1, day.AddHours(13), day.AddHours(14), (int)TimeItemTypes.Work, 0, 2, "Work", Guid.NewGuid());
+
+            var items = new DiagDataViewModel(SimpleIoc.Default.GetInstance<IMessenger>(), store).Items;
+            Assert.Equal(day.AddHours(12), items.Single(x => x.Type == TimeItemTypes.Holiday).Till);
+            Assert.Equal(2, items.Single(x => x.Type == TimeItemTypes.Work).Task);
         }
 
         [Fact]
