@@ -510,7 +510,7 @@ namespace WorkScheduler.EffortRecorder.Export
             }
             if (accounts.Length > 2)
             {
-                requestInformation.effortRecorderProperty.strAccount2 = accounts[2];
+                requestInformation.effortRecorderProperty.strAccount3 = accounts[2];
             }
             // The culture is fixed, so the formatted account values do not depend on the local
             // culture.

@@ -213,7 +213,7 @@ namespace WorkScheduler.EffortRecorder.Export
 
                 // A day with no task hours on the service counts as editable. Any editable task
                 // hour on any day keeps the whole range editable.
-                canEdit |= expDayElem.TaskHours?.Any(x => x.CanEdit) ?? true;
+                canEdit |= (expDayElem.TaskHours?.Any(x => x.CanEdit) ?? true) || !expDayElem.TaskHours.Any();
 
                 var expTaskHourUsed = new List<Guid>();
                 var expDayTimes = expDayElem.WorkingTimes?.OrderBy(x => x.From).ToList() ?? new List<EffortRecorderRequestResultWorkingTime>();

@@ -9,7 +9,7 @@ namespace WorkScheduler.EffortRecorder.View
     public partial class EffortRecorderCompare : UserControl
     {
         /// <summary>
-        /// Its layout is an empty grid.
+        /// Compares the local days with the service's, with the upload, refresh and close commands.
         /// </summary>
         public EffortRecorderCompare()
         {

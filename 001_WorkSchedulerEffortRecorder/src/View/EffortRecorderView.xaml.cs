@@ -9,7 +9,7 @@ namespace WorkScheduler.EffortRecorder.View
     public partial class EffortRecorderView : UserControl
     {
         /// <summary>
-        /// Its layout is an empty grid.
+        /// Shows the exported days: their working times and the hours of each cost unit and task.
         /// </summary>
         public EffortRecorderView()
         {

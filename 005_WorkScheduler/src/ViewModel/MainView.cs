@@ -1705,6 +1705,7 @@ namespace WorkScheduler.ViewModel
                             if (ExportProvider.Current.Connect())
                             {
                                 (ExportProvider.Current as IExportProviderWorkingTime)?.SetWorkingTimes(WorkingTime.CalcWorkingTimes);
+                                (ExportProvider.Current as IExportProviderRefreshData)?.SetRefreshMonthFunction(() => GetItemsForMonth(firstDay), firstDay);
 
                                 viewMonth = GetItemsForCurrentMonth();
                                 // Old export errors are cleared first, so only errors from this

@@ -147,6 +147,7 @@ internal class SAPGUI : Disposable
             EnableRaisingEvents = true,
         };
         sapCmd_.ErrorDataReceived += new DataReceivedEventHandler(SapCmd_ErrorDataReceived);
+        sapCmd_.OutputDataReceived += new DataReceivedEventHandler(SapCmd_OutputDataReceived);
         if (!sapCmd_.Start())
             throw new Exception(BasePlugin.GetLanguageText(clk_Exception_ApplicationNotStarted));
         // A process that dies straight after starting is treated the same as one that failed to

@@ -44,7 +44,8 @@ namespace WorkScheduler.Tests.EffortRecorder
             Assert.Equal(new[] { "0010 - Development", "0020 - Review" }, tasks.Select(x => x.Description));
             unit.Tasks.Add(new WorkScheduler.Base.Model.Task(1, tasks[0].Description) { Guid = tasks[0].Guid, ChildGuid = tasks[0].ChildGuid });
             Assert.Equal(new[] { "<none>", "Standard" }, online.ReadCostTypes().Select(x => x.Description));
-            Assert.Equal(new[] { "Flextime: 12:30", "Holiday; d.: 17" }, ((IExportSynchronizationProviderExtraInformation)online).ReadInformation());
+            ProgramFixture.Configuration.SetOption(EffortRecorderOnline.SettingExtraInformationNames, "Flextime|Holiday; d.|Overtime");
+            Assert.Equal(new[] { "Flextime: 12:30", "Holiday; d.: 17", "Overtime: 3.5" }, ((IExportSynchronizationProviderExtraInformation)online).ReadInformation());
 
             var day = new DateTime(2026, 3, 4);
             var work = new TimeItem(day.AddHours(8), day.AddHours(12), TimeItemTypes.Work, "coding") { CostUnit = 123, Task = 1 };
@@ -83,6 +84,7 @@ namespace WorkScheduler.Tests.EffortRecorder
             Assert.True(first.IsNotCorrect);
             Assert.Equal(TimeSpan.FromHours(2), first.WorkingTimes.Single().Difference);
             Assert.False(overview.CompareDays[1].IsNotCorrect);
+            Assert.True(overview.UploadDayCommand.CanExecute(first) && overview.UploadAllDayCommand.CanExecute(null) && overview.CloseWeekCommand.CanExecute(null));
         }
     }
 }
