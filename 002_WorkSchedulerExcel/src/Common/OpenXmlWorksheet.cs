@@ -84,10 +84,9 @@ internal class OpenXmlWorksheet : Disposable
 		var row = sheetData.Elements<Row>().FirstOrDefault(r => r.RowIndex != null && r.RowIndex == rowIndex);
 		if (row == null)
 		{
-			// A new row is appended after all existing rows, so rows stay in ascending order only
-			// while missing rows are requested in that order.
+			// A new row goes before the first row with a higher index, so rows stay in ascending order.
 			row = new Row() { RowIndex = (uint)rowIndex };
-			sheetData.Append(row);
+			sheetData.InsertBefore(row, sheetData.Elements<Row>().FirstOrDefault(r => r.RowIndex != null && r.RowIndex > rowIndex));
 		}
 		var cellRef = columnName + rowIndex.ToString();
 		var cell = row.Elements<Cell>().FirstOrDefault(c => c.CellReference != null && c.CellReference.Value == cellRef);

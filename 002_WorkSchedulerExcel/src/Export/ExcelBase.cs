@@ -18,10 +18,6 @@ namespace WorkScheduler.Excel.Export
         /// outside PreExportMonth/PostExportMonth throws.
         /// </summary>
         private Dictionary<int, int> _costUnitColumns;
-        /// <summary>
-        /// Next free column for a new cost unit; -1 while no month is being exported.
-        /// </summary>
-        private int _startColCostUnit = -1;
 
         protected abstract void SetValue(int cellCol, int cellRow, object value);
 
@@ -137,12 +133,11 @@ namespace WorkScheduler.Excel.Export
         }
 
         /// <summary>
-        /// Must run once per month sheet before any cost unit is written; resets the column
-        /// counter, so columns are reassigned per sheet.
+        /// Must run once per month sheet before any cost unit is written; resets the column map,
+        /// so columns are looked up again per sheet.
         /// </summary>
         protected void StartCostUnitColumns()
         {
-            _startColCostUnit = StartColumnCostUnit;
             _costUnitColumns = new Dictionary<int, int>();
 
             // Insert Breaktime and "Missing"
@@ -155,8 +150,23 @@ namespace WorkScheduler.Excel.Export
         /// </summary>
         protected void ResetCostUnitColumns()
         {
-            _startColCostUnit = -1;
             _costUnitColumns = null;
+        }
+
+        /// <summary>
+        /// The column whose header (project number on StartRowCostUnit) already names the unit in
+        /// the sheet; otherwise the column after the last filled header. Columns handed out in this
+        /// export count as filled, for writers that read the sheet as it was.
+        /// </summary>
+        private int FindCostUnitColumn(string projectnumber)
+        {
+            int column = StartColumnCostUnit;
+            for (string header; (header = Convert.ToString(GetValue(column, StartRowCostUnit))) != "" || _costUnitColumns.ContainsValue(column); column++)
+            {
+                if (header == projectnumber)
+                    break;
+            }
+            return column;
         }
 
         /// <summary>
@@ -196,13 +206,12 @@ namespace WorkScheduler.Excel.Export
 
             if (!_costUnitColumns.ContainsKey(trueCostUnit.Key))
             {
+                int column = FindCostUnitColumn(costUnit);
                 // Header is written to two rows: project number on StartRowCostUnit, description
                 // on the row below.
-                SetValue(_startColCostUnit, StartRowCostUnit, costUnit);
-                SetValue(_startColCostUnit, StartRowCostUnit + 1, trueCostUnit.Description);
-                // Post-increment: the new unit gets the current column and the counter moves to
-                // the next free one.
-                _costUnitColumns.Add(trueCostUnit.Key, _startColCostUnit++);
+                SetValue(column, StartRowCostUnit, costUnit);
+                SetValue(column, StartRowCostUnit + 1, trueCostUnit.Description);
+                _costUnitColumns.Add(trueCostUnit.Key, column);
             }
 
             return _costUnitColumns[trueCostUnit.Key];
@@ -226,17 +235,19 @@ namespace WorkScheduler.Excel.Export
                 if (CostUnitProvider.Current == null)
                     throw new InvalidOperationException("Provider for projectnumbers not found");
 
+                bool known = CostUnitProvider.Current.CostUnits.TryGetValue(costUnit, out var cu);
+                int column = FindCostUnitColumn(known ? cu.Projectnumber : costUnit.ToString());
                 // The numeric key is written as a fallback header; it is overwritten by the
                 // project number when the provider knows the unit.
-                SetValue(_startColCostUnit, StartRowCostUnit, costUnit);
+                SetValue(column, StartRowCostUnit, costUnit);
 
-                if (CostUnitProvider.Current.CostUnits.TryGetValue(costUnit, out var cu))
+                if (known)
                 {
-                    SetValue(_startColCostUnit, StartRowCostUnit, cu.Projectnumber);
-                    SetValue(_startColCostUnit, StartRowCostUnit + 1, cu.Description);
+                    SetValue(column, StartRowCostUnit, cu.Projectnumber);
+                    SetValue(column, StartRowCostUnit + 1, cu.Description);
                 }
 
-                _costUnitColumns.Add(costUnit, _startColCostUnit++);
+                _costUnitColumns.Add(costUnit, column);
             }
 
             return _costUnitColumns[costUnit];

@@ -385,9 +385,9 @@ namespace WorkScheduler.Excel.Export
 
 		protected override void PreExportTaskOneDay(DateTime exportDate)
 		{
-			// Check calendar week
+			// Check calendar week: each day goes into the sheet of its own calendar week
 			if (!firstDate_.HasValue ||
-				(exportDate - firstDate_).Value.TotalDays > 7d)
+				DateUtils.GetFirstDayOfNextWeek(exportDate) != DateUtils.GetFirstDayOfNextWeek(firstDate_.Value))
 			{
 				firstDate_ = exportDate;
 				var cw = DateUtils.GetCalenderWeek(firstDate_.Value);
@@ -409,6 +409,10 @@ namespace WorkScheduler.Excel.Export
 				owsNow_.SetValue(dateCol_, currentRow_, exportDate);
 			}
 
+			// A day's block is placed by its distance in days from the sheet's first date, from which
+			// the template dates the following blocks; with startRow_ 18 and dayRows_ 3 the next day
+			// starts at row 21.
+			currentRow_ = startRow_ + (exportDate.Date - firstDate_.Value.Date).Days * dayRows_;
 			// Entry count and comment restart for every day.
 			dayOffsetRow_ = 0;
 			dayComment_ = "";
@@ -418,9 +422,6 @@ namespace WorkScheduler.Excel.Export
 		{
 			// Output comments
 			owsNow_!.SetValue(commentCol_, currentRow_, dayComment_);
-			// Each day uses a fixed block of rows; with startRow_ 18 and dayRows_ 3 the second day
-			// starts at row 21.
-			currentRow_ += dayRows_;
 		}
 
 		protected override void SetValue(bool isPublicHoliday, DateTime start, DateTime end, string comment)

@@ -73,6 +73,68 @@ namespace WorkScheduler.Tests.Excel
         }
 
         [Fact]
+        public void ASecondExportIntoTheWorkbookKeepsEachUnitInItsColumnAndTheRowsInOrder()
+        {
+            _ = ProgramFixture.DataFolder;
+            AddCostUnit(77, "000077");
+            AddCostUnit(78, "000078");
+            using var env = new TestEnvironment();
+            var file = env.PathOf("twice.xlsx");
+            var excel = (ExcelOpenXML)Provider<IExportProvider>("ExcelOpenXML");
+            var month = new List<TimeItem>
+            {
+                new(new DateTime(2026, 3, 10, 8, 0, 0), new DateTime(2026, 3, 10, 12, 0, 0), TimeItemTypes.Work) { CostUnit = 78 },
+                new(new DateTime(2026, 3, 11, 8, 0, 0), new DateTime(2026, 3, 11, 12, 0, 0), TimeItemTypes.Work) { CostUnit = 77 },
+            };
+            for (int run = 0; run < 2; run++)
+            {
+                Open(excel, file, "_filePath");
+                Assert.True(excel.OnConnectionStringChanged());
+                excel.ExportMonth(3, 2026, month);
+                excel.Disconnect();
+                month.Insert(0, new(new DateTime(2026, 3, 2, 8, 0, 0), new DateTime(2026, 3, 2, 12, 0, 0), TimeItemTypes.Work) { CostUnit = 77 });
+            }
+
+            var sheet = CultureInfo.CurrentCulture.DateTimeFormat.GetAbbreviatedMonthName(3);
+            Assert.Equal(("000078", "000077"), (Cell(file, sheet, "O3"), Cell(file, sheet, "P3")));
+            Assert.Equal(("4", null, "4", "4"), (Cell(file, sheet, "O18"), Cell(file, sheet, "P18"), Cell(file, sheet, "P19"), Cell(file, sheet, "P10")));
+            using var doc = SpreadsheetDocument.Open(file, false);
+            var rows = doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Row>().Select(x => x.RowIndex.Value).ToList();
+            Assert.Equal(rows.Order(), rows);
+        }
+
+        [Fact]
+        public void AReportOfTwoWeeksPutsEachDayIntoItsWeekAndWeekdayOnCopiesOfTheTemplate()
+        {
+            _ = ProgramFixture.DataFolder;
+            AddCostUnit(77, "000077");
+            ProgramFixture.Configuration.SetOption("ExcelTimesheetReport.UserCol", "0");
+            using var env = new TestEnvironment();
+            var file = env.PathOf("template.xlsx");
+            using (var template = SpreadsheetDocument.Create(file, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
+            {
+                var sheet = template.AddWorkbookPart().AddNewPart<WorksheetPart>();
+                sheet.AddNewPart<SpreadsheetPrinterSettingsPart>("rId1").FeedData(new MemoryStream(new byte[] { 1, 2, 3 }));
+                sheet.Worksheet = new Worksheet(new SheetData(), new PageSetup { Id = "rId1" });
+                template.WorkbookPart.Workbook = new Workbook(new Sheets(new Sheet { Id = template.WorkbookPart.GetIdOfPart(sheet), SheetId = 1, Name = "KW xxx" }));
+            }
+            var report = (ExcelTimesheetReport)Provider<IExportReportProvider>("ExcelTimesheetReport");
+            Open(report, file, "owb_");
+            var days = new[] { 2, 6, 9, 12, 13 }.Select(d => new DateTime(2026, 3, d).AddHours(8));
+            report.ExportTask(new DateTime(2026, 3, 2), days.Select(d => new TimeItem(d, d.AddHours(2), TimeItemTypes.Work) { CostUnit = 77 }).ToList());
+            report.Disconnect();
+
+            Assert.StartsWith("2026-03-02T08:00", Cell(file, "KW 2026-10", "D18"));
+            Assert.StartsWith("2026-03-06T08:00", Cell(file, "KW 2026-10", "D30"));
+            Assert.StartsWith("2026-03-09T08:00", Cell(file, "KW 2026-11", "D18"));
+            Assert.StartsWith("2026-03-12T08:00", Cell(file, "KW 2026-11", "D27"));
+            Assert.StartsWith("2026-03-13T08:00", Cell(file, "KW 2026-11", "D30"));
+            using var doc = SpreadsheetDocument.Open(file, false);
+            var clone = (WorksheetPart)doc.WorkbookPart.GetPartById(doc.WorkbookPart.Workbook.Descendants<Sheet>().Single(x => x.Name == "KW 2026-11").Id);
+            Assert.IsType<SpreadsheetPrinterSettingsPart>(clone.GetPartById(clone.Worksheet.GetFirstChild<PageSetup>().Id));
+        }
+
+        [Fact]
         public void TheTimesheetReportWritesAWeekSheetAndRefusesTooManyBlocks()
         {
             _ = ProgramFixture.DataFolder;
