@@ -16,7 +16,7 @@ namespace WorkScheduler.Controls
     /// <summary>
     /// Shows time items (ITimeItem) in day columns: the days of the view mode around the selected
     /// date, each a SchedulePanel from midnight to midnight. Double-clicking an empty hour raises
-    /// ScheduleCell.AddScheduleItem; double-clicking an item raises ItemDoubleClick.
+    /// ScheduleCell.AddScheduleItem; double-clicking an item selects it.
     /// </summary>
     [TemplatePart(Name = "PART_Presenter", Type = typeof(SchedulePresenter))]
     public class Scheduler : Selector
@@ -33,9 +33,6 @@ namespace WorkScheduler.Controls
         /// </summary>
         public static readonly IValueConverter DayCellsConverter = new DayConverter(d => Enumerable.Range(0, 24)
             .Select(h => { var cell = new ScheduleCell(); SchedulePanel.SetFromTill(cell, d.Date.AddHours(h), d.Date.AddHours(h + 1)); return cell; }).ToList());
-
-        public static readonly RoutedEvent ItemDoubleClickEvent = EventManager.RegisterRoutedEvent(
-            "ItemDoubleClick", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(Scheduler));
 
         public static readonly DependencyProperty SelectedDateProperty = DependencyProperty.Register(
             nameof(SelectedDate), typeof(DateTime), typeof(Scheduler),
@@ -76,12 +73,6 @@ namespace WorkScheduler.Controls
                 return cell;
             }).ToList();
             UpdateDisplayDates();
-        }
-
-        public event RoutedEventHandler ItemDoubleClick
-        {
-            add => AddHandler(ItemDoubleClickEvent, value);
-            remove => RemoveHandler(ItemDoubleClickEvent, value);
         }
 
         public DateTime SelectedDate
@@ -158,7 +149,6 @@ namespace WorkScheduler.Controls
         internal void OnItemDoubleClicked(ScheduleTimeItem item, MouseButtonEventArgs e)
         {
             SelectedItem = item.Content ?? item;
-            RaiseEvent(new RoutedEventArgs(ItemDoubleClickEvent, item));
         }
 
         public override void OnApplyTemplate()

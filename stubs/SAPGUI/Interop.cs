@@ -77,49 +77,19 @@ namespace SAPFEWSELib
         GuiVComponent GetCell(int row, int column);
     }
 
-    // Engine events of the scripting engine, as the event helpers (003) need them.
-    public interface _DsapfewseEvents
-    {
-        void CreateSession(GuiSession session);
-        void DestroySession(GuiSession session);
-        void IgnoreSession(int session);
-        void Error(int errorId, string description1, string description2, string description3, string description4);
-    }
+    // Engine events of the scripting engine: the types that the event helpers (003) implement;
+    // nothing here raises them, so the interfaces name no members.
+    public interface _DsapfewseEvents { }
 
     public delegate void _DsapfewseEvents_CreateSessionEventHandler(GuiSession session);
     public delegate void _DsapfewseEvents_DestroySessionEventHandler(GuiSession session);
     public delegate void _DsapfewseEvents_IgnoreSessionEventHandler(int session);
     public delegate void _DsapfewseEvents_ErrorEventHandler(int errorId, string description1, string description2, string description3, string description4);
 
-    public interface _DsapfewseEvents_Event
-    {
-        void add_CreateSession(_DsapfewseEvents_CreateSessionEventHandler handler);
-        void remove_CreateSession(_DsapfewseEvents_CreateSessionEventHandler handler);
-        void add_DestroySession(_DsapfewseEvents_DestroySessionEventHandler handler);
-        void remove_DestroySession(_DsapfewseEvents_DestroySessionEventHandler handler);
-        void add_IgnoreSession(_DsapfewseEvents_IgnoreSessionEventHandler handler);
-        void remove_IgnoreSession(_DsapfewseEvents_IgnoreSessionEventHandler handler);
-        void add_Error(_DsapfewseEvents_ErrorEventHandler handler);
-        void remove_Error(_DsapfewseEvents_ErrorEventHandler handler);
-    }
+    public interface _DsapfewseEvents_Event { }
 
-    // Session events, as the event helpers (003) need them.
-    public interface ISapSessionEvents
-    {
-        void Change(GuiSession session, GuiComponent component, object commandArray);
-        void StartRequest(GuiSession session);
-        void EndRequest(GuiSession session);
-        void Destroy(GuiSession session);
-        void Error(GuiSession session, int errorId, string description1, string description2, string description3, string description4);
-        void Hit(GuiSession session, GuiComponent component, string innerObject);
-        void ContextMenu(GuiSession session, GuiVComponent component);
-        void AutomationFCode(GuiSession session, string functionCode);
-        void Activated(GuiSession session);
-        void FocusChanged(GuiSession session, GuiVComponent component);
-        void HistoryOpened(GuiSession session, GuiVComponent component);
-        void ProgressIndicator(int percentage, string text);
-        void AbapScriptingEvent(string parameter);
-    }
+    // Session events: the types that the event helpers (003) implement.
+    public interface ISapSessionEvents { }
 
     public delegate void ISapSessionEvents_ChangeEventHandler(GuiSession session, GuiComponent component, object commandArray);
     public delegate void ISapSessionEvents_StartRequestEventHandler(GuiSession session);
@@ -135,20 +105,5 @@ namespace SAPFEWSELib
     public delegate void ISapSessionEvents_ProgressIndicatorEventHandler(int percentage, string text);
     public delegate void ISapSessionEvents_AbapScriptingEventEventHandler(string parameter);
 
-    public interface ISapSessionEvents_Event
-    {
-        event ISapSessionEvents_ChangeEventHandler Change;
-        event ISapSessionEvents_StartRequestEventHandler StartRequest;
-        event ISapSessionEvents_EndRequestEventHandler EndRequest;
-        event ISapSessionEvents_DestroyEventHandler Destroy;
-        event ISapSessionEvents_ErrorEventHandler Error;
-        event ISapSessionEvents_HitEventHandler Hit;
-        event ISapSessionEvents_ContextMenuEventHandler ContextMenu;
-        event ISapSessionEvents_AutomationFCodeEventHandler AutomationFCode;
-        event ISapSessionEvents_ActivatedEventHandler Activated;
-        event ISapSessionEvents_FocusChangedEventHandler FocusChanged;
-        event ISapSessionEvents_HistoryOpenedEventHandler HistoryOpened;
-        event ISapSessionEvents_ProgressIndicatorEventHandler ProgressIndicator;
-        event ISapSessionEvents_AbapScriptingEventEventHandler AbapScriptingEvent;
-    }
+    public interface ISapSessionEvents_Event { }
 }

@@ -13,7 +13,6 @@ namespace WorkScheduler.AboutData
         private string Attribute<T>(Func<T, string> value) where T : Attribute
             => assembly_.GetCustomAttribute<T>() is T attribute ? value(attribute) : string.Empty;
 
-        public string Title => Attribute<AssemblyTitleAttribute>(x => x.Title);
         public string Product => Attribute<AssemblyProductAttribute>(x => x.Product);
         public string Version => Attribute<AssemblyInformationalVersionAttribute>(x => x.InformationalVersion);
         public string Description => Attribute<AssemblyDescriptionAttribute>(x => x.Description);

@@ -5,7 +5,6 @@ namespace WorkScheduler.Util
     /// </summary>
     public interface IAboutDataProvider
     {
-        string Title { get; }
         string Product { get; }
         string Version { get; }
         string Description { get; }

@@ -18,8 +18,6 @@ namespace WorkScheduler.Util
             logProvider_ = logProvider ?? throw new ArgumentNullException(nameof(logProvider));
         }
 
-        public IReadOnlyList<IBasePlugin> Plugins => plugins_;
-
         /// <summary>
         /// An assembly that cannot be loaded, or a plugin whose Register fails, is logged and left out.
         /// </summary>

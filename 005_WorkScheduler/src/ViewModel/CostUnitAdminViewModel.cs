@@ -51,6 +51,7 @@ namespace WorkScheduler.ViewModel
         private string _filterTextExtern;
         private string _filterTextIntern;
 
+
         /// <summary>
         /// This field is static, so every instance of this view model shares the loaded external
         /// list, and the list outlives a single dialog.
@@ -147,6 +148,7 @@ namespace WorkScheduler.ViewModel
             return ResManager.GetLanguageText(c_LangGroup, "CostUnitAdmin.Title");
         }
 
+
         public bool InvisibleInactiveElements
         {
             get => _invisibleInactiveElements;
@@ -190,6 +192,7 @@ namespace WorkScheduler.ViewModel
                 }
             }
         }
+
 
         /// <summary>
         /// Gets or sets the <see cref="CurrentCostUnit"/> property value.
@@ -273,6 +276,7 @@ namespace WorkScheduler.ViewModel
             }
         }
 
+
         /// <summary>
         /// Gets or sets the <see cref="ExternProjectNumbers"/> property value.
         /// </summary>
@@ -289,6 +293,7 @@ namespace WorkScheduler.ViewModel
         }
 
         #endregion
+
 
         #region Commands
 
@@ -426,6 +431,7 @@ namespace WorkScheduler.ViewModel
             }
         }
 
+
         public IRelayCommand LoadCostUnitGuidFromClipboard { get; }
 
         /// <summary>
@@ -472,6 +478,7 @@ namespace WorkScheduler.ViewModel
                 ExcHandler.ShowException(exc);
             }
         }
+
 
         public IRelayCommand AddNewCostUnit { get; }
 
@@ -808,6 +815,7 @@ namespace WorkScheduler.ViewModel
 
         public IRelayCommand WriteTaskToClipboard { get; }
 
+
         /// <summary>
         /// WriteTaskToClipboard
         /// </summary>
@@ -845,6 +853,7 @@ namespace WorkScheduler.ViewModel
 
         #endregion
 
+
         #region InsertTask
 
         public IRelayCommand InsertTask { get; }
@@ -874,6 +883,7 @@ namespace WorkScheduler.ViewModel
             return CurrentCostUnit != null;
         }
         #endregion
+
 
         #region LoadCostTypes
 

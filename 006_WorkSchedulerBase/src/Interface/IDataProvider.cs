@@ -11,10 +11,6 @@ namespace WorkScheduler.Base.Interface
     {
         string Extension { get; }
 
-        event ElementAddedEventHandler ElementAdded;
-        event ElementChangedEventHandler ElementChanged;
-        event ElementDeletedEventHandler ElementDeleted;
-
         void CreateNewDBFile();
         void ReadDBFile();
         EntryRef[] ExportAllElements(string filename);

@@ -8,7 +8,6 @@ namespace WorkScheduler.Base.Interface
     public interface IShowWindow
     {
         System.Threading.Tasks.Task<bool> ShowDialogAsync(object viewModel, string messengerIdentCode = null, Action startAction = null);
-        bool ShowDialogWindow(object viewModel, string title, string messengerIdentCode = null, Action startAction = null);
         System.Threading.Tasks.Task<bool> ShowDialogWindowAsync(object viewModel, string title, string messengerIdentCode = null, Action startAction = null);
         bool ShowDialogOwnWindow(object viewModel, string messengerIdentCode = null, Action startAction = null, int? width = null, int? height = null);
         System.Threading.Tasks.Task<bool> ShowDialogOwnWindowAsync(object viewModel, string messengerIdentCode = null, Action startAction = null, int? width = null, int? height = null);

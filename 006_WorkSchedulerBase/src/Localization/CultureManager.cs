@@ -8,17 +8,5 @@ namespace WorkScheduler.Base.Localization
     public static class CultureManager
     {
         public static event EventHandler UICultureChanged;
-
-        public static CultureInfo UICulture
-        {
-            get => CultureInfo.CurrentUICulture;
-            set
-            {
-                if (Equals(value, CultureInfo.CurrentUICulture)) return;
-                CultureInfo.CurrentUICulture = value;
-                CultureInfo.DefaultThreadCurrentUICulture = value;
-                UICultureChanged?.Invoke(null, EventArgs.Empty);
-            }
-        }
     }
 }

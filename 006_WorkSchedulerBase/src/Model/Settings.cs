@@ -12,7 +12,6 @@ namespace WorkScheduler.Base.Model
         CostUnit,
         CostType,
         Favourite,
-        CostUnitGeneral,
         CostUnitDefault,
         CostUnitHoliday,
         CostUnitIll,

@@ -30,17 +30,6 @@ namespace WorkScheduler.Base.Service
 
         public event EventHandler CurrentChanged;
 
-        /// <summary>
-        /// Makes the element with this plugin name current; an unknown name keeps the current one.
-        /// </summary>
-        public bool SelectCurrent(string pluginName)
-        {
-            var element = elements_.FirstOrDefault(x => x.PluginName == pluginName);
-            if (element != null)
-                Current = element;
-            return element != null;
-        }
-
         public void Register(T plugin)
         {
             ArgumentNullException.ThrowIfNull(plugin);

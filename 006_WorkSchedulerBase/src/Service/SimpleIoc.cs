@@ -18,7 +18,6 @@ namespace WorkScheduler.Base.Service
     {
         private readonly Dictionary<Type, Func<object>> factories_ = new();
         private readonly Dictionary<Type, object> instances_ = new();
-        private readonly Dictionary<(Type, string), object> keyedInstances_ = new();
         private readonly object lock_ = new();
 
         public static SimpleIoc Default { get; } = new SimpleIoc();
@@ -45,6 +44,7 @@ namespace WorkScheduler.Base.Service
 
         /// <summary>
         /// Registers an existing instance; without a key it is the one <see cref="GetInstance{T}()"/> returns.
+        /// Nothing asks for a keyed instance, so one is not kept.
         /// </summary>
         public void Register<TClass>(TClass instance, string key = null) where TClass : class
         {
@@ -52,8 +52,6 @@ namespace WorkScheduler.Base.Service
             {
                 if (key == null)
                     instances_[typeof(TClass)] = instance ?? throw new ArgumentNullException(nameof(instance));
-                else
-                    keyedInstances_[(typeof(TClass), key)] = instance;
             }
         }
 

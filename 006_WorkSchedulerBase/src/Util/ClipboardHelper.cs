@@ -9,8 +9,7 @@ namespace WorkScheduler.Base.Util
     {
         public enum LineSeparator
         {
-            Tab,
-            Semicolon
+            Tab
         }
 
         /// <summary>
@@ -27,8 +26,7 @@ namespace WorkScheduler.Base.Util
 
         public static void WriteClipboardData(IEnumerable<string[]> rows, LineSeparator separator)
         {
-            var column = separator == LineSeparator.Tab ? "\t" : ";";
-            Clipboard.SetText(string.Join(Environment.NewLine, rows.Select(row => string.Join(column, row))));
+            Clipboard.SetText(string.Join(Environment.NewLine, rows.Select(row => string.Join("\t", row))));
         }
     }
 }

@@ -51,15 +51,12 @@ namespace WorkScheduler.Tests.Data
             using var env = new TestEnvironment();
             var provider = Create(kind, env);
             provider.ReadDBFile();
-            var added = new List<int>();
-            provider.ElementAdded += e => added.Add(e.Idx);
             var from = new DateTime(2026, 3, 4, 8, 0, 0);
 
             var entry = Entry(from, 2, "Work");
             int idx = provider.SaveElement(2026, 3, -1, entry);
             var read = Assert.Single(provider.ReadElements(2026, 3));
             Assert.Equal((idx, from, "Work", 1, 2), (read.Idx, read.From.LocalDateTime, read.Caption, read.CostUnit, read.Task));
-            Assert.Equal(new[] { idx }, added);
 
             entry.Till = from.AddHours(5);
             Assert.Equal(idx, provider.SaveElement(2026, 3, idx, entry));

@@ -12,7 +12,6 @@ namespace WorkScheduler.Tests.Program
         public List<object> Shown { get; } = new();
 
         public System.Threading.Tasks.Task<bool> ShowDialogAsync(object viewModel, string messengerIdentCode = null, Action startAction = null) => Task.FromResult(Answer(viewModel));
-        public bool ShowDialogWindow(object viewModel, string title, string messengerIdentCode = null, Action startAction = null) => Answer(viewModel);
         public System.Threading.Tasks.Task<bool> ShowDialogWindowAsync(object viewModel, string title, string messengerIdentCode = null, Action startAction = null) => Task.FromResult(Answer(viewModel));
         public bool ShowDialogOwnWindow(object viewModel, string messengerIdentCode = null, Action startAction = null, int? width = null, int? height = null) => Answer(viewModel);
         public System.Threading.Tasks.Task<bool> ShowDialogOwnWindowAsync(object viewModel, string messengerIdentCode = null, Action startAction = null, int? width = null, int? height = null) => Task.FromResult(Answer(viewModel));

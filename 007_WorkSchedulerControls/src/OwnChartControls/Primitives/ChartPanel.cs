@@ -24,12 +24,6 @@ namespace WorkScheduler.Controls.OwnChartControls.Primitives
             set => SetValue(OrientationProperty, value);
         }
 
-        public double ScaleMax
-        {
-            get => (double)GetValue(ScaleMaxProperty);
-            set => SetValue(ScaleMaxProperty, value);
-        }
-
         private static void RenderChildren(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             foreach (UIElement child in ((ChartPanel)d).InternalChildren)
