@@ -21,6 +21,8 @@ namespace WorkScheduler.Controls
     [TemplatePart(Name = "PART_Presenter", Type = typeof(SchedulePresenter))]
     public class Scheduler : Selector
     {
+        #region Dependency properties
+
         public static readonly ComponentResourceKey DayGroupItemStyleKey = new(typeof(Scheduler), "DayGroupItemStyle");
 
         /// <summary>
@@ -50,6 +52,10 @@ namespace WorkScheduler.Controls
             nameof(WorkingTimes), typeof(IDictionary<DayOfWeek, WorkingTime>), typeof(Scheduler),
             new FrameworkPropertyMetadata(null, (d, e) => ((Scheduler)d).UpdateDisplayDates()));
 
+        #endregion
+
+        #region Constructors
+
         static Scheduler()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(Scheduler), new FrameworkPropertyMetadata(typeof(Scheduler)));
@@ -74,6 +80,10 @@ namespace WorkScheduler.Controls
             }).ToList();
             UpdateDisplayDates();
         }
+
+        #endregion
+
+        #region Properties
 
         public DateTime SelectedDate
         {
@@ -102,6 +112,10 @@ namespace WorkScheduler.Controls
         /// The hours of the time scale beside the days.
         /// </summary>
         public IList<ScheduleTimeScaleCell> TimeScaleCells { get; }
+
+        #endregion
+
+        #region Days
 
         /// <summary>
         /// The first and the last day (exclusive) that the view mode shows around the date.
@@ -137,6 +151,10 @@ namespace WorkScheduler.Controls
                     return false;
             }
         }
+
+        #endregion
+
+        #region Items
 
         /// <summary>
         /// Asks (through ScheduleCell.AddScheduleItem) for a new item like the given one.
@@ -203,6 +221,10 @@ namespace WorkScheduler.Controls
                 SelectedItem = container.Content ?? container;
         }
 
+        #endregion
+
+        #region Display dates
+
         private void UpdateDisplayDates()
         {
             var workDays = WorkingTimes?.Where(x => x.Value != null && x.Value.Duration > 0).Select(x => x.Key).ToList();
@@ -219,6 +241,8 @@ namespace WorkScheduler.Controls
                 DisplayDates.Add(date);
             Items.Refresh();
         }
+
+        #endregion
 
         private sealed class DayConverter : IValueConverter
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Security;
 using System.Windows;
 using Newtonsoft.Json.Linq;
@@ -668,7 +669,7 @@ namespace WorkScheduler.EffortRecorder.Export
         /// <summary>
         /// Shows a notice; kept apart so that the export itself runs without the WPF assemblies.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ShowMessage(string text) => MessageBox.Show(text);
 
         internal virtual void SendWorkingTime(DateTime exportDate, List<EffortRecorderRequestResultWorkingTime> currentWorkingTimes, List<EffortRecorderWorkingTime> workingTimes)

@@ -17,6 +17,8 @@ namespace WorkScheduler.Util
     /// </summary>
     public static class Factory
     {
+        #region Fields
+
         private static PluginManager pluginManager_;
         private static ApplicationConfiguration configuration_;
         private static FileLogProvider logProvider_;
@@ -25,6 +27,10 @@ namespace WorkScheduler.Util
         /// The option that names the current provider of each proxy, and how a provider is opened.
         /// </summary>
         private static readonly List<(string Option, Func<IPlugin, bool> Select)> currentOptions_ = new();
+
+        #endregion
+
+        #region Start and shutdown
 
         public static bool IsInitialized { get; private set; }
 
@@ -117,6 +123,8 @@ namespace WorkScheduler.Util
             SimpleIoc.Default.GetInstance<AutoUpdater>().Dispose();
         }
 
+        #endregion
+
         /// <summary>
         /// A file dialog for the files of the data providers (and exported XML).
         /// </summary>
@@ -126,6 +134,8 @@ namespace WorkScheduler.Util
             var filter = string.Join("|", providers.Select(x => $"{x.PluginName} (*{x.Extension})|*{x.Extension}"));
             return new OpenFileDialog { Filter = filter + "|XML (*.xml)|*.xml", CheckFileExists = true };
         }
+
+        #region Providers
 
         private static TProxy RegisterProxy<T, TProxy>() where T : class, IPlugin where TProxy : BasePluginProxy<T>, new()
         {
@@ -187,6 +197,10 @@ namespace WorkScheduler.Util
                 .Concat(ioc.GetInstance<IPluginProxy<IExportProvider>>().Elements)
                 .Concat(ioc.GetInstance<IPluginProxy<IExportSynchronizationProvider>>().Elements);
         }
+
+        #endregion
+
+        #region Configuration
 
         private static void SetLogLevel()
         {
@@ -267,5 +281,7 @@ namespace WorkScheduler.Util
                 configuration.DefaultOptionSettings.Add(option);
             }
         }
+
+        #endregion
     }
 }

@@ -17,6 +17,8 @@ namespace WorkScheduler.ViewModel
     /// </summary>
     public class UndefinedTimeItems
     {
+        #region Fields
+
         private const string c_ResxName = "WorkScheduler.General";
 
         /// <summary>
@@ -39,6 +41,10 @@ namespace WorkScheduler.ViewModel
         private DateTime? lockedSince_;
         private DateTime? unfinishedBreakFrom_;
 
+        #endregion
+
+        #region Constructors
+
         public UndefinedTimeItems(LogProviderProxy logProvider, IShowWindow showWindow)
         {
             logProvider_ = logProvider ?? throw new ArgumentNullException(nameof(logProvider));
@@ -56,14 +62,61 @@ namespace WorkScheduler.ViewModel
             SystemEvents.PowerModeChanged += (s, e) => DispatcherHelper.CheckBeginInvokeOnUI(() => active_?.OnPowerModeChanged(e.Mode));
         }
 
-        public UndefinedTimeItems SetTimeOffset(TimeSpan timeOffset) { timeOffset_ = timeOffset; return this; }
-        public UndefinedTimeItems OnAddNewItem(Action<TimeItem> addNewItem) { addNewItem_ = addNewItem; return this; }
-        public UndefinedTimeItems OnResetItem(Action<TimeItem, TimeItem> resetItem) { resetItem_ = resetItem; return this; }
-        public UndefinedTimeItems OnResume(Action resume) { resume_ = resume; return this; }
-        public UndefinedTimeItems OnLastItemChanged(Action lastItemChanged) { lastItemChanged_ = lastItemChanged; return this; }
-        public UndefinedTimeItems OnUnfinishedBreak(Action<DateTime?> unfinishedBreak) { unfinishedBreak_ = unfinishedBreak; return this; }
-        public UndefinedTimeItems SetDeactivateLastTimeItem(bool deactivate) { deactivated_ = deactivate; return this; }
-        public UndefinedTimeItems SetMaxHourForSwitchingNewDay(int hour) { maxHourForSwitchingNewDay_ = hour; return this; }
+        #endregion
+
+        #region Configuration
+
+        public UndefinedTimeItems SetTimeOffset(TimeSpan timeOffset)
+        {
+            timeOffset_ = timeOffset;
+            return this;
+        }
+
+        public UndefinedTimeItems OnAddNewItem(Action<TimeItem> addNewItem)
+        {
+            addNewItem_ = addNewItem;
+            return this;
+        }
+
+        public UndefinedTimeItems OnResetItem(Action<TimeItem, TimeItem> resetItem)
+        {
+            resetItem_ = resetItem;
+            return this;
+        }
+
+        public UndefinedTimeItems OnResume(Action resume)
+        {
+            resume_ = resume;
+            return this;
+        }
+
+        public UndefinedTimeItems OnLastItemChanged(Action lastItemChanged)
+        {
+            lastItemChanged_ = lastItemChanged;
+            return this;
+        }
+
+        public UndefinedTimeItems OnUnfinishedBreak(Action<DateTime?> unfinishedBreak)
+        {
+            unfinishedBreak_ = unfinishedBreak;
+            return this;
+        }
+
+        public UndefinedTimeItems SetDeactivateLastTimeItem(bool deactivate)
+        {
+            deactivated_ = deactivate;
+            return this;
+        }
+
+        public UndefinedTimeItems SetMaxHourForSwitchingNewDay(int hour)
+        {
+            maxHourForSwitchingNewDay_ = hour;
+            return this;
+        }
+
+        #endregion
+
+        #region Properties
 
         /// <summary>
         /// True while the screen is locked or the computer sleeps.
@@ -79,6 +132,10 @@ namespace WorkScheduler.ViewModel
         /// Now, moved by the configured start/stop offset.
         /// </summary>
         private DateTime Now => DateTime.Now + timeOffset_;
+
+        #endregion
+
+        #region Running item
 
         public bool IsLastTimeItem(TimeItem item) => item != null && ReferenceEquals(item, last_);
 
@@ -168,6 +225,10 @@ namespace WorkScheduler.ViewModel
             unfinishedBreakFrom_ = null;
             unfinishedBreak_?.Invoke(null);
         }
+
+        #endregion
+
+        #region Lock
 
         private void OnSessionSwitch(SessionSwitchReason reason)
         {
@@ -268,5 +329,7 @@ namespace WorkScheduler.ViewModel
                     break;
             }
         }
+
+        #endregion
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 using System.Windows.Data;
 using WorkScheduler.Base.Service;
 
@@ -31,7 +32,7 @@ namespace WorkScheduler.Base.Model
             return costUnits;
         }
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SortDefaultView(CostUnitBindingList costUnits)
         {
             // Only the default view is sorted by Description; the collection stays ordered by Key.

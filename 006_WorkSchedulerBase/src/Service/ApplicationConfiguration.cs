@@ -13,11 +13,17 @@ namespace WorkScheduler.Base.Service
     {
         private readonly IApplicationConfigurationStorage storage_;
 
+        #region Constructors
+
         public ApplicationConfiguration(IApplicationConfigurationStorage storage)
         {
             storage_ = storage ?? throw new ArgumentNullException(nameof(storage));
             DefaultOptionSettings = new DefaultCollection(this);
         }
+
+        #endregion
+
+        #region Properties
 
         public event EventHandler<SettingEventArgs> SettingChanged;
 
@@ -26,6 +32,10 @@ namespace WorkScheduler.Base.Service
         public OptionSettingCollection OptionSettings { get; private set; } = new();
 
         public OptionSettingCollection DefaultOptionSettings { get; }
+
+        #endregion
+
+        #region Load and save
 
         /// <summary>
         /// Reads the stored options and connection strings; connection strings that a plugin
@@ -46,6 +56,10 @@ namespace WorkScheduler.Base.Service
         }
 
         public void Save() => storage_.Save(ConnectionStrings, OptionSettings);
+
+        #endregion
+
+        #region Options
 
         public string GetOptionAsString(string name) => GetOptionAsString(name, out var value) ? value : null;
 
@@ -108,6 +122,10 @@ namespace WorkScheduler.Base.Service
             SettingChanged?.Invoke(this, new SettingEventArgs("ConnectionString_" + name, connectionString));
         }
 
+        #endregion
+
+        #region Defaults
+
         /// <summary>
         /// A copy of the default with its description and choices and the given value.
         /// </summary>
@@ -149,5 +167,7 @@ namespace WorkScheduler.Base.Service
                 }
             }
         }
+
+        #endregion
     }
 }

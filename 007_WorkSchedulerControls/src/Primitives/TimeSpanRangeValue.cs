@@ -5,7 +5,7 @@ namespace WorkScheduler.Controls.Primitives
     /// <summary>
     /// A span between two range values; dividing two spans gives their ratio.
     /// </summary>
-    internal class TimeSpanRangeValue : IRangeValue
+    internal class TimeSpanRangeValue : IRangeValue, IComparable<IRangeValue>
     {
         private readonly TimeSpan _value;
 
@@ -14,18 +14,51 @@ namespace WorkScheduler.Controls.Primitives
             _value = value;
         }
 
-        public object Value => _value;
+        public object Value
+        {
+            get { return _value; }
+        }
 
-        public IRangeValue Subtract(IRangeValue other) => new TimeSpanRangeValue(_value - (TimeSpan)other.Value);
+        public IRangeValue Subtract(IRangeValue other)
+        {
+            return new TimeSpanRangeValue(_value - (TimeSpan)other.Value);
+        }
 
-        public double Divide(IRangeValue other) => _value.Ticks / (double)((TimeSpan)other.Value).Ticks;
+        public double Divide(IRangeValue other)
+        {
+            return _value.Ticks / (double)((TimeSpan)other.Value).Ticks;
+        }
 
-        public int CompareTo(IRangeValue other) => other != null ? _value.CompareTo((TimeSpan)other.Value) : -1;
+        #region IComparable<IRangeValue> Members
 
-        public override string ToString() => _value.ToString();
+        public int CompareTo(IRangeValue other)
+        {
+            if (other != null)
+                return _value.CompareTo((TimeSpan)other.Value);
+            // A null is treated as greater, so this instance sorts before it.
+            return -1;
+        }
 
-        public override int GetHashCode() => _value.GetHashCode();
+        #endregion
 
-        public override bool Equals(object obj) => obj is TimeSpanRangeValue other && other._value == _value;
+        #region hash code / equals
+
+        public override string ToString()
+        {
+            return _value.ToString();
+        }
+
+        public override int GetHashCode()
+        {
+            return Value.GetHashCode();
+        }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as TimeSpanRangeValue;
+            return other != null && CompareTo(other) == 0;
+        }
+
+        #endregion
     }
 }

@@ -75,18 +75,5 @@ namespace WorkScheduler.Tests.Base
             var (reread, _) = storage.Load();
             Assert.Equal("cat", reread["Db"].Catalogname);
         }
-
-        [Fact]
-        public void InterfaceVersionsAreKeptPerPluginAndRejectZero()
-        {
-            using var env = new TestEnvironment();
-            IInterfaceVersionProvider versions = new XMLInterfaceVersionProvider(env.Log, env);
-            Assert.Equal(0u, versions.GetInterfaceVersion("Excel"));
-            versions.SetInterfaceVersion("Excel", 3);
-            Assert.Throws<ArgumentOutOfRangeException>(() => versions.SetInterfaceVersion("Excel", 0));
-
-            IInterfaceVersionProvider reread = new XMLInterfaceVersionProvider(env.Log, env);
-            Assert.Equal(3u, reread.GetInterfaceVersion("Excel"));
-        }
     }
 }

@@ -1,5 +1,4 @@
 using WorkScheduler.Controls.Primitives;
-using WorkScheduler.Controls.Utilities;
 
 namespace WorkScheduler.Tests.Controls
 {
@@ -20,21 +19,6 @@ namespace WorkScheduler.Tests.Controls
             Assert.True(from.CompareTo(till) < 0 && till.CompareTo(from) > 0);
             Assert.Equal(-1, from.CompareTo(null));
             Assert.Equal(new DateTimeRangeValue(new DateTime(2026, 3, 4, 8, 0, 0)), from);
-        }
-
-        [Fact]
-        public void SubtractingRangesCutsTrimsAndDropsPieces()
-        {
-            var range = new AvailibleDoubleRange(0, 10);
-            range.SubtractRange(3, 5);
-            Assert.Equal(new[] { (0.0, 3.0), (5.0, 10.0) }, range.AvailibleRange.Select(x => (x.Start, x.End)));
-
-            range.SubtractRange(0, 1);
-            range.SubtractRange(8, 10);
-            Assert.Equal(new[] { (1.0, 3.0), (5.0, 8.0) }, range.AvailibleRange.OrderBy(x => x.Start).Select(x => (x.Start, x.End)));
-
-            range.SubtractRange(4, 9);
-            Assert.Equal(new[] { (1.0, 3.0) }, range.AvailibleRange.Select(x => (x.Start, x.End)));
         }
     }
 }

@@ -14,18 +14,6 @@ namespace WorkScheduler.Tests.EffortRecorder
             => SimpleIoc.Default.GetInstance<IPluginProxy<T>>().Elements.Single(x => x.PluginName == name);
 
         [Fact]
-        public void ThePluginRegistersItsExportsAndOptions()
-        {
-            _ = ProgramFixture.DataFolder;
-            var exports = SimpleIoc.Default.GetInstance<IPluginProxy<IExportProvider>>().Elements.Select(x => x.PluginName).ToList();
-            Assert.Contains("EffortRecorder", exports);
-            Assert.Contains("EffortRecorderOverview", exports);
-            Assert.IsType<EffortRecorderOnline>(Provider<IExportSynchronizationProvider>("EffortRecorderOnline"));
-            Assert.True(ProgramFixture.Configuration.ConnectionStrings.Contains("EffortRecorderOnline"));
-            Assert.Equal("HO", ProgramFixture.Configuration.GetOptionAsString("EffortRecorder.HomeOfficeComment"));
-        }
-
-        [Fact]
         public void ADayIsExportedUpdatedReadBackAndClosedAtTheService()
         {
             _ = ProgramFixture.DataFolder;

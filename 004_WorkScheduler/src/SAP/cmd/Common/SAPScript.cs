@@ -17,6 +17,8 @@ namespace WorkScheduler.SAP.cmd.Common
     /// </summary>
     internal class SAPScript : ISAPScript
     {
+        #region Fields
+
         private const string c_Transaction = "CAT2";
         private const string c_PersonalNumberId = "wnd[0]/usr/ctxtCATSFIELDS-PERNR";
         private const string c_InputDateId = "wnd[0]/usr/ctxtCATSFIELDS-INPUTDATE";
@@ -30,10 +32,18 @@ namespace WorkScheduler.SAP.cmd.Common
         private SAPGUIConfigure cfg_ = new SAPGUIConfigure();
         private GuiSession session_;
 
+        #endregion
+
+        #region Constructors
+
         internal SAPScript(LogProxy logProxy)
         {
             this.logProxy_ = logProxy ?? throw new ArgumentNullException(nameof(logProxy));
         }
+
+        #endregion
+
+        #region ISAPScript
 
         /// <summary>
         /// Takes the first session of the first connection of the running SAP GUI, or of a new
@@ -137,6 +147,10 @@ namespace WorkScheduler.SAP.cmd.Common
                 this.SendVKey(c_VKeySave);
         }
 
+        #endregion
+
+        #region Time sheet
+
         private static bool IsEmpty(SAPGUIProjectLine line)
         {
             return String.IsNullOrEmpty(line.ReceiverCostCenter + line.Network + line.Activity + line.AttendanceAbsence + line.Overtime) && line.Total == 0
@@ -179,5 +193,7 @@ namespace WorkScheduler.SAP.cmd.Common
             var columns = table.Columns;
             return Enumerable.Range(0, columns.Count).ToDictionary(i => columns.ElementAt(i).Name, i => i);
         }
+
+        #endregion
     }
 }
