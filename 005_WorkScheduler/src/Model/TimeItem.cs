@@ -515,7 +515,7 @@ namespace WorkScheduler.Model
               break;
             case TimeItemTypes.Work:
               _costUnit = oldWorkCostUnit_;
-              projectNumber_ = CostUnitProvider.Current.CostUnits.Contains(_costUnit) ? CostUnitProvider.Current.CostUnits[_costUnit].Projectnumber : string.Empty;
+              projectNumber_ = CostUnitProvider.Current.CostUnits.TryGetValue(_costUnit, out var workCost) ? workCost.Projectnumber : string.Empty;
               _task = oldWorkTask_;
               homeOffice_ = oldHomeOffice_;
               break;
