@@ -129,9 +129,12 @@ namespace WorkScheduler.Excel.Common
 			// Create a new worksheet part
 			var insertWs = wbp_.AddNewPart<WorksheetPart>();
 			insertWs.Worksheet = (Worksheet)sourceSheet.wsp_.Worksheet.Clone();
-			// The clone refers to the source sheet's related parts (page setup, drawings) under the same ids.
+			// The clone refers to the source sheet's related parts (page setup, drawings) and hyperlinks
+			// under the same ids.
 			foreach (var part in sourceSheet.wsp_.Parts)
 				insertWs.AddPart(part.OpenXmlPart, part.RelationshipId);
+			foreach (var link in sourceSheet.wsp_.HyperlinkRelationships)
+				insertWs.AddHyperlinkRelationship(link.Uri, link.IsExternal, link.Id);
 
 			var relationshipId = wbp_.GetIdOfPart(insertWs);
 

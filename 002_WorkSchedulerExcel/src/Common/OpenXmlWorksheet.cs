@@ -94,9 +94,11 @@ internal class OpenXmlWorksheet : Disposable
 		Cell? refCell = null;
 		foreach (var cellBase in row.Elements<Cell>())
 		{
-			// Finds the first cell whose reference sorts after the new one by case-insensitive
-			// string comparison; cells inside a row must keep column order.
-			if (string.Compare(cellBase.CellReference?.Value, cellRef, true) > 0)
+			// Finds the first cell whose column comes after the new one; cells inside a row must keep
+			// column order. The row is the same, so a longer reference has a later column, and
+			// references of the same length compare as case-insensitive strings.
+			var reference = cellBase.CellReference?.Value ?? "";
+			if (reference.Length > cellRef.Length || reference.Length == cellRef.Length && string.Compare(reference, cellRef, true) > 0)
 			{
 				refCell = cellBase;
 				break;
@@ -165,7 +167,13 @@ internal class OpenXmlWorksheet : Disposable
 		if (wsp_ == null) { return null; }
 		var Cell = GetWorksheetCell(wsp_, GetColName(cellCol), cellRow);
 		// Returns the stored text without converting it back to a number or date, and null when
-		// the row or cell is absent.
+		// the row or cell is absent. A shared-string cell stores an index into the workbook's
+		// shared-string table, whose entry holds the text.
+		if (Cell?.DataType?.Value == CellValues.SharedString)
+		{
+			var table = ((SpreadsheetDocument)wsp_.OpenXmlPackage).WorkbookPart?.SharedStringTablePart?.SharedStringTable;
+			return table?.Elements<SharedStringItem>().ElementAt(int.Parse(Cell.CellValue!.Text)).InnerText;
+		}
 		return Cell?.CellValue?.Text;
 	}
 	#endregion Setter Getter

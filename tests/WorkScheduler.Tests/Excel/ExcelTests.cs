@@ -2,6 +2,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Validation;
 using DocumentFormat.OpenXml.Spreadsheet;
 using WorkScheduler.Base.Interface;
 using WorkScheduler.Base.Model;
@@ -31,6 +32,21 @@ namespace WorkScheduler.Tests.Excel
             var costUnits = SimpleIoc.Default.GetInstance<IPluginProxy<ICostUnitProvider>>().Current.CostUnits;
             if (!costUnits.Contains(key))
                 costUnits.Add(new CostUnit(key, projectnumber + " / Excel") { Projectnumber = projectnumber });
+        }
+
+        /// <summary>
+        /// What a spreadsheet program does when it saves the file: text cells become entries of the shared-string table.
+        /// </summary>
+        private static void ShareStrings(string file)
+        {
+            using var doc = SpreadsheetDocument.Open(file, true);
+            var table = doc.WorkbookPart.AddNewPart<SharedStringTablePart>().SharedStringTable = new SharedStringTable();
+            foreach (var cell in doc.WorkbookPart.WorksheetParts.SelectMany(x => x.Worksheet.Descendants<Cell>()).Where(x => x.DataType?.Value == CellValues.String))
+            {
+                table.AppendChild(new SharedStringItem(new Text(cell.CellValue.Text)));
+                cell.CellValue = new CellValue(table.Count() - 1);
+                cell.DataType = CellValues.SharedString;
+            }
         }
 
         /// <summary>
@@ -73,7 +89,7 @@ namespace WorkScheduler.Tests.Excel
         }
 
         [Fact]
-        public void ASecondExportIntoTheWorkbookKeepsEachUnitInItsColumnAndTheRowsInOrder()
+        public void ASecondExportIntoASavedWorkbookKeepsEachUnitInItsColumnAndRowsAndCellsInOrder()
         {
             _ = ProgramFixture.DataFolder;
             AddCostUnit(77, "000077");
@@ -92,19 +108,34 @@ namespace WorkScheduler.Tests.Excel
                 Assert.True(excel.OnConnectionStringChanged());
                 excel.ExportMonth(3, 2026, month);
                 excel.Disconnect();
+                if (run > 0)
+                    break;
+                ShareStrings(file);
                 month.Insert(0, new(new DateTime(2026, 3, 2, 8, 0, 0), new DateTime(2026, 3, 2, 12, 0, 0), TimeItemTypes.Work) { CostUnit = 77 });
+                // Eleven more units make thirteen, so the last one goes past column Z.
+                for (int key = 79; key < 90; key++)
+                {
+                    AddCostUnit(key, "0000" + key);
+                    month.Add(new(new DateTime(2026, 3, key - 63, 8, 0, 0), new DateTime(2026, 3, key - 63, 9, 0, 0), TimeItemTypes.Work) { CostUnit = key });
+                }
             }
 
             var sheet = CultureInfo.CurrentCulture.DateTimeFormat.GetAbbreviatedMonthName(3);
             Assert.Equal(("000078", "000077"), (Cell(file, sheet, "O3"), Cell(file, sheet, "P3")));
             Assert.Equal(("4", null, "4", "4"), (Cell(file, sheet, "O18"), Cell(file, sheet, "P18"), Cell(file, sheet, "P19"), Cell(file, sheet, "P10")));
+            Assert.Equal(("000089", "1"), (Cell(file, sheet, "AA3"), Cell(file, sheet, "AA34")));
             using var doc = SpreadsheetDocument.Open(file, false);
-            var rows = doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Row>().Select(x => x.RowIndex.Value).ToList();
-            Assert.Equal(rows.Order(), rows);
+            var rows = doc.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Row>().ToList();
+            Assert.Equal(rows.Select(x => x.RowIndex.Value).Order(), rows.Select(x => x.RowIndex.Value));
+            foreach (var row in rows)
+            {
+                var columns = row.Elements<Cell>().Select(x => x.CellReference.Value.TakeWhile(char.IsLetter).Aggregate(0, (n, c) => n * 26 + c - 'A' + 1)).ToList();
+                Assert.Equal(columns.Order(), columns);
+            }
         }
 
         [Fact]
-        public void AReportOfTwoWeeksPutsEachDayIntoItsWeekAndWeekdayOnCopiesOfTheTemplate()
+        public void AReportOfTwoWeeksPutsEachDayIntoItsWeekAndWeekdayOnValidCopiesOfTheTemplate()
         {
             _ = ProgramFixture.DataFolder;
             AddCostUnit(77, "000077");
@@ -115,7 +146,8 @@ namespace WorkScheduler.Tests.Excel
             {
                 var sheet = template.AddWorkbookPart().AddNewPart<WorksheetPart>();
                 sheet.AddNewPart<SpreadsheetPrinterSettingsPart>("rId1").FeedData(new MemoryStream(new byte[] { 1, 2, 3 }));
-                sheet.Worksheet = new Worksheet(new SheetData(), new PageSetup { Id = "rId1" });
+                sheet.AddHyperlinkRelationship(new Uri("https://example.com/timesheets"), true, "rId3");
+                sheet.Worksheet = new Worksheet(new SheetData(), new Hyperlinks(new Hyperlink { Reference = "A1", Id = "rId3" }), new PageSetup { Id = "rId1" });
                 template.WorkbookPart.Workbook = new Workbook(new Sheets(new Sheet { Id = template.WorkbookPart.GetIdOfPart(sheet), SheetId = 1, Name = "KW xxx" }));
             }
             var report = (ExcelTimesheetReport)Provider<IExportReportProvider>("ExcelTimesheetReport");
@@ -132,6 +164,7 @@ namespace WorkScheduler.Tests.Excel
             using var doc = SpreadsheetDocument.Open(file, false);
             var clone = (WorksheetPart)doc.WorkbookPart.GetPartById(doc.WorkbookPart.Workbook.Descendants<Sheet>().Single(x => x.Name == "KW 2026-11").Id);
             Assert.IsType<SpreadsheetPrinterSettingsPart>(clone.GetPartById(clone.Worksheet.GetFirstChild<PageSetup>().Id));
+            Assert.Empty(new OpenXmlValidator().Validate(doc).Select(x => x.Description));
         }
 
         [Fact]
