@@ -12,6 +12,7 @@ namespace WorkScheduler.Base.Model
         CostUnit,
         CostType,
         Favourite,
+        CostUnitGeneral,
         CostUnitDefault,
         CostUnitHoliday,
         CostUnitIll,

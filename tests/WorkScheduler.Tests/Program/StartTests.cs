@@ -21,6 +21,7 @@ namespace WorkScheduler.Tests.Program
             Assert.IsType<LiteDBDataProvider>(costUnits.Current);
             Assert.Contains(costUnits.Current.CostUnits, x => x.Projectnumber == "000000");
             Assert.Equal("15", configuration.GetOptionAsString(nameof(Settings.GranularityTimeItem)));
+            Assert.Equal("42", configuration.GetOptionAsString(nameof(Settings.CostUnitGeneral)));
             Assert.Equal("List", configuration.OptionSettings[nameof(Settings.SchedulerWeekday)].Type.TypeName);
 
             var changes = 0;
