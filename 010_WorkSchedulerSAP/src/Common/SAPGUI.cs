@@ -301,7 +301,14 @@ internal class SAPGUI : Disposable
             isConnected_ = false;
             if (sapCmd_.ExitCode != 0)
             {
+                // The ended helper's streams are read to their end and their reads ended, so the
+                // restarted helper's streams are read as at the first start.
+                sapCmd_.WaitForExit();
+                sapCmd_.CancelErrorRead();
+                sapCmd_.CancelOutputRead();
                 sapCmd_.Start();
+                sapCmd_.BeginErrorReadLine();
+                sapCmd_.BeginOutputReadLine();
 
                 pipeClient_ = new NamedPipeClient(pipename_, pipeTimeout_);
                 SendAndCheckResponse(new SAPGUIRequest

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using WorkScheduler.Base.Common.InterprocessCommunication;
 using WorkScheduler.Base.Interface;
 using WorkScheduler.Base.Model;
@@ -45,7 +46,7 @@ namespace WorkScheduler.Tests.SAP
         }
 
         [Fact]
-        public void TheWeekIsWrittenIntoSAPAndReadBack()
+        public void TheWeekIsWrittenIntoSAPAndReadBackAndAHelperThatFailsIsStartedAgain()
         {
             var config = ProgramFixture.Configuration;
             using var env = new TestEnvironment { ExecutedLocation = new FileInfo(Path.Combine(AppContext.BaseDirectory, "WorkScheduler.dll")) };
@@ -72,6 +73,14 @@ namespace WorkScheduler.Tests.SAP
             lines[0].Monday = 7;
             sapGui.Write(monday_, lines.Take(1));
             Assert.Equal(new double?[] { 7, 2 }, sapGui.Read(monday_).Select(x => x.Monday));
+
+            // Ended by its process id, the helper is started again and configured over the new pipe, and what it writes reaches the log.
+            ((Process)typeof(SAPGUI).GetField("sapCmd_", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sapGui)).Kill();
+            Assert.True(SpinWait.SpinUntil(() =>
+            {
+                using var log = new StreamReader(new FileStream(env.PathOf("test.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+                return log.ReadToEnd().Split("\"$type\":\"configure\"").Length == 3;
+            }, 10000));
         }
 
         [Fact]
