@@ -3,7 +3,7 @@ using WorkScheduler.Base.Model;
 namespace WorkScheduler.EffortRecorder.Model
 {
     /// <summary>
-    /// Holds the captions of a cost unit and task together with the hours required for them.
+    /// Holds the captions of a cost unit and task together with the minutes required for them.
     /// </summary>
     public class DayCompareRequiredEffort : NotifyableObject
     {
