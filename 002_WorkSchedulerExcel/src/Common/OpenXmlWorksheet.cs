@@ -94,9 +94,8 @@ internal class OpenXmlWorksheet : Disposable
 		Cell? refCell = null;
 		foreach (var cellBase in row.Elements<Cell>())
 		{
-			// Finds the first cell whose column comes after the new one; cells inside a row must keep
-			// column order. The row is the same, so a longer reference has a later column, and
-			// references of the same length compare as case-insensitive strings.
+			// Finds the first cell of a later column; cells inside a row must keep column order. In
+			// one row a longer reference has the later column; of equal length, the text decides.
 			var reference = cellBase.CellReference?.Value ?? "";
 			if (reference.Length > cellRef.Length || reference.Length == cellRef.Length && string.Compare(reference, cellRef, true) > 0)
 			{
@@ -167,8 +166,8 @@ internal class OpenXmlWorksheet : Disposable
 		if (wsp_ == null) { return null; }
 		var Cell = GetWorksheetCell(wsp_, GetColName(cellCol), cellRow);
 		// Returns the stored text without converting it back to a number or date, and null when
-		// the row or cell is absent. A shared-string cell stores an index into the workbook's
-		// shared-string table, whose entry holds the text.
+		// the row or cell is absent. A shared-string cell holds the index of its text in the
+		// shared-string table.
 		if (Cell?.DataType?.Value == CellValues.SharedString)
 		{
 			var table = ((SpreadsheetDocument)wsp_.OpenXmlPackage).WorkbookPart?.SharedStringTablePart?.SharedStringTable;

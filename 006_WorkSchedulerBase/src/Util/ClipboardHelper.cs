@@ -18,9 +18,8 @@ namespace WorkScheduler.Base.Util
         public static IEnumerable<string[]> ParseClipboardData()
         {
             var text = Clipboard.ContainsText() ? Clipboard.GetText() : string.Empty;
-            char separator = text.Contains('\t') ? '\t' : ';';
             return text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries)
-                       .Select(line => line.Split(separator).Select(x => x.Trim()).ToArray())
+                       .Select(line => line.Split('\t').Select(x => x.Trim()).ToArray())
                        .ToList();
         }
 

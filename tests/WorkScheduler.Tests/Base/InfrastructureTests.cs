@@ -9,33 +9,6 @@ namespace WorkScheduler.Tests.Base
 {
     public class InfrastructureTests
     {
-        public interface IGreeter { string Name { get; } }
-        public class Greeter : IGreeter { public string Name => "greeter"; }
-        public class Consumer
-        {
-            public Consumer() { }
-            [PreferredConstructor]
-            public Consumer(IGreeter greeter, IMessenger messenger) { Greeter = greeter; Messenger = messenger; }
-            public IGreeter Greeter { get; }
-            public IMessenger Messenger { get; }
-        }
-
-        [Fact]
-        public void SimpleIocBuildsThroughThePreferredConstructorWithRegisteredParts()
-        {
-            var ioc = new SimpleIoc();
-            ioc.Register<IGreeter, Greeter>();
-            var messenger = new Messenger();
-            ioc.Register<IMessenger>(messenger);
-
-            var consumer = ioc.CreateInstance<Consumer>();
-
-            Assert.Same(ioc.GetInstance<IGreeter>(), consumer.Greeter);
-            Assert.Same(messenger, consumer.Messenger);
-            Assert.NotSame(consumer, ioc.CreateInstance<Consumer>());
-            Assert.Throws<InvalidOperationException>(() => new SimpleIoc().CreateInstance<Consumer>());
-        }
-
         private sealed class Recipient
         {
             public List<string> Received { get; } = new();

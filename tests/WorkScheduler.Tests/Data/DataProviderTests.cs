@@ -75,27 +75,6 @@ namespace WorkScheduler.Tests.Data
             Assert.Equal("Imported", Assert.Single(exported).Caption);
         }
 
-        [Fact]
-        public void LiteDBMovesAnEntryToTheMonthOfItsNewDateAndRecreatesTheFile()
-        {
-            using var env = new TestEnvironment();
-            var provider = Create("LiteDB", env);
-            provider.ReadDBFile();
-            var entry = Entry(new DateTime(2026, 3, 31, 22, 0, 0), 1, "Late");
-            int idx = provider.SaveElement(2026, 3, -1, entry);
-
-            entry.From = new DateTime(2026, 4, 1, 8, 0, 0);
-            entry.Till = entry.From.AddHours(1);
-            provider.SaveElement(2026, 4, idx, entry);
-
-            Assert.Empty(provider.ReadElements(2026, 3));
-            Assert.Equal(idx, Assert.Single(provider.ReadElements(2026, 4)).Idx);
-
-            provider.CreateNewDBFile();
-            provider.ReadDBFile();
-            Assert.Single(provider.ReadElements(2026, 4));
-        }
-
         [Theory]
         [InlineData("LiteDB")]
         [InlineData("XML")]

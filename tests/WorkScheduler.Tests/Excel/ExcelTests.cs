@@ -146,7 +146,7 @@ namespace WorkScheduler.Tests.Excel
             {
                 var sheet = template.AddWorkbookPart().AddNewPart<WorksheetPart>();
                 sheet.AddNewPart<SpreadsheetPrinterSettingsPart>("rId1").FeedData(new MemoryStream(new byte[] { 1, 2, 3 }));
-                sheet.AddHyperlinkRelationship(new Uri("https://example.com/timesheets"), true, "rId3");
+                sheet.AddHyperlinkRelationship(new Uri("https://example.com"), true, "rId3");
                 sheet.Worksheet = new Worksheet(new SheetData(), new Hyperlinks(new Hyperlink { Reference = "A1", Id = "rId3" }), new PageSetup { Id = "rId1" });
                 template.WorkbookPart.Workbook = new Workbook(new Sheets(new Sheet { Id = template.WorkbookPart.GetIdOfPart(sheet), SheetId = 1, Name = "KW xxx" }));
             }

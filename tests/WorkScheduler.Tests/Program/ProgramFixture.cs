@@ -15,7 +15,7 @@ namespace WorkScheduler.Tests.Program
         {
             var home = Path.Combine(Path.GetTempPath(), "ws-program-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
-            // An old configuration file beside the user's data, whose options the start moves into the current store.
+            // An old configuration, whose options the start moves into the current store.
             var data = Directory.CreateDirectory(Path.Combine(home, "WorkScheduler")).FullName;
             File.WriteAllText(Path.Combine(data, Path.GetFileName(Environment.ProcessPath) + ".config"),
                 "<configuration><appSettings><add key=\"CostUnitGeneral\" value=\"42\" /></appSettings></configuration>");
