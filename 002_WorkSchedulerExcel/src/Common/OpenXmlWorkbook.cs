@@ -44,8 +44,8 @@ namespace WorkScheduler.Excel.Common
 			}
 		}
 
-		/// <inheritdoc cref="Disposable.DisposeCore()"/>
-		protected override void DisposeCore()
+		/// <inheritdoc cref="Disposable.DisposingCore()"/>
+		protected override void DisposingCore()
 		{
 			// Enable formula calculation on load
 			var workbook = wbp_.Workbook;

@@ -67,6 +67,11 @@ namespace WorkScheduler.Tests.Excel
             using var env = new TestEnvironment();
             var file = env.PathOf("month.xlsx");
             var excel = (ExcelOpenXML)Provider<IExportProvider>("ExcelOpenXML");
+            File.WriteAllText(env.PathOf("text.xlsx"), "no workbook");
+            Open(excel, env.PathOf("text.xlsx"), "_filePath");
+            Assert.False(excel.OnConnectionStringChanged());
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             Open(excel, file, "_filePath");
             Assert.True(excel.OnConnectionStringChanged());
 
