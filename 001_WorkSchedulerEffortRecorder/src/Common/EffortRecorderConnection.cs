@@ -54,7 +54,7 @@ namespace WorkScheduler.EffortRecorder.Common
                     ? userName_.Split('@').Reverse().ToArray()
                     : userName_?.Split('\\');
                 NetworkCredential cred = !string.IsNullOrEmpty(userName_)
-                    ? new NetworkCredential(userNameSplit.Last(), password_, userNameSplit.First())
+                    ? new NetworkCredential(userNameSplit.Last(), password_, userNameSplit.Length > 1 ? userNameSplit.First() : string.Empty)
                     : CredentialCache.DefaultNetworkCredentials;
                 var httpClientHandler = new HttpClientHandler {
                     Credentials = cred,

@@ -65,7 +65,7 @@ namespace WorkScheduler.EffortRecorder.Common
                     i = tabCell.IndexOf(str2);
                     if (str1 == "<")
                     {
-                        e = i;
+                        e = i < 0 ? e : i;
                         i = 0;
                     }
                     else if (str1 == ">")

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
+using WorkScheduler.Base.Common;
 using WorkScheduler.Base.Interface;
 using WorkScheduler.Base.Model;
 using WorkScheduler.Base.Service;
@@ -386,7 +387,8 @@ namespace WorkScheduler.EffortRecorder.Export
 
             (EffortRecorderOnline as IExportSynchronizationProvider).ExportDate(dayCompare.Date.Day, dayCompare.Date.Month, dayCompare.Date.Year, elems);
 
-            RefreshDayCore(dayCompare);
+            // Upload all runs on a worker; the bound collections change on the UI thread.
+            DispatcherHelper.CheckInvokeOnUI(() => RefreshDayCore(dayCompare));
         }
         private void UploadDay(DayCompare dayCompare)
         {

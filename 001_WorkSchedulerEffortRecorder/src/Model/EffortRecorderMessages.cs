@@ -408,10 +408,10 @@ namespace WorkScheduler.EffortRecorder.Model
         /// </summary>
         static readonly DateTimeOffset c_BaseDate = new DateTimeOffset(1970, 1, 1, 0, 0, 0, TimeSpan.FromTicks(0));
         /// <summary>
-        /// Times of day are anchored to this date with a +01:00 offset before conversion to
-        /// milliseconds.
+        /// Times of day are anchored to this date, the one of the ISO form, with a +01:00 offset
+        /// before conversion to milliseconds.
         /// </summary>
-        static readonly DateTimeOffset c_DiffDate = new DateTimeOffset(1900, 1, 31, 0, 0, 0, TimeSpan.FromHours(1));
+        static readonly DateTimeOffset c_DiffDate = new DateTimeOffset(1899, 12, 30, 0, 0, 0, TimeSpan.FromHours(1));
 
         static string ToMicrosoftDate(TimeSpan timeSpan)
         {

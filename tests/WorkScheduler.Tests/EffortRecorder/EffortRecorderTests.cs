@@ -1,4 +1,6 @@
+using Newtonsoft.Json.Linq;
 using WorkScheduler.Base.Interface;
+using WorkScheduler.EffortRecorder.Common;
 using WorkScheduler.Base.Model;
 using WorkScheduler.Base.Service;
 using WorkScheduler.EffortRecorder.Export;
@@ -20,6 +22,7 @@ namespace WorkScheduler.Tests.EffortRecorder
             using var service = new ServiceProcess();
             ProgramFixture.Configuration.SetConnectionString("EffortRecorderOnline", service.ConnectionString);
             var online = Provider<IExportSynchronizationProvider>("EffortRecorderOnline");
+            Assert.Equal("False", ProgramFixture.Configuration.GetOptionAsString(EffortRecorderOnline.SettingIgnoreCertificateError));
             Assert.True(online.Connect());
 
             var project = online.ReadProjectNumbers(DateTime.Today).First();
@@ -36,6 +39,10 @@ namespace WorkScheduler.Tests.EffortRecorder
             Assert.Equal(new[] { "Flextime: 12:30", "Holiday; d.: 17", "Overtime: 3.5" }, ((IExportSynchronizationProviderExtraInformation)online).ReadInformation());
 
             var day = new DateTime(2026, 3, 4);
+            var times = new EffortRecorderWorkingTime(day, TimeSpan.FromHours(8), TimeSpan.FromHours(16.5), null);
+            Assert.Equal(DateTimeOffset.Parse(times.strEnterTime + "+01:00").ToUnixTimeMilliseconds() + "+0100", times.datEnterTime[6..^2]);
+            var value = JObject.Parse("{\"a\":\"Flextime: 12:30\"}");
+            Assert.Equal(("Flextime", "Flextime: 12:30"), (value.GetJObjectValue(new[] { "a", "<:" }), value.GetJObjectValue(new[] { "a", "<|" })));
             var work = new TimeItem(day.AddHours(8), day.AddHours(12), TimeItemTypes.Work, "coding") { CostUnit = 123, Task = 1 };
             online.ExportDate(4, 3, 2026, new List<TimeItem> { work });
             work.Till = day.AddHours(13);
