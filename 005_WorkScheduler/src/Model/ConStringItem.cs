@@ -125,9 +125,10 @@ namespace WorkScheduler.Model
             }
             else
             {
-                // A generic DbConnectionStringBuilder lands here, so setting any field on such an
-                // item throws.
-                throw new ArgumentException();
+                // ODBC and generic builders: the fields go back under the keys they were read
+                // from, where the string has them.
+                foreach (var (key, value) in new[] { ("DataSource", (object)Server), ("InitialCatalog", Database), ("ConnectTimeout", ConTimeout), ("UserID", User), ("Password", password) })
+                    if (_ocsb.ContainsKey(key)) _ocsb[key] = value ?? String.Empty;
             }
             if (conokb != _ocsb.ConnectionString) OnPropertyChanged("ConnectionString");
         }
@@ -159,12 +160,12 @@ namespace WorkScheduler.Model
             else if (_ocsb is DbConnectionStringBuilder)
             {
                 var ocsb = _ocsb as DbConnectionStringBuilder;
-                server = (ocsb["DataSource"] ?? String.Empty).ToString();
-                database = (ocsb["InitialCatalog"] ?? String.Empty).ToString();
+                server = (ocsb.TryGetValue("DataSource", out object value) ? value : String.Empty).ToString();
+                database = (ocsb.TryGetValue("InitialCatalog", out value) ? value : String.Empty).ToString();
                 // A missing key gives 0; a non-numeric value throws FormatException.
-                conTimeout = int.Parse((ocsb["ConnectTimeout"] ?? "0").ToString());
-                user = (ocsb["UserID"] ?? String.Empty).ToString();
-                password = (ocsb["Password"] ?? String.Empty).ToString();
+                conTimeout = int.Parse((ocsb.TryGetValue("ConnectTimeout", out value) ? value : "0").ToString());
+                user = (ocsb.TryGetValue("UserID", out value) ? value : String.Empty).ToString();
+                password = (ocsb.TryGetValue("Password", out value) ? value : String.Empty).ToString();
             }
             else
             {

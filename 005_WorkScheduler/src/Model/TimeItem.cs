@@ -336,10 +336,11 @@ namespace WorkScheduler.Model
     /// </summary>
     public TimeItem(SerializationInfo info, StreamingContext ctxt)
     {
+      // Type is set first; its default span is then overwritten by From and Till.
+      Type = (TimeItemTypes)info.GetValue("Type", typeof(TimeItemTypes));
       From = (DateTime)info.GetValue("From", typeof(DateTime));
       // Till is set directly so the From/Till setters do not adjust it.
       _till = (DateTime)info.GetValue("Till", typeof(DateTime));
-      Type = (TimeItemTypes)info.GetValue("Type", typeof(TimeItemTypes));
       Caption = (string)info.GetValue("Caption", typeof(string));
 
       // GranularityMin is static, so reading one item changes the step for all items.

@@ -63,7 +63,7 @@ namespace WorkScheduler.Util
             });
 
             // A null or non-bool dialog result counts as false.
-            return (bool?) await result == true;
+            return await result as bool? == true;
         }
 
         public bool ShowDialogWindow(object viewModel, string title, string messengerIdentCode = null, Action startAction = null)

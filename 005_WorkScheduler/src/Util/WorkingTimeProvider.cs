@@ -83,9 +83,10 @@ namespace WorkScheduler.Util
         {
             this.CalcWorkingTimes = WorkingTimes.ToDictionary(x => x.Key, v => (double)v.Value.Tag);
 
-            // Days with 0 hours are excluded; if none remain, Min throws
-            // InvalidOperationException.
+            // Days with 0 hours are excluded; if none remain, the bounds stay as they are.
             var workingWorkDays = CalcWorkingTimes.Where(x => x.Value > 0).ToList();
+            if (workingWorkDays.Count == 0)
+                return;
 
             // Bounds ignore gaps: working Monday and Wednesday gives Monday to Wednesday. A worked
             // Sunday always becomes the start, since Sunday is 0.

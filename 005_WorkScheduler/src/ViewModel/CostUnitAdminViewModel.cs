@@ -366,8 +366,9 @@ namespace WorkScheduler.ViewModel
                 // Fenster schließen
                 Messenger.Send(new ShowViewClose(true));
             }
-            catch
+            catch (Exception exc)
             {
+                ExcHandler.ShowException(exc);
             }
         }
         #endregion
@@ -1049,7 +1050,8 @@ namespace WorkScheduler.ViewModel
 
         /// <summary>
         /// Lookup order: first a unit with the same Guid, then one with the same description,
-        /// otherwise a new key. -1 means no match yet, and only the first match counts.
+        /// otherwise a new key. -1 means no match yet, and only the first match counts. False when a
+        /// new unit would take the project number of another unit.
         /// </summary>
         private bool? WriteCostUnit(string costUnitId, string text, Guid? guid = default)
         {
@@ -1076,6 +1078,8 @@ namespace WorkScheduler.ViewModel
 
             if (0 > ukey)
             {
+                if (CostUnits.Any(x => x.Projectnumber == costUnitId))
+                    return false;
                 ukey = GetNewCostUnitKey(CostUnits);
             }
             CostUnit newCostUnit = null;

@@ -166,6 +166,8 @@ namespace WorkScheduler.ViewModel
                     // this same list, so sorting here orders the grid without copying or
                     // reordering the list itself.
                     var v = CollectionViewSource.GetDefaultView(Items);
+                    // Items stays null when the first read failed.
+                    if (v == null) return;
                     // Clearing first keeps a repeated Loaded event from stacking a second
                     // identical sort description on the shared view.
                     v.SortDescriptions.Clear();

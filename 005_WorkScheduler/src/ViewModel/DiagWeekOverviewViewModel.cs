@@ -288,9 +288,9 @@ namespace WorkScheduler.ViewModel
             DateTime tillDate = new DateTime(till / 10000, (till / 100) % 100, (till % 100));
 
             List<YearWeekCombo> calWeeks = new List<YearWeekCombo>();
-            // Stepping seven days from the first recorded day yields one entry per calendar week;
-            // a week holding the last day but starting after the final step is not listed.
-            for(; fromDate <= tillDate; fromDate = fromDate.AddDays(7))
+            // Stepping seven days from the Monday of the first recorded day yields one entry per
+            // calendar week, up to the week holding the last day.
+            for(fromDate = DateUtils.GetFirstDayOfNextWeek(fromDate).AddDays(-7); fromDate <= tillDate; fromDate = fromDate.AddDays(7))
             {
                 var week = DateUtils.GetCalenderWeek(fromDate);
                 YearWeekCombo ywc = new YearWeekCombo() { Year = week.Year, Week = week.Week };

@@ -28,7 +28,7 @@ namespace WorkScheduler.ViewModel
             this.Messenger = messenger ?? throw new ArgumentNullException(nameof(messenger));
             this.CostUnit = costUnit ?? throw new ArgumentNullException(nameof(costUnit));
             this.Favourite = favourite ?? throw new ArgumentNullException(nameof(favourite));
-            // Any failure while loading providers or creating commands is swallowed, leaving
+            // A failure while loading providers or creating commands is shown, leaving
             // Favourites, CostUnits and the commands possibly null.
             try
             {
@@ -38,13 +38,13 @@ namespace WorkScheduler.ViewModel
                     "Delete Favourite",
                     RaiseDeleteFavourite);
                 this.Reset = new DelegateCommand(
-                    "Ok",
+                    "Cancel",
                     RaiseReset);
                 this.Save = new DelegateCommand(
-                    "Cancel",
+                    "Ok",
                     RaiseSave);
             }
-            catch(Exception) { }
+            catch(Exception exc) { ExcHandler.ShowException(exc); }
         }
 
         protected IMessenger Messenger { get; private set; }

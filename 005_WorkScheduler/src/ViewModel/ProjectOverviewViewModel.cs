@@ -214,7 +214,7 @@ namespace WorkScheduler.ViewModel
             AllowTill = allowTill;
             // The initial selection covers the last month of the allowed range, from the first day
             // of AllowTill's month up to AllowTill.
-            _selectionFrom = AllowTill.AddDays(-AllowTill.Day + 1);
+            _selectionFrom = AllowTill.Date.AddDays(-AllowTill.Day + 1);
             _selectionTill = AllowTill;
             RefreshProjectData();
         }
@@ -387,12 +387,9 @@ namespace WorkScheduler.ViewModel
             }
             else
             {
-                // Reads month by month starting at SelectionFrom. When the loop stops, the filter
-                // below trims entries outside the exact day range. SelectionFrom is assumed to be
-                // near a month start. If SelectionFrom is the 31st, AddMonths clamps to a shorter
-                // month end and may skip reading SelectionTill's month. If From equals Till, no
-                // month is read at all.
-                for (DateTime busterFrom = SelectionFrom; busterFrom < SelectionTill; busterFrom = busterFrom.AddMonths(1))
+                // Reads month by month from the first of SelectionFrom's month up to SelectionTill's
+                // month. The filter below trims entries outside the exact day range.
+                for (DateTime busterFrom = SelectionFrom.Date.AddDays(1 - SelectionFrom.Day); busterFrom <= SelectionTill; busterFrom = busterFrom.AddMonths(1))
                 {
                     relevantEntries.AddRange(dp_.ReadElements(busterFrom.Year, busterFrom.Month));
                 }

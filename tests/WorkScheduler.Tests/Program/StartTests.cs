@@ -4,6 +4,7 @@ using WorkScheduler.Base.Model;
 using WorkScheduler.Base.Provider;
 using WorkScheduler.Base.Service;
 using WorkScheduler.Data.DataProvider;
+using WorkScheduler.Util;
 
 namespace WorkScheduler.Tests.Program
 {
@@ -41,6 +42,7 @@ namespace WorkScheduler.Tests.Program
             var storage = new XMLApplicationConfigurationStorage(env.Log, env);
             storage.Save(new ConStringSettingCollection(), new OptionSettingCollection { new OptionSetting("Stored", "1"), new OptionSetting("Plugin.Option", "stored") });
             var configuration = new ApplicationConfiguration(storage);
+            Assert.Equal(DayOfWeek.Monday, new WorkingTimeProvider(configuration).StartWorkWeek);
             configuration.DefaultOptionSettings.Add(new OptionSetting("Stored", "0") { Description = "from the default" });
             configuration.Load();
             configuration.DefaultOptionSettings.Add(new OptionSetting("Plugin.Option", "default", OptionSettingType.Boolean()));

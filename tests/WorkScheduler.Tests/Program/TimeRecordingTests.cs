@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Runtime.Loader;
+using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using WorkScheduler.Base.Common.Holidays;
 using WorkScheduler.Base.Interface;
@@ -87,6 +88,10 @@ namespace WorkScheduler.Tests.Program
             var back = new TimeItem(entry);
             Assert.Equal((5, day.AddHours(9), day.AddHours(10), "Again", true, (int)TimeItemTypes.Work), (back.Index, back.From, back.Till, back.Caption, back.HomeOffice, entry.Type));
             Assert.Equal(entry.Guid, back.Guid);
+            var info = new SerializationInfo(typeof(TimeItem), new FormatterConverter());
+            new TimeItem(day.AddHours(9), day.AddHours(11), TimeItemTypes.Holiday) { From = day.AddHours(9), Till = day.AddHours(11) }.GetObjectData(info, default);
+            var copy = new TimeItem(info, default);
+            Assert.Equal((day.AddHours(9), day.AddHours(11)), (copy.From, copy.Till));
 
             var holiday = new TimeItem(day.AddHours(13), day.AddHours(14), TimeItemTypes.Work);
             holiday.Type = TimeItemTypes.Holiday;
@@ -136,6 +141,9 @@ namespace WorkScheduler.Tests.Program
             var items = new DiagDataViewModel(SimpleIoc.Default.GetInstance<IMessenger>(), store).Items;
             Assert.Equal(day.AddHours(12), items.Single(x => x.Type == TimeItemTypes.Holiday).Till);
             Assert.Equal(2, items.Single(x => x.Type == TimeItemTypes.Work).Task);
+
+            store.SaveElement(2026, 3, -1, day.AddDays(5).AddHours(8), day.AddDays(5).AddHours(9), (int)TimeItemTypes.Work, 0, 2, "Monday", Guid.NewGuid());
+            Assert.Equal(new[] { "2026/10", "2026/11" }, new DiagWeekOverviewViewModel(SimpleIoc.Default.GetInstance<IMessenger>(), store).YearWeeks.Select(x => x.ToString()));
         }
 
         [Fact]
