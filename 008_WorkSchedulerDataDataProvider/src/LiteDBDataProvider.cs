@@ -446,16 +446,17 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
                 costUnit.Tasks.Add(new global::WorkScheduler.Base.Model.Task(ctt.TaskDataId, ctt.Description) { Inactive = ctt.Inactive, Guid = ctt.Guid, ChildGuid = ctt.ChildGuid, RemainingEffort = ctt.RemainingEffort });
             }
 
-            // AddZeroTasks is assumed to report true when it added tasks. In that case the unit
-            // stays marked as changed and is written by the Save at the end.
-            if (costUnit.AddZeroTasks())
+            // AddZeroTasks reports true when it added tasks. In that case the unit stays marked as
+            // changed and is written by the Save at the end.
+            var added = costUnit.AddZeroTasks();
+            if (added)
             {
                 save = true;
             }
 
             // Change flags are cleared after loading, so Save writes back only units edited
             // afterwards, plus units left changed by AddZeroTasks.
-            costUnit.IsChanged = false;
+            costUnit.IsChanged = added;
             foreach (var t in costUnit.Tasks)
             {
                 t.IsChanged = false;
@@ -853,7 +854,7 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
         {
             throw new InvalidOperationException("Elements can only saved after open the database");
         }
-        var yearMonthCol = liteDatabase_.GetCollection<YearMonth>(c_YearMonth);
+        var yearMonthCol = liteDatabase_.GetCollection<YearMonth>(c_YearMonth).Include(x => x.Entries);
         var yearMonth = yearMonthCol.FindOne(x => x.Year == year && x.Month == month);
         // yearMonth is null when the month does not exist, and this line then throws a
         // NullReferenceException.

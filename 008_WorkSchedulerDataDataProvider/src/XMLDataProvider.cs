@@ -106,6 +106,7 @@ namespace WorkScheduler.Data.DataProvider
             catch (Exception e)
             {
                 LogProvider.Error(e);
+                throw;
             }
         }
         /// <summary>
@@ -153,9 +154,8 @@ namespace WorkScheduler.Data.DataProvider
         /// <param name="filename">FileName including path but without extension</param>
         public void ReadDBFile(string filename)
         {
-            // Unlike the constructor, this stores the name as given, so the caller must pass the
-            // full name including the extension.
-            _filename = filename;
+            // Like the constructor, this appends the extension.
+            _filename = filename + Extension;
             ReadDBFile();
         }
         /// <summary>
@@ -351,14 +351,10 @@ namespace WorkScheduler.Data.DataProvider
                 el.Remove();
                 el = null;
             }
-            // A negative idx always creates a new entry.
-            if (el != null && idx >= 0)
-            {
-                // Changed and added events are raised before the attributes are set and before the
-                // file is written.
-                OnElementChanged(item);
-            }
-            else
+            // A negative idx always creates a new entry. Changed and added events are raised once
+            // the attributes are set and the file is written.
+            var added = el == null || idx < 0;
+            if (added)
             {
                 if (y.Elements().Count() > 0)
                 {
@@ -374,7 +370,6 @@ namespace WorkScheduler.Data.DataProvider
                 el = new XElement("work", new XAttribute("Idx", idx));
                 y.Add(el);
                 item.Idx = idx;
-                OnElementAdded(item);
             }
             // Times are stored as the local clock time, so the original offset is not kept and the
             // value is read back through FromTimestampOffset.
@@ -388,6 +383,10 @@ namespace WorkScheduler.Data.DataProvider
             el.SetAttributeValue("Caption", item.Caption);
             el.SetAttributeValue("Guid", item.Guid);
             WriteDocToFile();
+            if (added)
+                OnElementAdded(item);
+            else
+                OnElementChanged(item);
             // Returns the index actually used, which differs from the argument when a new element
             // was created.
             return idx;

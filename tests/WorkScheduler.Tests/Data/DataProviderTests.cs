@@ -52,6 +52,11 @@ namespace WorkScheduler.Tests.Data
             var provider = Create(kind, env);
             provider.ReadDBFile();
             var from = new DateTime(2026, 3, 4, 8, 0, 0);
+            var events = new List<string>();
+            string Stored(EntryRef e) => provider.ReadElements(e.From.Year, e.From.Month).Single(x => x.Guid == e.Guid).Till.LocalDateTime.ToString("HH");
+            ((dynamic)provider).ElementAdded += (ElementAddedEventHandler)(e => events.Add(Stored(e)));
+            ((dynamic)provider).ElementChanged += (ElementChangedEventHandler)(e => events.Add(Stored(e)));
+            ((dynamic)provider).ElementDeleted += (ElementDeletedEventHandler)(e => events.Add(e.Caption));
 
             var entry = Entry(from, 2, "Work");
             int idx = provider.SaveElement(2026, 3, -1, entry);
@@ -66,6 +71,7 @@ namespace WorkScheduler.Tests.Data
 
             provider.ResetElement(2026, 3, idx);
             Assert.Equal("Second", Assert.Single(provider.ReadElements(2026, 3)).Caption);
+            Assert.Equal(new[] { "10", "13", "09", "Work" }, events);
 
             using var other = new TestEnvironment();
             var otherProvider = Create(kind, other);
@@ -73,6 +79,15 @@ namespace WorkScheduler.Tests.Data
             otherProvider.SaveElement(2026, 5, -1, Entry(new DateTime(2026, 5, 1, 9, 0, 0), 1, "Imported"));
             var exported = provider.ExportAllElements(Path.Combine(other.DataLocation, "timeitem"));
             Assert.Equal("Imported", Assert.Single(exported).Caption);
+
+            if (provider is XMLDataProvider xml)
+            {
+                xml.ReadDBFile(Path.Combine(other.DataLocation, "timeitem"));
+                Assert.Equal("Imported", Assert.Single(xml.ReadElements(2026, 5)).Caption);
+                Directory.CreateDirectory(other.PathOf("timeitem.wsx.new"));
+                Assert.ThrowsAny<Exception>(() => xml.SaveElement(2026, 5, -1, Entry(new DateTime(2026, 5, 2, 9, 0, 0), 1, "Lost")));
+                Assert.Equal(4, events.Count);
+            }
         }
 
         [Theory]
@@ -151,6 +166,8 @@ namespace WorkScheduler.Tests.Data
             var (readConStrings, readOptions) = ((IApplicationConfigurationStorage)reread).Load();
             Assert.Equal(("srv", 30, true), (readConStrings["Db"].Servername, readConStrings["Db"].ConnectionTimeout, readConStrings["Db"].PasswordEncrypted));
             Assert.Equal("LiteDBDataProvider", readOptions["DataProvider"].Value);
+            using var raw = new LiteDatabase(env.PathOf("timeitem.wsl"));
+            Assert.Contains(raw.GetCollection("costunit").FindById(5)["Tasks"].AsArray, x => x["TaskDataId"] == 0);
         }
 
         [Fact]
