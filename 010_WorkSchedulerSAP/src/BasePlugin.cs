@@ -306,7 +306,7 @@ namespace WorkScheduler.SAP
                 IsExtended = true
             });
             // The allowed values of a List setting come from the dictionary passed in.
-            appConfig.DefaultOptionSettings.Add(new OptionSetting("SAPGUI.NumberFormat", " ", OptionSettingType.List(numberFormats))
+            appConfig.DefaultOptionSettings.Add(new OptionSetting("SAPGUI.NumberFormat", "-", OptionSettingType.List(numberFormats))
             {
                 Description = GetSettingDescription("SAPGUI.NumberFormat"),
                 SortOrder = ++i,

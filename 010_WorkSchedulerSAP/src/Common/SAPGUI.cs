@@ -199,7 +199,7 @@ internal class SAPGUI : Disposable
         switch (e.SettingName)
         {
             case SettingOvertimeComment:
-                overtimeComment_ = e.NewValue ?? "";
+                overtimeComment_ = e.NewValue ?? overtimeComment_;
                 break;
             case SettingSaveAfterWrite:
                 // Any value that does not parse as a bool counts as false.

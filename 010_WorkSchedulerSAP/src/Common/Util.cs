@@ -17,10 +17,11 @@ static class Util
         int length = val.Length;
         string direction = settName.Substring(0, 1);
         string ss = settName.Substring(1);
-        int position = Math.Max(0, val.IndexOf(ss));
+        // A value without the separator is kept whole.
+        int position = val.IndexOf(ss);
         if (direction == "<")
         {
-            length = position;
+            length = position < 0 ? length : position;
             position = 0;
         }
         else if (direction == ">")

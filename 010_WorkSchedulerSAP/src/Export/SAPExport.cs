@@ -333,6 +333,9 @@ namespace WorkScheduler.SAP.Export
         {
             if (sapGui_ is null)
                 RaiseSAPGUIStart();
+            // A start that failed has shown its error.
+            if (sapGui_ is null)
+                return Enumerable.Empty<EntryRef>();
             if (!sapGui_.IsConnected())
                 sapGui_.Connect();
 
@@ -373,10 +376,10 @@ namespace WorkScheduler.SAP.Export
                 setValue(elem, pVal - cutVal);
                 elem.Total -= cutVal;
                 diff -= cutVal;
-                // An overtime line is reused only if it has no value yet for this day. Otherwise a
-                // new one is created from the current line. This keeps at most one value per
-                // overtime line per day.
-                var overtimeLine = ProjectLines.FirstOrDefault(x => x.Type == ProjectLineTypes.Overtime && !getValue(x).HasValue);
+                // An overtime line of the same booking is reused only if it has no value yet for
+                // this day. Otherwise a new one is created from the current line. This keeps at
+                // most one value per overtime line per day.
+                var overtimeLine = ProjectLines.FirstOrDefault(x => x.Equals(ProjectLine.OvertimeLine(elem)) && !getValue(x).HasValue);
                 if (overtimeLine is null)
                 {
                     overtimeLine = ProjectLine.OvertimeLine(elem);

@@ -170,7 +170,7 @@ namespace WorkScheduler.SAP.Export
             ReworkFAT = 1160,
             ReportsAnalytics = 1170,
             Documentation = 1180,
-            EngReqork = 1180,
+            EngReqork = 1190,
             TestPhase = 1200,
             UnforessenEfforts = 1310,
             CRExtension = 1220,

@@ -95,10 +95,14 @@ namespace WorkScheduler.Tests.SAP
             costTypes.Add(vacation);
             var project = new CostUnit(501, "Project", "DPI0001");
             project.Tasks.Add(new WorkScheduler.Base.Model.Task(1, "0010 - Team leading") { ChildGuid = labour.Guid });
+            var other = new CostUnit(504, "Other", "DPI0002");
+            other.Tasks.Add(new WorkScheduler.Base.Model.Task(1, "0020 - Design") { ChildGuid = labour.Guid });
             var absence = new CostUnit(502, "Vacation", "AA0100");
             absence.Tasks.Add(new WorkScheduler.Base.Model.Task(1, "0100 - Vacation") { ChildGuid = vacation.Guid });
             costUnits.Remove(501);
             costUnits.Remove(502);
+            costUnits.Remove(504);
+            costUnits.Add(other);
             costUnits.Add(project);
             costUnits.Add(absence);
 
@@ -111,23 +115,30 @@ namespace WorkScheduler.Tests.SAP
             Assert.True(export.Connect());
             export.SetWorkingTimes(new Dictionary<DayOfWeek, double> { { DayOfWeek.Monday, 8 }, { DayOfWeek.Tuesday, 8 }, { DayOfWeek.Wednesday, 8 }, { DayOfWeek.Thursday, 8 }, { DayOfWeek.Friday, 8 }, { DayOfWeek.Saturday, 0 }, { DayOfWeek.Sunday, 0 } });
             var tuesday = monday_.AddDays(1);
+            var wednesday = monday_.AddDays(2);
             export.ExportWeek(monday_, new List<TimeItem>
             {
                 away,
                 new(tuesday.AddHours(8), tuesday.AddHours(12), TimeItemTypes.Work, "a") { CostUnit = 501, Task = 1 },
                 new(tuesday.AddHours(12.5), tuesday.AddHours(19), TimeItemTypes.Work, "b") { CostUnit = 501, Task = 1 },
+                new(wednesday.AddHours(8), wednesday.AddHours(12), TimeItemTypes.Work, "c") { CostUnit = 504, Task = 1 },
+                new(wednesday.AddHours(12.5), wednesday.AddHours(18.5), TimeItemTypes.Work, "c") { CostUnit = 504, Task = 1 },
             });
 
             Assert.Equal("#10 2026", export.Caption);
             Assert.Equal(new[]
             {
-                (ProjectLineTypes.Total, "", "", "", 18.5, (double?)8, (double?)10.5),
-                (ProjectLineTypes.Normal, "", "", "0100", 8, 8, null),
-                (ProjectLineTypes.Normal, "DPI0001", "0010", "0800", 8, null, 8),
-                (ProjectLineTypes.Overtime, "DPI0001", "0010", "0800", 2.5, null, 2.5),
-            }, export.ProjectLines.Select(x => (x.Type, x.Network, x.Activity, x.AttendanceAbsence, x.Total, x.Monday, x.Tuesday)));
-            Assert.Equal(new[] { (new TimeSpan(8, 0, 0), new TimeSpan(12, 0, 0)), (new TimeSpan(12, 30, 0), new TimeSpan(19, 0, 0)) }, export.WorkingTimeLines.Select(x => (x.From.Value, x.Till.Value)));
-            Assert.Equal(TimeSpan.FromHours(2.5), export.WorkingTimeLines.Last().Saldo);
+                (ProjectLineTypes.Total, "", "", "", 28.5, (double?)8, (double?)10.5, (double?)10),
+                (ProjectLineTypes.Normal, "", "", "0100", 8, 8, null, null),
+                (ProjectLineTypes.Normal, "DPI0001", "0010", "0800", 8, null, 8, null),
+                (ProjectLineTypes.Normal, "DPI0002", "0020", "0800", 8, null, null, 8),
+                (ProjectLineTypes.Overtime, "DPI0001", "0010", "0800", 2.5, null, 2.5, null),
+                (ProjectLineTypes.Overtime, "DPI0002", "0020", "0800", 2, null, null, 2),
+            }, export.ProjectLines.Select(x => (x.Type, x.Network, x.Activity, x.AttendanceAbsence, x.Total, x.Monday, x.Tuesday, x.Wednesday)));
+            Assert.Equal(new[] { (new TimeSpan(8, 0, 0), new TimeSpan(12, 0, 0)), (new TimeSpan(12, 30, 0), new TimeSpan(19, 0, 0)), (new TimeSpan(8, 0, 0), new TimeSpan(12, 0, 0)), (new TimeSpan(12, 30, 0), new TimeSpan(18, 30, 0)) }, export.WorkingTimeLines.Select(x => (x.From.Value, x.Till.Value)));
+            Assert.Equal(TimeSpan.FromHours(2.5), export.WorkingTimeLines[1].Saldo);
+            Assert.Equal(("Flextime: 12:30", "12:30"), ("Flextime: 12:30".GetValue("<|"), "Flextime: 12:30".GetValue(">:")));
+            Assert.Contains(ProgramFixture.Configuration.GetOptionAsString(SAPGUI.SettingNumberFormat), WorkScheduler.SAP.BasePlugin.numberFormats.Keys);
             Assert.Equal(("away", "a,b"), (export.ProjectLines[1].MondayComment, export.ProjectLines[2].TuesdayComment));
         }
 
@@ -147,6 +158,10 @@ namespace WorkScheduler.Tests.SAP
             costUnits.Add(new CostUnit(503, sla.Description, sla.Projectnumber) { Guid = sla.Guid });
             Assert.Equal(new[] { "0010 - Support general", "0020 - Support tickets" }, catalogue.ReadTasksForCostUnit(503).Select(x => x.Description));
             Assert.Null(catalogue.ReadTasksForCostUnit(99999));
+            var engineering = projects.Single(x => x.Projectnumber == "DPY____111");
+            costUnits.Remove(505);
+            costUnits.Add(new CostUnit(505, engineering.Description, engineering.Projectnumber) { Guid = engineering.Guid });
+            Assert.Contains("1190 - Engineering rework", catalogue.ReadTasksForCostUnit(505).Select(x => x.Description));
 
             ProgramFixture.Configuration.SetOption(SAPProjectNumber.SettingAttendanceAbsencePostfix, "XY");
             try
