@@ -269,9 +269,9 @@ namespace WorkScheduler.Base.Model {
             foreach (var val in Enum.GetValues(type)) {
                 var key = val?.ToString();
                 if (key is not null) {
-                    // Enum members that share a numeric value repeat the same name here, so Add
-                    // throws on duplicates.
-                    values.Add(key, key);
+                    // Enum members that share a numeric value repeat the same name here; it is
+                    // kept once.
+                    values.TryAdd(key, key);
                 }
             }
             

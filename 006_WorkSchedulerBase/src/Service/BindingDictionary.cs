@@ -281,10 +281,8 @@ namespace WorkScheduler.Base.Service
                 var entry = (KeyValuePair<TKey, TValue>)value;
                 if (0 > index || index >= _keyedEntryCollection.Count)
                     Add(entry.Key, entry.Value);
-
-                SetEntry(_keyedEntryCollection[index].Key, entry.Value);
-
-                throw new NotImplementedException();
+                else
+                    SetEntry(_keyedEntryCollection[index].Key, entry.Value);
             }
         }
         
@@ -307,7 +305,7 @@ namespace WorkScheduler.Base.Service
                         // Each regex match is treated as one column comparison. For example,
                         // "Shift = 'Day'" yields one match and is accepted. No match means a
                         // format error, and more than one match means multi-column filtering.
-                        var statements = Regex.Matches( filter_, @"[?([\w ]+)]? ?[=] ?'?([\w|/: ]+)'?", RegexOptions.Singleline );
+                        var statements = Regex.Matches( filter_, @"\[?([\w ]+)\]? ?[=] ?'?([\w|/: ]+)'?", RegexOptions.Singleline );
                         if ( statements.Count == 0 )
                             throw new ArgumentException( "Filter is not in the format: propName = 'value'." );
                         else if (statements.Count > 1 )

@@ -174,7 +174,7 @@ namespace WorkScheduler.Base.Service
         bool IList.Contains(object value)
         {
             var key = GetKeyForItem( (TValue)value );
-            return Dictionary.ContainsKey( key );
+            return Contains( key );
         }
 
         public int IndexOf(object value)

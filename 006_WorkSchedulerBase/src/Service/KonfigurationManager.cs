@@ -96,7 +96,7 @@ namespace WorkScheduler.Base.Service
 				{
 					foreach( XmlNode child in configSections)
                     {
-                        XmlNode costUnitSection = child.Attributes.GetNamedItem("name");
+                        XmlNode costUnitSection = child.Attributes?.GetNamedItem("name");
                         if (costUnitSection != null && costUnitSection.Value.Equals("CostUnitSection", StringComparison.InvariantCultureIgnoreCase))
                         {
                             XmlNode type = child.Attributes.GetNamedItem("type");
@@ -206,7 +206,8 @@ namespace WorkScheduler.Base.Service
 		}
 
 		/// <summary>
-		/// Runs once: IsTransferd is written into appSettings afterwards and blocks later runs.
+		/// Runs until every block has moved: IsTransferd is then written into appSettings and blocks
+		/// later runs.
 		/// Each block is wrapped separately, so a failing block keeps its section in the file while
 		/// the others are still moved.
 		/// </summary>
@@ -218,6 +219,7 @@ namespace WorkScheduler.Base.Service
 			if (File.Exists(ConfigurationFile) && string.IsNullOrEmpty(GetAppValue("IsTransferd")) )
 			{
 				Boolean save = false;
+				bool transferred = true;
 				XmlDocument doc = new XmlDocument();
 				doc.XmlResolver = null;
 				doc.Load(ConfigurationFile);
@@ -288,8 +290,10 @@ namespace WorkScheduler.Base.Service
 							}
 						}
 					}
-					catch (Exception )
+					catch (Exception exp)
 					{
+						LogProvider.WriteError(exp);
+						transferred = false;
 					}
 				}
 
@@ -316,8 +320,10 @@ namespace WorkScheduler.Base.Service
 						XmlNode xmlAppSettsNode = doc.DocumentElement.SelectSingleNode("appSettings");
 						doc.DocumentElement.RemoveChild(xmlAppSettsNode);
 					}
-					catch (Exception )
+					catch (Exception exp)
 					{
+						LogProvider.WriteError(exp);
+						transferred = false;
 					}
 				}
 
@@ -344,8 +350,10 @@ namespace WorkScheduler.Base.Service
 						XmlNode xmlSettsNode = doc.DocumentElement.SelectSingleNode("connectionStrings");
 						doc.DocumentElement.RemoveChild(xmlSettsNode);
 					}
-					catch (Exception )
+					catch (Exception exp)
 					{
+						LogProvider.WriteError(exp);
+						transferred = false;
 					}
 				}
 
@@ -359,10 +367,14 @@ namespace WorkScheduler.Base.Service
 					_config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
 					KeyValueConfigurationCollection appSettings_ = _config.AppSettings.Settings;
 					// Adding to a section the migration just removed recreates appSettings holding
-					// only these three entries.
-					appSettings_.Add("IsTransferd", "1");
-					appSettings_.Add(Settings.DataLocation.ToString(), appInformation.DataLocation);
-					appSettings_.Add(Settings.LogLocation.ToString(), appInformation.LogLocation);
+					// only these three entries, once every block has moved; else the next start
+					// tries the blocks left in the file again.
+					if (transferred)
+					{
+						appSettings_.Add("IsTransferd", "1");
+						appSettings_.Add(Settings.DataLocation.ToString(), appInformation.DataLocation);
+						appSettings_.Add(Settings.LogLocation.ToString(), appInformation.LogLocation);
+					}
 					_config.Save(ConfigurationSaveMode.Modified);
 
 					// fix _applicationSettings
@@ -429,9 +441,8 @@ namespace WorkScheduler.Base.Service
 			XmlElement newElement = e.OwnerDocument.CreateElement(newName);
 			foreach (var attrib in e.Attributes)
 			{
-				// Attributes are moved, not copied; the old element is discarded by its caller
-				// anyway.
-				newElement.SetAttributeNode((XmlAttribute)attrib);
+				// Attributes are copied, as an attribute belongs to one element only.
+				newElement.SetAttributeNode((XmlAttribute)((XmlAttribute)attrib).Clone());
 			}
 			foreach (XmlNode child in e.ChildNodes)
 			{

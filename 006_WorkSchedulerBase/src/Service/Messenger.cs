@@ -301,8 +301,8 @@ namespace WorkScheduler.Base.Service
 			Type type = typeof(TNotification);
 			using (_criticalSection.GetWriteLock())
 			{
-				// Throws KeyNotFoundException when the type was never registered.
-				foreach (ActionIdentifier message in _references[type])
+				// A type never registered has nothing to unregister.
+				foreach (ActionIdentifier message in _references.TryGetValue(type, out var messages) ? messages : [])
 				{
 					if (message.Action.IsAlive)
 					{
@@ -384,9 +384,9 @@ namespace WorkScheduler.Base.Service
 			Type type = typeof(TNotification);
 			using (_criticalSection.GetWriteLock())
 			{
-				// Throws KeyNotFoundException for a type never registered; the empty list stays as
-				// the key.
-				_references[type].Clear();
+				// A type never registered is already empty; the empty list stays as the key.
+				if (_references.TryGetValue(type, out var messages))
+					messages.Clear();
 			}
 			CleanUp();
 		}
@@ -402,7 +402,7 @@ namespace WorkScheduler.Base.Service
 			Type type = typeof(TNotification);
 			using (_criticalSection.GetWriteLock())
 			{
-				foreach (ActionIdentifier message in _references[type])
+				foreach (ActionIdentifier message in _references.TryGetValue(type, out var messages) ? messages : [])
 				{
 					if (message.Action.IsAlive)
 					{

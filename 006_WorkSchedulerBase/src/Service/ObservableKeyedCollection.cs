@@ -52,11 +52,11 @@ namespace WorkScheduler.Base.Service
 
         protected override void SetItem(int index, TItem item)
         {
+            TItem oldItem = this[index];
             base.SetItem( index, item );
-            int i = IndexOf( item );
-            // A set is reported as Move, not Replace. The binding subclasses therefore forward it
-            // as ItemMoved.
-            OnCollectionChanged( new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Move, item, i, index ) );
+            // A set is reported as Replace. The binding subclasses therefore forward it as
+            // ItemChanged.
+            OnCollectionChanged( new NotifyCollectionChangedEventArgs( NotifyCollectionChangedAction.Replace, item, oldItem, index ) );
         }
 
         protected override void RemoveItem(int index)

@@ -1,4 +1,9 @@
+using System.Collections;
+using System.Collections.Specialized;
 using System.IO;
+using System.Net;
+using System.Xml;
+using WorkScheduler.Base.Model;
 using WorkScheduler.Base.Common;
 using WorkScheduler.Base.Common.InterprocessCommunication;
 using WorkScheduler.Base.Interface;
@@ -33,6 +38,8 @@ namespace WorkScheduler.Tests.Base
 
             messenger.Unregister<string>(coded, "dialog");
             Assert.False(messenger.TrySend("again", "dialog"));
+            messenger.Unregister<Recipient>(coded, "dialog");
+            messenger.UnregisterAll<Recipient>();
 
             RegisterShortLived(messenger);
             GC.Collect();
@@ -44,6 +51,26 @@ namespace WorkScheduler.Tests.Base
         {
             var shortLived = new Recipient();
             messenger.Register<string>(shortLived, "gone", shortLived.Take);
+        }
+
+        [Fact]
+        public void CollectionsReportReplacedItemsAndTakeFiltersAndDuplicateEnumValues()
+        {
+            var tasks = new TaskBindingList { new WorkScheduler.Base.Model.Task(1, "Old") };
+            var changes = new List<NotifyCollectionChangedEventArgs>();
+            tasks.CollectionChanged += (s, e) => changes.Add(e);
+            ((IList<WorkScheduler.Base.Model.Task>)tasks)[0] = new WorkScheduler.Base.Model.Task(1, "New");
+            Assert.Equal((NotifyCollectionChangedAction.Replace, "Old"), (changes.Single().Action, ((WorkScheduler.Base.Model.Task)changes.Single().OldItems[0]).Description));
+
+            var dictionary = new BindingDictionary<int, object>(Comparer<KeyValuePair<int, object>>.Create((a, b) => a.Key.CompareTo(b.Key)));
+            ((IList)dictionary)[0] = new KeyValuePair<int, object>(1, "one");
+            dictionary.Filter = "Shift = 'Day'";
+            Assert.Equal("one", dictionary[1]);
+
+            Assert.Contains("OK", OptionSettingType.EnumValuesDict(typeof(HttpStatusCode), null).Keys);
+            var activity = new XmlDocument().CreateElement("Activity");
+            activity.SetAttribute("number", "1");
+            Assert.Equal("1", KonfigurationManager.RenameXmlElement(activity, "Task").GetAttribute("number"));
         }
 
         [Fact]
