@@ -144,10 +144,8 @@ internal class OpenXmlWorksheet : Disposable
 				cell.DataType = new EnumValue<CellValues>(CellValues.Date);
 				break;
 			case null:
-				// Null writes an empty value, so the cell is blanked instead of keeping old
-				// content.
-				cell.CellValue = new CellValue();
-				cell.DataType = new EnumValue<CellValues>(CellValues.Error);
+				// Null blanks the cell: no value and no type.
+				cell.DataType = null;
 				break;
 			default:
 				// Any other type, including long, decimal or bool, is rejected rather than

@@ -80,9 +80,9 @@ namespace WorkScheduler.Excel.Export
 
         public override bool OnConnectionStringChanged()
         {
-            // Drops the cached connection when its string still matches, so Open below runs on a
-            // fresh connection.
-            if (Connection != null && Connection.ConnectionString.Equals(ConnectionString))
+            // Drops the cached connection, so Open below runs on a fresh connection to the file
+            // the string now names.
+            if (_con != null)
             {
                 if (Connection.State == ConnectionState.Open)
                     Connection.Close();
@@ -129,11 +129,6 @@ namespace WorkScheduler.Excel.Export
                 string tableName = from[0]["TABLE_NAME"].ToString()?.Replace("'", "") ?? "$";
                 _sheetName = tableName.Substring(0, tableName.Length - 1);
             }
-            else if (dtSchema.Rows.Count > 0)
-            {
-                string tableName = dtSchema.Rows[0]["TABLE_NAME"].ToString()?.Replace("'", "") ?? "$";
-                _sheetName = tableName.Substring(0, tableName.Length - 1);
-            }
             else
             {
                 // At least 26 columns a1..a26; more if the cost unit columns need them.
@@ -159,6 +154,7 @@ namespace WorkScheduler.Excel.Export
             }
             dtSchema = ReadTable(_sheetName);   // Reread Schema
             GetShemaColumns();                  // just read for safety
+            _dt = null;                         // GetValue reads this month's sheet
             
             StartCostUnitColumns();
         }
@@ -182,6 +178,8 @@ namespace WorkScheduler.Excel.Export
                     return;
                 if (_oleCmdUpdate != null)
                 {
+                    // The table read for GetValue is read again after a change.
+                    _dt = null;
                     value = _oleCmdUpdate.ExecuteNonQuery();
                     _oleCmdUpdate.Dispose();
                     _oleCmdUpdate = null;
@@ -197,7 +195,8 @@ namespace WorkScheduler.Excel.Export
         {
             if (_dt == null && !string.IsNullOrEmpty(_sheetName))
                 _dt = ReadTable(_sheetName);
-            return _dt?.Rows[cellRow][cellCol];
+            // Coordinates are one-based, as for SetValue; a cell past the table is empty.
+            return _dt != null && cellRow <= _dt.Rows.Count && cellCol <= _dt.Columns.Count ? _dt.Rows[cellRow - 1][cellCol - 1] : null;
         }
 
         private void SetSingleCellRange(string cell)

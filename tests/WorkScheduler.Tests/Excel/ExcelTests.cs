@@ -137,6 +137,12 @@ namespace WorkScheduler.Tests.Excel
                 var columns = row.Elements<Cell>().Select(x => x.CellReference.Value.TakeWhile(char.IsLetter).Aggregate(0, (n, c) => n * 26 + c - 'A' + 1)).ToList();
                 Assert.Equal(columns.Order(), columns);
             }
+
+            using var blank = new OpenXmlWorkbook(env.PathOf("blank.xlsx"));
+            var cells = blank.GetOrAddWorksheet("Blank");
+            cells.SetValue(1, 1, "x");
+            cells.SetValue(1, 1, null);
+            Assert.Null(cells.GetValue(1, 1));
         }
 
         [Fact]
