@@ -154,7 +154,8 @@ namespace WorkScheduler.Controls
                 e1 = Expression.Call(e1, pi.GetGetMethod());
 
             var toStringMethod = typeof(object).GetMethod("ToString", new Type[0]);
-            var e2 = Expression.Call(obj_, toStringMethod);
+            // The text of the property that FilterPath names is filtered.
+            var e2 = Expression.Call(Expression.Convert(e1, typeof(object)), toStringMethod);
 
             var toLowerMethod = typeof(string).GetMethod("ToLower", new Type[0]);
             var e3 = Expression.Call(e2, toLowerMethod);

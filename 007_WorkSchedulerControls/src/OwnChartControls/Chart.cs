@@ -316,16 +316,14 @@ namespace WorkScheduler.Controls.OwnChartControls {
                 case NotifyCollectionChangedAction.Move:
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    // Each removed item's label leaves the item scale and the index. The items
-                    // must be UIElements for this cast.
-                    foreach (UIElement item in e.OldItems) {
+                case NotifyCollectionChangedAction.Replace:
+                    // Each removed or replaced item's label leaves the item scale and the index.
+                    foreach (var item in e.OldItems) {
                         var tb = ItemContainerGenerator.ContainerFromItem(item);
                         ItemScale.Children.Remove(_scaleData[tb]);
                         _scaleData.Remove(tb);
                     }
 
-                    break;
-                case NotifyCollectionChangedAction.Replace:
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     // ScaleMax keeps its current value until the next item is prepared.

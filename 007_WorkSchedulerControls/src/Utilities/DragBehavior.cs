@@ -208,6 +208,9 @@ namespace WorkScheduler.Controls.Utilities
         protected virtual void StartDrag(object sender, MouseEventArgs e)
         {
             ItemsControl panel = sender as ItemsControl;
+            // A button released outside the control sent no release here.
+            if (_isMouseDown && e.LeftButton == MouseButtonState.Released)
+                DeinitializeDrag(sender, null);
             if (_isMouseDown)
             {
                 Point p = e.GetPosition(panel);
@@ -355,7 +358,6 @@ namespace WorkScheduler.Controls.Utilities
             if (e.EscapePressed)
             {
                 e.Action = DragAction.Cancel;
-                _isMouseDown = false;
                 _isDragging = false;
                 e.Handled = true;
 
@@ -373,6 +375,8 @@ namespace WorkScheduler.Controls.Utilities
                 }
 
                 _stretchingPosition = null;
+                // Ends the drag as a release does: the stored item is dropped and Dragged raised.
+                DeinitializeDrag(sender, null);
             }
         }
         #endregion

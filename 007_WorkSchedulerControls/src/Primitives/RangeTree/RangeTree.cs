@@ -44,6 +44,7 @@ namespace WorkScheduler.Controls.Primitives.RangeTree {
                 _dataIndex.Remove(data);
             }
             var node = new RangeNode<T>(from, till, data);
+            _dataIndex[data] = node;
             // The node is placed under an intersecting root, or a new root is created for it.
             FindParentNode(node);
         }
