@@ -111,10 +111,19 @@ namespace WorkScheduler.Tests.Base
                 e.Response = e.Request.ToUpperInvariant();
             };
 
-            using var client = new NamedPipeClient(pipeName, 5000);
+            var client = new NamedPipeClient(pipeName, 5000);
             Assert.Equal("HELLO", client.SendRequest("hello"));
             Assert.Contains("refused", client.SendRequest("fail"));
             Assert.Equal("AGAIN", client.SendRequest("again"));
+
+            // With both instances taken, the slot of a finished connection goes to a new listener.
+            client.Dispose();
+            Thread.Sleep(500);
+            using var second = new NamedPipeClient(pipeName, 5000);
+            Assert.Equal("TWO", second.SendRequest("two"));
+            using var third = new NamedPipeClient(pipeName, 5000);
+            var reply = System.Threading.Tasks.Task.Run(() => third.SendRequest("three"));
+            Assert.True(reply.Wait(5000) && reply.Result == "THREE");
         }
     }
 }

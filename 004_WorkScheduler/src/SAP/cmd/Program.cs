@@ -25,7 +25,7 @@ public class Program
 	{
 		// The log file is named after the executable, e.g. "WorkScheduler.SAP.cmd.exe.log"; with
 		// no entry assembly the name becomes ".log".
-		var logFile = $"{new FileInfo(Assembly.GetEntryAssembly()?.Location ?? String.Empty).Name}.log";
+		var logFile = $"{Path.GetFileName(Assembly.GetEntryAssembly()?.Location ?? String.Empty)}.log";
 		ILogProvider logProvider = new FileLogProvider(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), logFile));
 		// Declared outside the try so the argument loop and the command loop share the same key
 		// and value variables.

@@ -51,45 +51,50 @@ namespace WorkScheduler.Base.Common.InterprocessCommunication
 
         private void CreateServerInstance()
         {
-            if (servers_.Count < maxNumberOfServerInstances_)
+            // Connections arrive on several threads; the list is changed under its lock. Finished
+            // instances are removed first, so their slots are free for the new listener.
+            lock (servers_)
             {
-                var serverinstance = new NamedPipeServerInstance(pipeName_, maxNumberOfServerInstances_);
-                // Each connection starts a new listening instance, so a free instance stays ready
-                // until the cap is reached.
-                serverinstance.ClientConnected += (s, e) => CreateServerInstance();
-                // Requests from all instances are forwarded through this one event, with the
-                // instance as sender.
-                serverinstance.NewRequest += (s, e) => NewRequest?.Invoke(s, e);
-                serverinstance.Start();
+                CleanServers(false);
+                if (servers_.Count < maxNumberOfServerInstances_)
+                {
+                    var serverinstance = new NamedPipeServerInstance(pipeName_, maxNumberOfServerInstances_);
+                    // Each connection starts a new listening instance, so a free instance stays ready
+                    // until the cap is reached.
+                    serverinstance.ClientConnected += (s, e) => CreateServerInstance();
+                    // Requests from all instances are forwarded through this one event, with the
+                    // instance as sender.
+                    serverinstance.NewRequest += (s, e) => NewRequest?.Invoke(s, e);
+                    serverinstance.Start();
 
-                servers_.Add(serverinstance);
+                    servers_.Add(serverinstance);
+                }
             }
-
-            // Finished instances are only removed when a new connection comes in, so completed
-            // ones stay in the list until then.
-            CleanServers(false);
         }
 
         private void CleanServers(bool disposeAll)
         {
-            if (disposeAll)
+            lock (servers_)
             {
-                foreach (var serverInstance in servers_)
-                    serverInstance.Dispose();
-
-                servers_.Clear();
-            }
-            else
-            {
-                // Walks backwards, so RemoveAt does not shift the elements still to be visited.
-                for (int i = servers_.Count - 1; i >= 0; i--)
+                if (disposeAll)
                 {
-                    if (servers_[i] == null)
-                        servers_.RemoveAt(i);
-                    else if (servers_[i].TaskIsFinished())
+                    foreach (var serverInstance in servers_)
+                        serverInstance.Dispose();
+
+                    servers_.Clear();
+                }
+                else
+                {
+                    // Walks backwards, so RemoveAt does not shift the elements still to be visited.
+                    for (int i = servers_.Count - 1; i >= 0; i--)
                     {
-                        servers_[i].Dispose();
-                        servers_.RemoveAt(i);
+                        if (servers_[i] == null)
+                            servers_.RemoveAt(i);
+                        else if (servers_[i].TaskIsFinished())
+                        {
+                            servers_[i].Dispose();
+                            servers_.RemoveAt(i);
+                        }
                     }
                 }
             }

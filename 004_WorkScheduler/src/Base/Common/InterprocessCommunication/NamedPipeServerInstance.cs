@@ -29,8 +29,9 @@ namespace WorkScheduler.Base.Common.InterprocessCommunication
 
         protected override void DisposingCore()
         {
-            server_.Dispose();
+            // The flag is set first: disposing completes the pending wait, whose callback reads it.
             disposed_ = true;
+            server_.Dispose();
         }
 
         public Task TaskCommunication { get; private set; }

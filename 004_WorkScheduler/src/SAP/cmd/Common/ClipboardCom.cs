@@ -93,6 +93,8 @@ internal static class ClipboardCom
 
         if (!OpenClipboard(IntPtr.Zero))
             return false;
+        // Takes the clipboard over, so no other format stays beside the new text.
+        EmptyClipboard();
 
         // The buffer is freed only when SetClipboardData fails; on success the clipboard owns the
         // memory.
