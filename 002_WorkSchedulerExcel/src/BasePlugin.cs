@@ -176,7 +176,7 @@ namespace WorkScheduler.Excel
 			var optionXls = "ExcelOLEDB.xls";
 			// {0} is where the workbook path goes. HDR=NO makes the provider treat the first row
 			// as data, not as column names.
-			applicationConfig.DefaultOptionSettings.Add(new OptionSetting(optionXls, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=\"Excel 10.0;ReadOnly=False;HDR=NO;\";", (IList<string>)null)
+			applicationConfig.DefaultOptionSettings.Add(new OptionSetting(optionXls, "Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=\"Excel 8.0;ReadOnly=False;HDR=NO;\";", (IList<string>)null)
 			{
 				Description = GetSettingDescription(optionXls),
 				SortOrder = ++sortOrder,

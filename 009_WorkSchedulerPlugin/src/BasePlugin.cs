@@ -71,7 +71,7 @@ namespace WorkScheduler.Plugin
         // ${0} = file
         appConfig.ConnectionStrings.Add (new ConStringSetting (
             key,
-            @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=""Excel 10.0;ReadOnly=False;HDR=NO;"";",
+            @"Provider=Microsoft.Jet.OLEDB.4.0;Data Source={0};Extended Properties=""Excel 8.0;ReadOnly=False;HDR=NO;"";",
             "System.Data.OleDb"));
       }
 

@@ -198,10 +198,10 @@ namespace WorkScheduler.Plugin.Export
         // Throws if the day of week is missing from the table passed to SetWorkingTimes.
         var useableHours = calcWorkingTimes_[exportDate.DayOfWeek];
 
-        // Items are grouped by Type, so the cost unit and task of each group come from its first
-        // item. Groups are ordered by their earliest start.
+        // Items are grouped by cost unit and task, so each group books to its own pair. Groups
+        // are ordered by their earliest start.
         var costUnits = timeElems
-          .GroupBy(x => x.Type)
+          .GroupBy(x => new { x.CostUnit, x.Task })
           .OrderBy(x => x.Min(o => o.From.Ticks))
           .Select(x => new Tuple<CostUnitTask, Double, String>(
             new CostUnitTask(x.First().CostUnit, x.First().Task),

@@ -510,7 +510,7 @@ namespace WorkScheduler.Plugin.Export
 
             if (settings.Length > 2)
             {
-                reqEffortRecorder.effortRecorderProperty.strAccount2 = settings[2];
+                reqEffortRecorder.effortRecorderProperty.strAccount3 = settings[2];
             }
 
             // A fixed culture is requested for the account info.

@@ -58,7 +58,7 @@ namespace WorkScheduler.Plugin.Export
 		{
 			// Without a connection nothing is compared, and the flag is only reset. Otherwise the
 			// flag stays set until the compare window unloads, which is also when the online
-			// connection is closed.
+			// connection is closed; after a cancelled export both happen at once.
 			if (!IsConnected())
 			{
 				isConnected_ = false;
@@ -74,6 +74,12 @@ namespace WorkScheduler.Plugin.Export
 			if (!isCancel_)
 			{
 				ShowWindow.Show(this, ResManager.GetLanguageTextFormat("WorkScheduler.Plugin.General", "EffortRecorderOverview.Title"), PluginName, view, 640, 480, null);
+			}
+			else
+			{
+				// No window unloads after a cancelled export, so the connection is closed here.
+				isConnected_ = false;
+				EffortRecorderOnline.Disconnect();
 			}
 		}
 
@@ -217,7 +223,7 @@ namespace WorkScheduler.Plugin.Export
 						TaskId = o.TaskId,
 						CostTypeId = o.CostTypeId,
 						Exporting = 0,
-						Exported = o.Duration.Value / 60.0
+						Exported = o.Duration.GetValueOrDefault() / 60.0
 					});
 				}
 
@@ -306,7 +312,7 @@ namespace WorkScheduler.Plugin.Export
 						else
 						{
 							expTaskHourUsed.AddRange(expTaskHours.Select(x => x.Guid));
-							tmCmp.Exported = expTaskHours.Sum(x => x.Duration.Value) / 60.0;
+							tmCmp.Exported = expTaskHours.Sum(x => x.Duration.GetValueOrDefault()) / 60.0;
 						}
 					}
 
@@ -320,7 +326,7 @@ namespace WorkScheduler.Plugin.Export
 							TaskId = eth.TaskId,
 							CostTypeId = eth.CostTypeId,
 							Exporting = 0,
-							Exported = eth.Duration.Value / 60.0
+							Exported = eth.Duration.GetValueOrDefault() / 60.0
 						});
 					}
 

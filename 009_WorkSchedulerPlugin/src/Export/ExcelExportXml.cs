@@ -19,6 +19,8 @@ namespace WorkScheduler.Plugin.Export {
         private System.Data.DataTable List2DataTable(System.Windows.Data.ListCollectionView list) {
             DataTable res = new DataTable("dt_list");
 
+            // The first item gives the columns, so it is made current first.
+            list.MoveCurrentToFirst();
             var props = list.CurrentItem.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public).Where(x => x.Name != "Background" && x.Name != "BorderBrush" && x.Name != "BorderThickness").ToArray();
             foreach (var prop in props) {
                 res.Columns.Add(new DataColumn(prop.Name, prop.PropertyType));

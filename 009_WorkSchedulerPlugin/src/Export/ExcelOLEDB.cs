@@ -149,9 +149,9 @@ namespace WorkScheduler.Plugin.Export {
         public override string PluginName => c_PluginName;
 
         public override bool OnConnectionStringChanged() {
-            // The old connection is disposed only when its connection string equals the current
-            // one; the getter then builds a new connection, which is what gets opened.
-            if (this.Connection != null && this.Connection.ConnectionString.Equals(this.ConnectionString)) {
+            // The old connection is disposed; the getter then builds a new connection to the file
+            // the string now names, which is what gets opened.
+            if (this._con != null) {
                 if (this.Connection.State == ConnectionState.Open)
                     this.Connection.Close();
                 this.Connection.Dispose();
@@ -185,10 +185,6 @@ namespace WorkScheduler.Plugin.Export {
             var rows = dtSchema.Select($"TABLE_NAME = '{this._sheetName}$'");
             if (rows.Length != 0) {
                 var sheet = rows[0]["TABLE_NAME"].ToString().Replace("'", "");
-                this._sheetName = sheet.Substring(0, sheet.Length - 1);
-            }
-            else if (dtSchema.Rows.Count > 0) {
-                var sheet = dtSchema.Rows[0]["TABLE_NAME"].ToString().Replace("'", "");
                 this._sheetName = sheet.Substring(0, sheet.Length - 1);
             }
             else {

@@ -37,11 +37,11 @@ namespace WorkScheduler.Plugin.Export
 
                 double wTime = workTimeNow + workTime;
                 double minutes = 0.0;
-                if (wTime >= 9)
+                if (wTime > 9)
                 {
                     minutes = 45;
                 }
-                else if (wTime >= 6)
+                else if (wTime > 6)
                 {
                     minutes = 30.0;
                 }
