@@ -144,6 +144,10 @@ namespace WorkScheduler.Tests.Program
 
             store.SaveElement(2026, 3, -1, day.AddDays(5).AddHours(8), day.AddDays(5).AddHours(9), (int)TimeItemTypes.Work, 0, 2, "Monday", Guid.NewGuid());
             Assert.Equal(new[] { "2026/10", "2026/11" }, new DiagWeekOverviewViewModel(SimpleIoc.Default.GetInstance<IMessenger>(), store).YearWeeks.Select(x => x.ToString()));
+
+            store.SaveElement(2026, 3, -1, new DateTime(2026, 3, 1, 8, 0, 0), new DateTime(2026, 3, 1, 9, 0, 0), (int)TimeItemTypes.Work, 0, 2, "First", Guid.NewGuid());
+            var overview = new ProjectOverviewViewModel(SimpleIoc.Default.GetInstance<IMessenger>(), ProgramFixture.Configuration, SimpleIoc.Default.GetInstance<IPluginProxy<ICostUnitProvider>>(), store, env.PathOf("diag.wsx"), SimpleIoc.Default.GetInstance<WorkingTimeProvider>());
+            Assert.Equal(7, overview.Charts.Sum(x => x.Value));
         }
 
         [Fact]
