@@ -152,10 +152,10 @@ namespace WorkScheduler.Base.Model {
             public override bool Equals(object obj) {
                 bool resBase = base.Equals(obj);
                 if (!resBase) return resBase;
-                if (!(obj is OptionSettingTypeList objNumber)) return false;
+                if (!(obj is OptionSettingTypeList objList)) return false;
                 // Equality compares dictionary references, not contents, so two lists built
                 // separately from equal values are not equal.
-                return objNumber.Values == Values;
+                return objList.Values == Values;
             }
         }
 
@@ -201,11 +201,11 @@ namespace WorkScheduler.Base.Model {
             public override bool Equals(object obj) {
                 bool resBase = base.Equals(obj);
                 if (!resBase) return resBase;
-                if (!(obj is OptionSettingTypeFuncList objNumber)) return false;
+                if (!(obj is OptionSettingTypeFuncList objFuncList)) return false;
                 // Equality compares delegate instances; each factory call wraps the caller's
                 // function in a new lambda, so two FuncList types are not equal even when built
                 // from the same function.
-                return objNumber.funcValues_ == funcValues_;
+                return objFuncList.funcValues_ == funcValues_;
             }
         }
 

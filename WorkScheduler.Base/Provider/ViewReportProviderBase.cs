@@ -140,11 +140,11 @@ namespace WorkScheduler.Base.Provider
 
 			// Hours per cost unit as a decimal: 90 minutes give 1.5.
 			foreach (var worktimes in elems.Where(x => x.Type == TimeItemTypes.Work).GroupBy(x => x.CostUnit))
-				SetCostUnit(exportDate, worktimes.Key, worktimes.Sum(x => ((TimeSpan)x.Duration).TotalMinutes / 60d));
+				SetCostUnit(exportDate, worktimes.Key, worktimes.Sum(x => x.Duration.TotalMinutes / 60d));
 
 			// Compensatory time off is reported as negative hours on its cost unit.
 			foreach (var worktimes in elems.Where(x => x.Type == TimeItemTypes.CompensatoryTimeOff).GroupBy(x => x.CostUnit))
-				SetCostUnit(exportDate, worktimes.Key, -1 * worktimes.Sum(x => ((TimeSpan)x.Duration).TotalMinutes / 60d));
+				SetCostUnit(exportDate, worktimes.Key, -1 * worktimes.Sum(x => x.Duration.TotalMinutes / 60d));
 		}
 
 		protected virtual void PreExportMonth(int month, int year, IList elems) { }
