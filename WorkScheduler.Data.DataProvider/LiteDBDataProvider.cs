@@ -293,7 +293,7 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
             // After the upserts, any stored connection whose name is no longer in the input is
             // deleted. An empty collection therefore clears all stored connections.
             var existsConns = new HashSet<string>(conStrings.Select(x => x.Name));
-            var _ = colAppconfigConn.DeleteMany(x => !existsConns.Contains(x.Name));
+            colAppconfigConn.DeleteMany(x => !existsConns.Contains(x.Name));
 
             foreach (var option in options)
             {
@@ -308,7 +308,7 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
             }
             // An empty options collection deletes every stored option in the same way.
             var existsConfigs = new HashSet<string>(options.Select(x => x.Name));
-            var _2 = colAppconfig.DeleteMany(x => !existsConfigs.Contains(x.Name));
+            colAppconfig.DeleteMany(x => !existsConfigs.Contains(x.Name));
 
             if (inTransaction)
             {
@@ -393,7 +393,7 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
                 colCostType.Update(costUnitData);
             }
             var existsCostUnits = new HashSet<Guid>(costTypes_.Select(x => x.Guid));
-            var _ = colCostType.DeleteMany(x => !existsCostUnits.Contains(x.CostTypeId));
+            colCostType.DeleteMany(x => !existsCostUnits.Contains(x.CostTypeId));
 
             if (inTransaction)
             {
@@ -525,7 +525,7 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
                 colCostUnit.Update(costUnitData);
             }
             var existsCostUnits = new HashSet<int>(costUnits_.Select(x => x.Key));
-            var removed = colCostUnit.DeleteMany(x => !existsCostUnits.Contains(x.CostUnitId));
+            colCostUnit.DeleteMany(x => !existsCostUnits.Contains(x.CostUnitId));
 
             // Change flags are cleared only when the commit succeeds, or when an outer transaction
             // owns the commit. A failed commit leaves them set so the next Save retries.
@@ -705,8 +705,8 @@ public class LiteDBDataProvider : IApplicationConfigurationStorage, ICostTypePro
             loggerProxy.Current?.Warning($"{oldMonts.Count} Month with {countEntry} entries removed");
             // Rebuild compacts the file after the deletes. Its result is the number of bytes
             // reclaimed.
-            var red = liteDatabase_.Rebuild();
-            loggerProxy.Current?.Warning($"Database is reduce over {red} Bytes");
+            var reducedBytes = liteDatabase_.Rebuild();
+            loggerProxy.Current?.Warning($"Database is reduce over {reducedBytes} Bytes");
         }
     }
 
