@@ -99,7 +99,7 @@ namespace WorkScheduler.Model
             // each assignment would rewrite a half-updated builder.
             if (deactivateStringBuilder_) return;
             // Snapshot used to raise ConnectionString only when the text actually changed.
-            string conokb = _ocsb.ConnectionString;
+            string oldConnectionString = _ocsb.ConnectionString;
             var password = PasswordEncrypted
                 ? Crypt.EncryptString(PasswordBoxAttach.SecurePasswordToString(SecurePassword))
                 : PasswordBoxAttach.SecurePasswordToString(SecurePassword);
@@ -130,7 +130,7 @@ namespace WorkScheduler.Model
                 foreach (var (key, value) in new[] { ("DataSource", (object)Server), ("InitialCatalog", Database), ("ConnectTimeout", ConTimeout), ("UserID", User), ("Password", password) })
                     if (_ocsb.ContainsKey(key)) _ocsb[key] = value ?? String.Empty;
             }
-            if (conokb != _ocsb.ConnectionString) OnPropertyChanged("ConnectionString");
+            if (oldConnectionString != _ocsb.ConnectionString) OnPropertyChanged("ConnectionString");
         }
 
         private void GetFromStringBuilder()

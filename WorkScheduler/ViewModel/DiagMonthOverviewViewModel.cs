@@ -162,7 +162,7 @@ namespace WorkScheduler.ViewModel
 			get { return _yearMonths; }
 			set
 			{
-				if ((object)value == (object)_yearMonths)
+				if (value == _yearMonths)
 				{
 					return;
 				}
@@ -243,7 +243,7 @@ namespace WorkScheduler.ViewModel
 			get { return _costUnits; }
 			set
 			{
-				if ((object)value == (object)_costUnits)
+				if (value == _costUnits)
 				{
 					return;
 				}

@@ -2591,13 +2591,13 @@ namespace WorkScheduler.ViewModel
 
                 if (undefinedTimeItems_ != null)
                 {
-                    var estded = undefinedTimeItems_.Till;
+                    var estimatedEnd = undefinedTimeItems_.Till;
                     // Closing time is the end of the open item plus the remaining month-to-date
                     // balance. For example, 17:00 with 40 h target and 38.5 h worked gives 18:30.
                     // A surplus moves the time earlier.
-                    estded = estded.AddHours(monthToDateWorkingHours - monthToDateEffectedHours);
+                    estimatedEnd = estimatedEnd.AddHours(monthToDateWorkingHours - monthToDateEffectedHours);
 
-                    ClosingTime = estded.TimeOfDay;
+                    ClosingTime = estimatedEnd.TimeOfDay;
                 }
 
                 // Exceeding flags need a positive target, so days or periods with no target

@@ -389,9 +389,9 @@ namespace WorkScheduler.ViewModel
             {
                 // Reads month by month from the first of SelectionFrom's month up to SelectionTill's
                 // month. The filter below trims entries outside the exact day range.
-                for (DateTime busterFrom = SelectionFrom.Date.AddDays(1 - SelectionFrom.Day); busterFrom <= SelectionTill; busterFrom = busterFrom.AddMonths(1))
+                for (DateTime monthStart = SelectionFrom.Date.AddDays(1 - SelectionFrom.Day); monthStart <= SelectionTill; monthStart = monthStart.AddMonths(1))
                 {
-                    relevantEntries.AddRange(dp_.ReadElements(busterFrom.Year, busterFrom.Month));
+                    relevantEntries.AddRange(dp_.ReadElements(monthStart.Year, monthStart.Month));
                 }
             }
             // Compares the date part only, so entries on SelectionTill are kept whatever their
