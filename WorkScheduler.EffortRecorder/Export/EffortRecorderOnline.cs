@@ -529,14 +529,14 @@ namespace WorkScheduler.EffortRecorder.Export
                 for (var i = 1; i <= 3; i++)
                 {
                     var accountIds = $"Account{i}Name";
-                    var accountT = EffortRecorderFacade.GetJObjectValue(jobject, accountIds);
+                    var accountName = EffortRecorderFacade.GetJObjectValue(jobject, accountIds);
 
-                    if (!string.IsNullOrEmpty(accountT))
+                    if (!string.IsNullOrEmpty(accountName))
                     {
                         var accountFormattedIds = $"Account{i}Formatted";
-                        var itemF = EffortRecorderFacade.GetJObjectValue(jobject, accountFormattedIds);
+                        var formattedValue = EffortRecorderFacade.GetJObjectValue(jobject, accountFormattedIds);
                         // Each line has the form "name: formatted value".
-                        tmp.Add($"{accountT}: {itemF}");
+                        tmp.Add($"{accountName}: {formattedValue}");
                     }
                 }
             }

@@ -60,15 +60,15 @@ namespace WorkScheduler.EffortRecorder.Common
                 }
                 else
                 {
-                    string str1 = settName[1].Substring(0, 1);
-                    string str2 = settName[1].Substring(1);
-                    i = tabCell.IndexOf(str2);
-                    if (str1 == "<")
+                    string direction = settName[1].Substring(0, 1);
+                    string marker = settName[1].Substring(1);
+                    i = tabCell.IndexOf(marker);
+                    if (direction == "<")
                     {
                         e = i < 0 ? e : i;
                         i = 0;
                     }
-                    else if (str1 == ">")
+                    else if (direction == ">")
                     {
                         i++;
                         e -= i;

@@ -282,12 +282,12 @@ namespace WorkScheduler.EffortRecorder.Export
                             // type ids. When comments are used for grouping, the comment must
                             // match too. Matched ids are remembered so they are not listed again
                             // as service-only rows below.
-                            var ehts = expDayElem.TaskHours?
+                            var exportedTaskHours = expDayElem.TaskHours?
                                 .Where(th => (th.CostUnitId == cu.Guid && th.TaskId == t.Guid && th.CostTypeId == t.ChildGuid && (!UseCommentForGroupProjectAndTask || th.Comment == x.Value.Comments)))
                                .ToArray();
 
-                            if (!(ehts == null || ehts.Length == 0))
-                                expTaskHourUsed.AddRange(ehts.Select(eth => eth.Guid));
+                            if (!(exportedTaskHours == null || exportedTaskHours.Length == 0))
+                                expTaskHourUsed.AddRange(exportedTaskHours.Select(eth => eth.Guid));
 
                             return new DayCompareTaskHour
                             {
@@ -300,7 +300,7 @@ namespace WorkScheduler.EffortRecorder.Export
                                 CostTypeId = t.ChildGuid,
                                 Comment = x.Value.Comments,
                                 Exporting = x.Value.Duration,
-                                Exported = (ehts?.Sum(eth => eth.Duration ?? 0) ?? 0) / 60.0
+                                Exported = (exportedTaskHours?.Sum(eth => eth.Duration ?? 0) ?? 0) / 60.0
                             };
                         })
                             .OfType<DayCompareTaskHour>()
@@ -443,16 +443,16 @@ namespace WorkScheduler.EffortRecorder.Export
             var expTaskHourUsed = new List<Guid>();
             foreach (var taskHour in dayCompare.TaskHours)
             {
-                var ehts = expDayElem.TaskHours?
+                var exportedTaskHours = expDayElem.TaskHours?
                     .Where(th => (th.CostUnitId == taskHour.CostUnitId && th.TaskId == taskHour.TaskId && th.CostTypeId == taskHour.CostTypeId && (!UseCommentForGroupProjectAndTask || th.Comment == taskHour.Comment)))
                     .ToArray();
 
-                if (ehts == null || ehts.Length == 0)
+                if (exportedTaskHours == null || exportedTaskHours.Length == 0)
                     taskHour.Exported = 0;
                 else
                 {
-                    expTaskHourUsed.AddRange(ehts.Select(x => x.Guid));
-                    taskHour.Exported = ehts.Sum(x => x.Duration ?? 0) / 60.0;
+                    expTaskHourUsed.AddRange(exportedTaskHours.Select(x => x.Guid));
+                    taskHour.Exported = exportedTaskHours.Sum(x => x.Duration ?? 0) / 60.0;
                 }
             }
 
