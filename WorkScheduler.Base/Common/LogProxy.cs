@@ -71,7 +71,7 @@ namespace WorkScheduler.Base.Common {
                     // On an error, the recent history is written before the error's own stack.
                     // Stack order makes the newest entry appear first. The level is shortened to
                     // its first letter.
-                    stack = "  History:" + Environment.NewLine + string.Join(Environment.NewLine, histories_.Select(x => (string)$"   {x.DateTime:yyyyMMdd HH:mm:ss} [{x.Level.ToString().Substring(0, 1).ToUpper()}] {x.Caller?.PadRight(30)} - {x.Message}")) + (string.IsNullOrWhiteSpace(stack) ? "" : Environment.NewLine + "  StackTrace:" + Environment.NewLine + stack);
+                    stack = "  History:" + Environment.NewLine + string.Join(Environment.NewLine, histories_.Select(x => $"   {x.DateTime:yyyyMMdd HH:mm:ss} [{x.Level.ToString().Substring(0, 1).ToUpper()}] {x.Caller?.PadRight(30)} - {x.Message}")) + (string.IsNullOrWhiteSpace(stack) ? "" : Environment.NewLine + "  StackTrace:" + Environment.NewLine + stack);
                 }
 
                 // The current entry is pushed after the error text is built, so an error's history

@@ -34,7 +34,7 @@ namespace WorkScheduler.Base.Common {
                 exc.Data == null || exc.Data.Count == 0
                 ? string.Empty
                 : Environment.NewLine + "  Data:" + Environment.NewLine
-                    + string.Join(Environment.NewLine, exc.Data.OfType<DictionaryEntry>().Select(x => (string)$"   {x.Key} = {x.Value}")));
+                    + string.Join(Environment.NewLine, exc.Data.OfType<DictionaryEntry>().Select(x => $"   {x.Key} = {x.Value}")));
         }
     } // class
 } // namespace

@@ -86,7 +86,7 @@ namespace WorkScheduler.Base.Common.Auxiliary
                         var args = e.Request.Split("\\r\\n");
                         // Runs the callback on the app's dispatcher thread and waits, so the
                         // response is set only after it returns.
-                        app.Dispatcher.Invoke((Func<bool>)(() => app.SignalExternalCommandLineArgs(args)));
+                        app.Dispatcher.Invoke(() => app.SignalExternalCommandLineArgs(args));
                         e.Response = "Ok";
                     }
                     else
