@@ -30,28 +30,28 @@ namespace SAPFEWSELib
     /// </summary>
     private void Init()
     {
-      IConnectionPoint ppCP = (IConnectionPoint) null;
-      Guid guid = new Guid((byte[]) new byte[16]
+      IConnectionPoint ppCP = null;
+      Guid guid = new Guid(new byte[16]
       {
-        (byte) 164,
-        (byte) 31,
-        (byte) 167,
-        (byte) 103,
-        (byte) 129,
-        (byte) 147,
-        (byte) 97,
-        (byte) 64,
-        (byte) 179,
-        (byte) 187,
-        (byte) 116,
-        (byte) 165,
-        (byte) 69,
-        (byte) 199,
-        (byte) 88,
-        (byte) 116
+        164,
+        31,
+        167,
+        103,
+        129,
+        147,
+        97,
+        64,
+        179,
+        187,
+        116,
+        165,
+        69,
+        199,
+        88,
+        116
       });
       this.m_ConnectionPointContainer.FindConnectionPoint(ref guid, out ppCP);
-      this.m_ConnectionPoint = (IConnectionPoint) ppCP;
+      this.m_ConnectionPoint = ppCP;
       // The list is created only after the lookup returns. If the lookup throws, the connection
       // point stays null and the next add retries Init.
       this.m_aEventSinkHelpers = new ArrayList();
@@ -74,10 +74,10 @@ namespace SAPFEWSELib
           // Advise runs before the delegate is stored and the helper is listed. If Advise throws,
           // nothing has been recorded, so there is nothing to undo. An event that arrives before
           // the delegate is set finds every field null and is ignored.
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_ChangeDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -97,7 +97,7 @@ namespace SAPFEWSELib
               // Delegate equality compares target and method, so a handler equal to the one added
               // will match. Only the first match is removed, so a handler added twice needs two
               // removes. A handler that is not found leaves everything unchanged.
-              if (aEventSinkHelper.m_ChangeDelegate != null && object.Equals((object) (ISapSessionEvents_ChangeEventHandler) aEventSinkHelper.m_ChangeDelegate, (object) value))
+              if (aEventSinkHelper.m_ChangeDelegate != null && object.Equals(aEventSinkHelper.m_ChangeDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 // Unadvise with the stored cookie stops the source from calling this helper.
@@ -108,9 +108,9 @@ namespace SAPFEWSELib
                 // again.
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -134,10 +134,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_StartRequestDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -150,15 +150,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_StartRequestDelegate != null && object.Equals((object) (ISapSessionEvents_StartRequestEventHandler) aEventSinkHelper.m_StartRequestDelegate, (object) value))
+              if (aEventSinkHelper.m_StartRequestDelegate != null && object.Equals(aEventSinkHelper.m_StartRequestDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -182,10 +182,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_EndRequestDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -198,15 +198,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_EndRequestDelegate != null && object.Equals((object) (ISapSessionEvents_EndRequestEventHandler) aEventSinkHelper.m_EndRequestDelegate, (object) value))
+              if (aEventSinkHelper.m_EndRequestDelegate != null && object.Equals(aEventSinkHelper.m_EndRequestDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -230,10 +230,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_DestroyDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -246,15 +246,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_DestroyDelegate != null && object.Equals((object) (ISapSessionEvents_DestroyEventHandler) aEventSinkHelper.m_DestroyDelegate, (object) value))
+              if (aEventSinkHelper.m_DestroyDelegate != null && object.Equals(aEventSinkHelper.m_DestroyDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -278,10 +278,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_ErrorDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -294,15 +294,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_ErrorDelegate != null && object.Equals((object) (ISapSessionEvents_ErrorEventHandler) aEventSinkHelper.m_ErrorDelegate, (object) value))
+              if (aEventSinkHelper.m_ErrorDelegate != null && object.Equals(aEventSinkHelper.m_ErrorDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -326,10 +326,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_HitDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -342,15 +342,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_HitDelegate != null && object.Equals((object) (ISapSessionEvents_HitEventHandler) aEventSinkHelper.m_HitDelegate, (object) value))
+              if (aEventSinkHelper.m_HitDelegate != null && object.Equals(aEventSinkHelper.m_HitDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -374,10 +374,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_ContextMenuDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -390,15 +390,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_ContextMenuDelegate != null && object.Equals((object) (ISapSessionEvents_ContextMenuEventHandler) aEventSinkHelper.m_ContextMenuDelegate, (object) value))
+              if (aEventSinkHelper.m_ContextMenuDelegate != null && object.Equals(aEventSinkHelper.m_ContextMenuDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -422,10 +422,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_AutomationFCodeDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -438,15 +438,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_AutomationFCodeDelegate != null && object.Equals((object) (ISapSessionEvents_AutomationFCodeEventHandler) aEventSinkHelper.m_AutomationFCodeDelegate, (object) value))
+              if (aEventSinkHelper.m_AutomationFCodeDelegate != null && object.Equals(aEventSinkHelper.m_AutomationFCodeDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -470,10 +470,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_ActivatedDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -486,15 +486,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_ActivatedDelegate != null && object.Equals((object) (ISapSessionEvents_ActivatedEventHandler) aEventSinkHelper.m_ActivatedDelegate, (object) value))
+              if (aEventSinkHelper.m_ActivatedDelegate != null && object.Equals(aEventSinkHelper.m_ActivatedDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -518,10 +518,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_FocusChangedDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -534,15 +534,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_FocusChangedDelegate != null && object.Equals((object) (ISapSessionEvents_FocusChangedEventHandler) aEventSinkHelper.m_FocusChangedDelegate, (object) value))
+              if (aEventSinkHelper.m_FocusChangedDelegate != null && object.Equals(aEventSinkHelper.m_FocusChangedDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -566,10 +566,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_HistoryOpenedDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -582,15 +582,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_HistoryOpenedDelegate != null && object.Equals((object) (ISapSessionEvents_HistoryOpenedEventHandler) aEventSinkHelper.m_HistoryOpenedDelegate, (object) value))
+              if (aEventSinkHelper.m_HistoryOpenedDelegate != null && object.Equals(aEventSinkHelper.m_HistoryOpenedDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -614,10 +614,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_ProgressIndicatorDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -630,15 +630,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_ProgressIndicatorDelegate != null && object.Equals((object) (ISapSessionEvents_ProgressIndicatorEventHandler) aEventSinkHelper.m_ProgressIndicatorDelegate, (object) value))
+              if (aEventSinkHelper.m_ProgressIndicatorDelegate != null && object.Equals(aEventSinkHelper.m_ProgressIndicatorDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -662,10 +662,10 @@ namespace SAPFEWSELib
             this.Init();
           ISapSessionEvents_SinkHelper sessionEventsSinkHelper = new ISapSessionEvents_SinkHelper();
           int pdwCookie = 0;
-          this.m_ConnectionPoint.Advise((object) sessionEventsSinkHelper, out pdwCookie);
+          this.m_ConnectionPoint.Advise(sessionEventsSinkHelper, out pdwCookie);
           sessionEventsSinkHelper.m_dwCookie = pdwCookie;
           sessionEventsSinkHelper.m_AbapScriptingEventDelegate = value;
-          this.m_aEventSinkHelpers.Add((object) sessionEventsSinkHelper);
+          this.m_aEventSinkHelpers.Add(sessionEventsSinkHelper);
         }
       }
       remove
@@ -678,15 +678,15 @@ namespace SAPFEWSELib
             for (int index = 0; index < count; ++index)
             {
               ISapSessionEvents_SinkHelper aEventSinkHelper = (ISapSessionEvents_SinkHelper) this.m_aEventSinkHelpers[index];
-              if (aEventSinkHelper.m_AbapScriptingEventDelegate != null && object.Equals((object) (ISapSessionEvents_AbapScriptingEventEventHandler) aEventSinkHelper.m_AbapScriptingEventDelegate, (object) value))
+              if (aEventSinkHelper.m_AbapScriptingEventDelegate != null && object.Equals(aEventSinkHelper.m_AbapScriptingEventDelegate, value))
               {
                 this.m_aEventSinkHelpers.RemoveAt(index);
                 this.m_ConnectionPoint.Unadvise(aEventSinkHelper.m_dwCookie);
                 if (count <= 1)
                 {
-                  Marshal.ReleaseComObject((object) this.m_ConnectionPoint);
-                  this.m_ConnectionPoint = (IConnectionPoint) null;
-                  this.m_aEventSinkHelpers = (ArrayList) null;
+                  Marshal.ReleaseComObject(this.m_ConnectionPoint);
+                  this.m_ConnectionPoint = null;
+                  this.m_aEventSinkHelpers = null;
                   break;
                 }
                 break;
@@ -713,8 +713,8 @@ namespace SAPFEWSELib
     /// </summary>
     public void Dispose()
     {
-      this.GetType().GetMethod("Finalize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke((object) this, (object[]) null);
-      GC.SuppressFinalize((object) this);
+      this.GetType().GetMethod("Finalize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(this, null);
+      GC.SuppressFinalize(this);
     }
   }
 }

@@ -29,7 +29,7 @@ namespace SAPFEWSELib
             this.m_aEventSinkHelpers = new ArrayList();
         }
 
-        public void add_CreateSession(_DsapfewseEvents_CreateSessionEventHandler a)
+        public void add_CreateSession(_DsapfewseEvents_CreateSessionEventHandler handler)
         {
             // Entering with lockTaken means the finally block exits only a lock that was really
             // acquired. Locking on this serializes every add and remove.
@@ -51,7 +51,7 @@ namespace SAPFEWSELib
                 // without a cookie.
                 this.m_ConnectionPoint.Advise(item, out pdwCookie);
                 item.m_dwCookie = pdwCookie;
-                item.m_CreateSessionDelegate = a;
+                item.m_CreateSessionDelegate = handler;
                 this.m_aEventSinkHelpers.Add(item);
             }
             finally
@@ -67,7 +67,7 @@ namespace SAPFEWSELib
         /// Only the first helper whose delegate equals the argument is removed. Delegate equality
         /// compares target and method. Removing a handler that was never added does nothing.
         /// </summary>
-        public void remove_CreateSession(_DsapfewseEvents_CreateSessionEventHandler a)
+        public void remove_CreateSession(_DsapfewseEvents_CreateSessionEventHandler handler)
         {
             bool lockTaken = false;
             try
@@ -80,7 +80,7 @@ namespace SAPFEWSELib
                     for (int i = 0; i < count; i++)
                     {
                         _DsapfewseEvents_SinkHelper helper = (_DsapfewseEvents_SinkHelper)this.m_aEventSinkHelpers[i];
-                        if ((helper.m_CreateSessionDelegate != null) && helper.m_CreateSessionDelegate.Equals(a))
+                        if ((helper.m_CreateSessionDelegate != null) && helper.m_CreateSessionDelegate.Equals(handler))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(i);
                             this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -114,7 +114,7 @@ namespace SAPFEWSELib
         /// <summary>
         /// Same pattern as add_CreateSession, using the DestroySession slot.
         /// </summary>
-        public void add_DestroySession(_DsapfewseEvents_DestroySessionEventHandler a)
+        public void add_DestroySession(_DsapfewseEvents_DestroySessionEventHandler handler)
         {
             bool lockTaken = false;
             try
@@ -128,7 +128,7 @@ namespace SAPFEWSELib
                 int pdwCookie = 0;
                 this.m_ConnectionPoint.Advise(item, out pdwCookie);
                 item.m_dwCookie = pdwCookie;
-                item.m_DestroySessionDelegate = a;
+                item.m_DestroySessionDelegate = handler;
                 this.m_aEventSinkHelpers.Add(item);
             }
             finally
@@ -140,7 +140,7 @@ namespace SAPFEWSELib
             }
         }
 
-        public void remove_DestroySession(_DsapfewseEvents_DestroySessionEventHandler a)
+        public void remove_DestroySession(_DsapfewseEvents_DestroySessionEventHandler handler)
         {
             bool lockTaken = false;
             try
@@ -152,7 +152,7 @@ namespace SAPFEWSELib
                     for (int i = 0; i < count; i++)
                     {
                         _DsapfewseEvents_SinkHelper helper = (_DsapfewseEvents_SinkHelper)this.m_aEventSinkHelpers[i];
-                        if ((helper.m_DestroySessionDelegate != null) && helper.m_DestroySessionDelegate.Equals(a))
+                        if ((helper.m_DestroySessionDelegate != null) && helper.m_DestroySessionDelegate.Equals(handler))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(i);
                             this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -179,7 +179,7 @@ namespace SAPFEWSELib
         /// <summary>
         /// Same pattern as add_CreateSession, using the IgnoreSession slot.
         /// </summary>
-        public void add_IgnoreSession(_DsapfewseEvents_IgnoreSessionEventHandler a)
+        public void add_IgnoreSession(_DsapfewseEvents_IgnoreSessionEventHandler handler)
         {
             bool lockTaken = false;
             try
@@ -193,7 +193,7 @@ namespace SAPFEWSELib
                 int pdwCookie = 0;
                 this.m_ConnectionPoint.Advise(item, out pdwCookie);
                 item.m_dwCookie = pdwCookie;
-                item.m_IgnoreSessionDelegate = a;
+                item.m_IgnoreSessionDelegate = handler;
                 this.m_aEventSinkHelpers.Add(item);
             }
             finally
@@ -205,7 +205,7 @@ namespace SAPFEWSELib
             }
         }
 
-        public void remove_IgnoreSession(_DsapfewseEvents_IgnoreSessionEventHandler a)
+        public void remove_IgnoreSession(_DsapfewseEvents_IgnoreSessionEventHandler handler)
         {
             bool lockTaken = false;
             try
@@ -217,7 +217,7 @@ namespace SAPFEWSELib
                     for (int i = 0; i < count; i++)
                     {
                         _DsapfewseEvents_SinkHelper helper = (_DsapfewseEvents_SinkHelper)this.m_aEventSinkHelpers[i];
-                        if ((helper.m_IgnoreSessionDelegate != null) && helper.m_IgnoreSessionDelegate.Equals(a))
+                        if ((helper.m_IgnoreSessionDelegate != null) && helper.m_IgnoreSessionDelegate.Equals(handler))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(i);
                             this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -244,7 +244,7 @@ namespace SAPFEWSELib
         /// <summary>
         /// Same pattern as add_CreateSession, using the Error slot.
         /// </summary>
-        public void add_Error(_DsapfewseEvents_ErrorEventHandler a)
+        public void add_Error(_DsapfewseEvents_ErrorEventHandler handler)
         {
             bool lockTaken = false;
             try
@@ -258,7 +258,7 @@ namespace SAPFEWSELib
                 int pdwCookie = 0;
                 this.m_ConnectionPoint.Advise(item, out pdwCookie);
                 item.m_dwCookie = pdwCookie;
-                item.m_ErrorDelegate = a;
+                item.m_ErrorDelegate = handler;
                 this.m_aEventSinkHelpers.Add(item);
             }
             finally
@@ -270,7 +270,7 @@ namespace SAPFEWSELib
             }
         }
 
-        public void remove_Error(_DsapfewseEvents_ErrorEventHandler a)
+        public void remove_Error(_DsapfewseEvents_ErrorEventHandler handler)
         {
             bool lockTaken = false;
             try
@@ -282,7 +282,7 @@ namespace SAPFEWSELib
                     for (int i = 0; i < count; i++)
                     {
                         _DsapfewseEvents_SinkHelper helper = (_DsapfewseEvents_SinkHelper)this.m_aEventSinkHelpers[i];
-                        if ((helper.m_ErrorDelegate != null) && helper.m_ErrorDelegate.Equals(a))
+                        if ((helper.m_ErrorDelegate != null) && helper.m_ErrorDelegate.Equals(handler))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(i);
                             this.m_ConnectionPoint.Unadvise(helper.m_dwCookie);
@@ -306,11 +306,11 @@ namespace SAPFEWSELib
             }
         }
 
-        public _DsapfewseEvents_EventProvider(object a)
+        public _DsapfewseEvents_EventProvider(object connectionPointContainer)
         {
             // The argument must implement IConnectionPointContainer, or the cast throws. No
             // connection is made until the first add.
-            this.m_ConnectionPointContainer = (IConnectionPointContainer)a;
+            this.m_ConnectionPointContainer = (IConnectionPointContainer)connectionPointContainer;
         }
 
         public void Dispose()

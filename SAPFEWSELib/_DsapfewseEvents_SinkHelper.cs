@@ -29,35 +29,35 @@ namespace SAPFEWSELib
         /// <summary>
         /// A null delegate means this helper serves a different event, so the callback is ignored.
         /// </summary>
-        public void CreateSession(GuiSession a)
+        public void CreateSession(GuiSession session)
         {
             if (this.m_CreateSessionDelegate != null)
             {
-                this.m_CreateSessionDelegate(a);
+                this.m_CreateSessionDelegate(session);
             }
         }
 
-        public void DestroySession(GuiSession a)
+        public void DestroySession(GuiSession session)
         {
             if (this.m_DestroySessionDelegate != null)
             {
-                this.m_DestroySessionDelegate(a);
+                this.m_DestroySessionDelegate(session);
             }
         }
 
-        public void IgnoreSession(int a)
+        public void IgnoreSession(int session)
         {
             if (this.m_IgnoreSessionDelegate != null)
             {
-                this.m_IgnoreSessionDelegate(a);
+                this.m_IgnoreSessionDelegate(session);
             }
         }
 
-        public void Error(int a, string b, string c, string d, string e)
+        public void Error(int errorId, string description1, string description2, string description3, string description4)
         {
             if (this.m_ErrorDelegate != null)
             {
-                this.m_ErrorDelegate(a, b, c, d, e);
+                this.m_ErrorDelegate(errorId, description1, description2, description3, description4);
             }
         }
 
