@@ -271,8 +271,7 @@ namespace WorkScheduler.Controls.OwnChartControls {
         /// Items that are not a ChartItem themselves are wrapped in a new ChartItem.
         /// </summary>
         protected override DependencyObject GetContainerForItemOverride () {
-            var res = new ChartItem();
-            return res;
+            return new ChartItem();
         }
 
         protected override void PrepareContainerForItemOverride (DependencyObject element, object item) {

@@ -253,8 +253,7 @@ namespace WorkScheduler.Controls.Utilities
             // Uses the current culture's week rule and first day, so results differ by locale.
             var info = CultureInfo.CurrentCulture;
 
-            var ret = info.Calendar.GetWeekOfYear(datum, info.DateTimeFormat.CalendarWeekRule, info.DateTimeFormat.FirstDayOfWeek);
-            return ret;
+            return info.Calendar.GetWeekOfYear(datum, info.DateTimeFormat.CalendarWeekRule, info.DateTimeFormat.FirstDayOfWeek);
         }
 
         #endregion
