@@ -46,37 +46,37 @@ namespace WorkScheduler.EffortRecorder.Common
             if (settName.Length > 1)
             {
                 string[] values = settName[1].Split('-');
-                int e = tabCell.Length;
-                if (int.TryParse(values[0], out int i))
+                int length = tabCell.Length;
+                if (int.TryParse(values[0], out int position))
                 {
                     if (values.Length > 1)
                     {
-                        e = int.Parse(values[1]);
+                        length = int.Parse(values[1]);
                     }
                     else
                     {
-                        e -= i;
+                        length -= position;
                     }
                 }
                 else
                 {
                     string direction = settName[1].Substring(0, 1);
-                    string marker = settName[1].Substring(1);
-                    i = tabCell.IndexOf(marker);
+                    string separator = settName[1].Substring(1);
+                    position = tabCell.IndexOf(separator);
                     if (direction == "<")
                     {
-                        e = i < 0 ? e : i;
-                        i = 0;
+                        length = position < 0 ? length : position;
+                        position = 0;
                     }
                     else if (direction == ">")
                     {
-                        i++;
-                        e -= i;
+                        position++;
+                        length -= position;
                     }
                     else
-                        i = 0;
+                        position = 0;
                 }
-                tabCell = tabCell.Substring(i, e);
+                tabCell = tabCell.Substring(position, length);
             }
             return tabCell.Trim();
         }

@@ -155,9 +155,9 @@ namespace WorkScheduler.EffortRecorder.Export
 
             // The base connect runs first, and its result is returned no matter what
             // connection_.Connect does.
-            var b = base.Connect();
+            var connected = base.Connect();
             connection_.Connect();
-            return b;
+            return connected;
         }
 
         public override void Disconnect()

@@ -16,9 +16,9 @@ static class Util
             return val;
         int length = val.Length;
         string direction = settName.Substring(0, 1);
-        string ss = settName.Substring(1);
+        string separator = settName.Substring(1);
         // A value without the separator is kept whole.
-        int position = val.IndexOf(ss);
+        int position = val.IndexOf(separator);
         if (direction == "<")
         {
             length = position < 0 ? length : position;
