@@ -71,23 +71,23 @@ namespace WorkScheduler.Base.Service
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs args)
         {
             ListChangedEventArgs e = null;
-            int ni = args.NewStartingIndex;
-            int oi = args.OldStartingIndex;
+            int newIndex = args.NewStartingIndex;
+            int oldIndex = args.OldStartingIndex;
             switch (args.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    e = new ListChangedEventArgs(ListChangedType.ItemAdded, ni);
+                    e = new ListChangedEventArgs(ListChangedType.ItemAdded, newIndex);
                     break;
                 case NotifyCollectionChangedAction.Move:
                     // ListChangedEventArgs for a move takes the new index first and the old index
                     // second.
-                    e = new ListChangedEventArgs(ListChangedType.ItemMoved, ni, args.OldStartingIndex);
+                    e = new ListChangedEventArgs(ListChangedType.ItemMoved, newIndex, args.OldStartingIndex);
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    e = new ListChangedEventArgs(ListChangedType.ItemDeleted, oi);
+                    e = new ListChangedEventArgs(ListChangedType.ItemDeleted, oldIndex);
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                    e = new ListChangedEventArgs(ListChangedType.ItemChanged, ni);
+                    e = new ListChangedEventArgs(ListChangedType.ItemChanged, newIndex);
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     // A reset concerns no single row, so the index is -1.

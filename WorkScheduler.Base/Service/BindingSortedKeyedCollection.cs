@@ -37,21 +37,21 @@ namespace WorkScheduler.Base.Service
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs args)
         {
             ListChangedEventArgs e = null;
-            int ni = args.NewStartingIndex;
-            int oi = args.OldStartingIndex;
+            int newIndex = args.NewStartingIndex;
+            int oldIndex = args.OldStartingIndex;
             switch (args.Action)
             {
                 case NotifyCollectionChangedAction.Add:
-                    e = new ListChangedEventArgs(ListChangedType.ItemAdded, ni);
+                    e = new ListChangedEventArgs(ListChangedType.ItemAdded, newIndex);
                     break;
                 case NotifyCollectionChangedAction.Move:
-                    e = new ListChangedEventArgs(ListChangedType.ItemMoved, ni, args.OldStartingIndex);
+                    e = new ListChangedEventArgs(ListChangedType.ItemMoved, newIndex, args.OldStartingIndex);
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    e = new ListChangedEventArgs(ListChangedType.ItemDeleted, oi);
+                    e = new ListChangedEventArgs(ListChangedType.ItemDeleted, oldIndex);
                     break;
                 case NotifyCollectionChangedAction.Replace:
-                    e = new ListChangedEventArgs(ListChangedType.ItemChanged, ni);
+                    e = new ListChangedEventArgs(ListChangedType.ItemChanged, newIndex);
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     e = new ListChangedEventArgs(ListChangedType.Reset, -1);
