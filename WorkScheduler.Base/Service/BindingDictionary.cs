@@ -81,7 +81,7 @@ namespace WorkScheduler.Base.Service
                 case NotifyCollectionChangedAction.Move:
                     // ListChangedEventArgs for a move takes the new index first and the old index
                     // second.
-                    e = new ListChangedEventArgs(ListChangedType.ItemMoved, newIndex, args.OldStartingIndex);
+                    e = new ListChangedEventArgs(ListChangedType.ItemMoved, newIndex, oldIndex);
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     e = new ListChangedEventArgs(ListChangedType.ItemDeleted, oldIndex);

@@ -45,7 +45,7 @@ namespace WorkScheduler.Base.Service
                     e = new ListChangedEventArgs(ListChangedType.ItemAdded, newIndex);
                     break;
                 case NotifyCollectionChangedAction.Move:
-                    e = new ListChangedEventArgs(ListChangedType.ItemMoved, newIndex, args.OldStartingIndex);
+                    e = new ListChangedEventArgs(ListChangedType.ItemMoved, newIndex, oldIndex);
                     break;
                 case NotifyCollectionChangedAction.Remove:
                     e = new ListChangedEventArgs(ListChangedType.ItemDeleted, oldIndex);
